@@ -1,0 +1,9 @@
+namespace DORSANEX.AbcWin
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class CGlobalValues
+    {
+    }
+}

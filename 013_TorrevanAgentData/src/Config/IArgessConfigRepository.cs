@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Torrevan.Agent.Model;
+
+namespace Torrevan.Agent.Data.Config
+{
+    public interface IArgessConfigRepository
+    {
+        /// <summary>
+        /// Lists the company databases that monitors may run against.
+        /// </summary>
+        IReadOnlyList<CompanyDatabaseContext> GetDatabaseContexts();
+    }
+}
