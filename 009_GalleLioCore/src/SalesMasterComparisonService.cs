@@ -4,6 +4,19 @@ using System.Collections.Generic;
 namespace GalleLio.Core
 {
     /// <summary>
+    /// اطلاعات پایه سیستم فروش: پیک، روش تسویه، شعبه.
+    /// </summary>
+    public enum SalesMasterKind
+    {
+        /// <summary>
+        /// Values are explicit and spaced by ten, so reordering members never changes them.
+        /// </summary>
+        Service = 10, // پیک‌ها
+        SaleElement = 20, // روش‌ها / سرفصل تسویه فروش
+        Branch = 30 // شعبه‌ها
+    }
+
+    /// <summary>
     /// One sales master record. Unlike the inventory master, it has only a data signature and no
     /// related signature.
     /// </summary>

@@ -4,41 +4,6 @@ using System.Collections.Generic;
 namespace GalleLio.Core
 {
     /// <summary>
-    /// اطلاعات پایه سیستم فروش: پیک، روش تسویه، شعبه.
-    /// </summary>
-    public enum SalesMasterKind
-    {
-        /// <summary>
-        /// Values are explicit and spaced by ten, so reordering members never changes them.
-        /// </summary>
-        Service = 10, // پیک‌ها
-        SaleElement = 20, // روش‌ها / سرفصل تسویه فروش
-        Branch = 30 // شعبه‌ها
-    }
-
-    /// <summary>
-    /// Two states only. Anything other than ExistsInDestination, including 0, is shown as
-    /// transferable.
-    /// </summary>
-    public enum SalesOperationComparisonStatus
-    {
-        ReadyToTransfer = 10,
-        ExistsInDestination = 20
-    }
-
-    /// <summary>
-    /// عملیات فروش.
-    /// </summary>
-    public enum SalesOperationKind
-    {
-        /// <summary>
-        /// SaleFactor and SaleReturn have explicit values, so any new kind needs an unused one.
-        /// </summary>
-        SaleFactor = 10,
-        SaleReturn = 20
-    }
-
-    /// <summary>
     /// One sales base record from either side. Its selection and status text follow the shared
     /// MasterDataComparisonStatus rules.
     /// </summary>

@@ -4,6 +4,28 @@ using System.Collections.Generic;
 namespace GalleLio.Core
 {
     /// <summary>
+    /// Two states only. Anything other than ExistsInDestination, including 0, is shown as
+    /// transferable.
+    /// </summary>
+    public enum SalesOperationComparisonStatus
+    {
+        ReadyToTransfer = 10,
+        ExistsInDestination = 20
+    }
+
+    /// <summary>
+    /// عملیات فروش.
+    /// </summary>
+    public enum SalesOperationKind
+    {
+        /// <summary>
+        /// SaleFactor and SaleReturn have explicit values, so any new kind needs an unused one.
+        /// </summary>
+        SaleFactor = 10,
+        SaleReturn = 20
+    }
+
+    /// <summary>
     /// One sales document with its customer, branch, visitor count and serial flag, used for
     /// comparison between the two databases.
     /// </summary>

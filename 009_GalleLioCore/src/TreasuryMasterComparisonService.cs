@@ -4,6 +4,22 @@ using System.Collections.Generic;
 namespace GalleLio.Core
 {
     /// <summary>
+    /// اطلاعات پایه خزانه:
+    /// صندوق‌ها، حساب‌های جاری، دسته‌چک‌ها، تنخواه‌گردانها، بارخوان.
+    /// </summary>
+    public enum TreasuryMasterKind
+    {
+        /// <summary>
+        /// Values are explicit and spaced by ten, so reordering members never changes them.
+        /// </summary>
+        Cash = 10,        // صندوق‌ها
+        CurrentAccount = 20, // حساب‌های جاری
+        CheckBook = 30,      // دسته‌چک‌ها
+        Tankhah = 40,         // تنخواه‌گردانها
+        CardReader = 50       // بارخوان
+    }
+
+    /// <summary>
     /// A treasury master record. TableName and IdColumn record where the record is stored, because
     /// treasury kinds are kept in different tables.
     /// </summary>

@@ -4,60 +4,6 @@ using System.Collections.Generic;
 namespace GalleLio.Core
 {
     /// <summary>
-    /// اطلاعات پایه خزانه:
-    /// صندوق‌ها، حساب‌های جاری، دسته‌چک‌ها، تنخواه‌گردانها، بارخوان.
-    /// </summary>
-    public enum TreasuryMasterKind
-    {
-        /// <summary>
-        /// Values are explicit and spaced by ten, so reordering members never changes them.
-        /// </summary>
-        Cash = 10,        // صندوق‌ها
-        CurrentAccount = 20, // حساب‌های جاری
-        CheckBook = 30,      // دسته‌چک‌ها
-        Tankhah = 40,         // تنخواه‌گردانها
-        CardReader = 50       // بارخوان
-    }
-
-    /// <summary>
-    /// Two states only. A status outside them, including 0, shows as transferable but is not
-    /// selectable.
-    /// </summary>
-    public enum TreasuryOperationComparisonStatus
-    {
-        ReadyToTransfer = 10,
-        ExistsInDestination = 20
-    }
-
-    /// <summary>
-    /// عملیات خزانه.
-    /// </summary>
-    public enum TreasuryOperationKind
-    {
-        /// <summary>
-        /// Values are not contiguous: 100–102, 209, 301–304 and 402–410. Code must not assume a
-        /// range or a fixed step. Enum.GetValues yields 17 members.
-        /// </summary>
-        Receipt = 100, // دریافت‌ها
-        Payment = 101, // پرداخت‌ها
-        TankhahCost = 102, // هزینه‌های تنخواه
-        CardReaderSettlement = 209, // تسویه بارخوان
-        PaidCheckPass = 301, // پاس چک‌های پرداختی
-        PaidCheckCancel = 302, // ابطال چک‌های پرداختی
-        BankToCash = 303,
-        FundsTransfer = 304, // انتقال وجه
-        ReceivedCheckMove = 402, // دریافتی جابجایی چک
-        ReceivedCheckCash = 403, // دریافتی وصول چک
-        ReceivedCheckToBank = 404, // دریافتی ارسال به بانک چک
-        ReceivedCheckPass = 405, // دریافتی پاس چک
-        ReceivedCheckProtestBank = 406, // دریافتی اعتراض به بانک چک
-        ReceivedCheckReturnSpent = 407, // دریافتی عودت چک خرج شده
-        ReceivedCheckProtestSpent = 408, // دریافتی اعتراض به خرج شده چک
-        ReceivedCheckReturnCustomer = 409, // دریافتی عودت چک به مشتری
-        OpeningReceivedCheck = 410 // ورود چک در شروع سال
-    }
-
-    /// <summary>
     /// One treasury base record from either side. Its selection and status text follow the shared
     /// MasterDataComparisonStatus rules.
     /// </summary>

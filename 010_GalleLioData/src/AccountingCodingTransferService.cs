@@ -374,7 +374,7 @@ ORDER BY C.AccCode;";
             }
         }
 
-        private static void ApplyComparison(IList<CodingAccountItem> source, IList<CodingAccountItem> destination)
+        internal static void ApplyComparison(IList<CodingAccountItem> source, IList<CodingAccountItem> destination)
         {
             // Grouping keeps the first row per GUID and per normalized code, so a destination with
             // duplicates does not throw. These rules must stay the same as in PrepareTransfer, or
@@ -399,7 +399,7 @@ ORDER BY C.AccCode;";
                     }
                     else
                     {
-                        item.ComparisonStatus = CodingComparisonStatus.OnlyInSource;
+                        item.ComparisonStatus = CodingComparisonStatus.ReadyToTransfer;
                     }
                     continue;
                 }
@@ -411,18 +411,18 @@ ORDER BY C.AccCode;";
                 }
                 else if (SameSignature(item.DataSignature, sameId.DataSignature))
                 {
-                    item.ComparisonStatus = CodingComparisonStatus.Same;
+                    item.ComparisonStatus = CodingComparisonStatus.ExistsSame;
                 }
                 else
                 {
-                    item.ComparisonStatus = CodingComparisonStatus.Different;
+                    item.ComparisonStatus = CodingComparisonStatus.ExistsDifferent;
                     item.ConflictMessage = "GUID در مبدأ و مقصد یکسان است، اما اطلاعات رکورد متفاوت است. با انتخاب این ردیف، اطلاعات مقصد با مبدأ همگام می‌شود.";
                 }
             }
 
             // Destination rows are only displayed, so they are all marked Same regardless of what
             // the source holds.
-            foreach (CodingAccountItem item in destination) item.ComparisonStatus = CodingComparisonStatus.Same;
+            foreach (CodingAccountItem item in destination) item.ComparisonStatus = CodingComparisonStatus.ExistsSame;
         }
 
         private static string BuildCodingConflictMessage(CodingAccountItem sourceItem, CodingAccountItem destinationItem)

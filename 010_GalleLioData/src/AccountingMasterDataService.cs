@@ -73,7 +73,7 @@ namespace GalleLio.Data
             {
                 foreach (SubDetailItem item in sourceItems)
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.GroupMismatch;
+                    item.ComparisonStatus = MasterDataComparisonStatus.Conflict;
                     item.ConflictMessage = "نوع گروه تفصیلی در مبدأ و مقصد یکسان نیست. ابتدا خود گروه تفصیلی را همگام‌سازی کنید و سپس اطلاعات را بازخوانی کنید.";
                 }
             }
@@ -108,11 +108,11 @@ namespace GalleLio.Data
 
             AccountingMasterTransferResult result = new AccountingMasterTransferResult { RequestedCount = requested.Count };
             List<DetailGroupItem> operations = selected
-                .Where(x => x.ComparisonStatus == MasterDataComparisonStatus.MissingInDestination ||
-                            x.ComparisonStatus == MasterDataComparisonStatus.Different)
+                .Where(x => x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer ||
+                            x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent)
                 .ToList();
 
-            result.ExistingSameCount = selected.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.AlreadySame);
+            result.ExistingSameCount = selected.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame);
 
             if (operations.Count == 0)
                 return result;
@@ -136,7 +136,7 @@ namespace GalleLio.Data
                         foreach (DetailGroupItem item in operations)
                         {
                             DataRow row = sourceRowById[item.GDetailId];
-                            if (item.ComparisonStatus == MasterDataComparisonStatus.MissingInDestination)
+                            if (item.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer)
                             {
                                 InsertGenericRow(connection, transaction, "tblDetailGroup", row, writeColumns,
                                     destinationCompanyId, destinationGlobalCompanyId);
@@ -186,11 +186,11 @@ namespace GalleLio.Data
 
             AccountingMasterTransferResult result = new AccountingMasterTransferResult { RequestedCount = requested.Count };
             List<SubDetailItem> operations = selected
-                .Where(x => x.ComparisonStatus == MasterDataComparisonStatus.MissingInDestination ||
-                            x.ComparisonStatus == MasterDataComparisonStatus.Different)
+                .Where(x => x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer ||
+                            x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent)
                 .ToList();
 
-            result.ExistingSameCount = selected.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.AlreadySame);
+            result.ExistingSameCount = selected.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame);
 
             // Only for customer groups (type code 1) can the transfer go ahead with no sub-detail
             // operations, because customer rows and memberships may still differ.
@@ -296,7 +296,7 @@ namespace GalleLio.Data
                         foreach (SubDetailItem item in operations)
                         {
                             DataRow row = sourceRowById[item.GSubDetailId];
-                            if (item.ComparisonStatus == MasterDataComparisonStatus.MissingInDestination)
+                            if (item.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer)
                             {
                                 InsertGenericRow(connection, transaction, "tblSubDetailGroup", row, subMetadata,
                                     destinationCompanyId, destinationGlobalCompanyId);
@@ -559,7 +559,7 @@ namespace GalleLio.Data
                 bool hasStatus = ColumnExists(connection, "tblDetailGroup", "Status");
                 bool hasGroupTypeCode = ColumnExists(connection, "tblDetailGroup", "GroupTypeCode");
                 // Signatures cover every comparable column, not just the ones selected below, so
-                // changes to any column show as Different.
+                // changes to any column show as ExistsDifferent.
                 Dictionary<Guid, string> signatures = ReadSignatureMap(connection, "tblDetailGroup", "GDetailID", null, null);
 
                 string sql = @"SELECT
@@ -824,26 +824,26 @@ ORDER BY SubDetailCode;";
                 {
                     if (sameNameItem != null)
                     {
-                        item.ComparisonStatus = MasterDataComparisonStatus.GuidConflict;
+                        item.ComparisonStatus = MasterDataComparisonStatus.Conflict;
                         item.ConflictMessage = "نام گروه «" + item.DetailName + "» در مقصد برای GUID دیگری استفاده شده است. برای انتقال، ابتدا نام گروه متعارض را در باتیز مقصد تغییر دهید و سپس «بازخوانی اطلاعات» را بزنید.";
                     }
                     else
                     {
-                        item.ComparisonStatus = MasterDataComparisonStatus.MissingInDestination;
+                        item.ComparisonStatus = MasterDataComparisonStatus.ReadyToTransfer;
                     }
                 }
                 else if (sameNameItem != null && sameNameItem.GDetailId != item.GDetailId)
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.GuidConflict;
+                    item.ComparisonStatus = MasterDataComparisonStatus.Conflict;
                     item.ConflictMessage = "این گروه با GUID یکسان در مقصد وجود دارد، اما نام مبدأ توسط گروه دیگری در مقصد استفاده شده است. ابتدا نام گروه متعارض مقصد را تغییر دهید.";
                 }
                 else if (SameSignature(item.DataSignature, destinationItem.DataSignature))
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.AlreadySame;
+                    item.ComparisonStatus = MasterDataComparisonStatus.ExistsSame;
                 }
                 else
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.Different;
+                    item.ComparisonStatus = MasterDataComparisonStatus.ExistsDifferent;
                     item.ConflictMessage = "GUID گروه در مبدأ و مقصد یکسان است، اما اطلاعات گروه متفاوت است. با انتخاب این ردیف، مقصد با مبدأ همگام می‌شود.";
                 }
             }
@@ -851,10 +851,10 @@ ORDER BY SubDetailCode;";
             // Destination items exist only for display. They are all marked the same and are never
             // chosen for transfer.
             foreach (DetailGroupItem item in destination)
-                item.ComparisonStatus = MasterDataComparisonStatus.AlreadySame;
+                item.ComparisonStatus = MasterDataComparisonStatus.ExistsSame;
         }
 
-        private static void ApplySubDetailComparison(IList<SubDetailItem> source, IList<SubDetailItem> destination, bool destinationGroupExists)
+        internal static void ApplySubDetailComparison(IList<SubDetailItem> source, IList<SubDetailItem> destination, bool destinationGroupExists)
         {
             Dictionary<Guid, SubDetailItem> destinationById = destination.GroupBy(x => x.GSubDetailId)
                 .ToDictionary(x => x.Key, x => x.First());
@@ -869,7 +869,7 @@ ORDER BY SubDetailCode;";
                 // source row is blocked until the group is moved.
                 if (!destinationGroupExists)
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.GroupMismatch;
+                    item.ComparisonStatus = MasterDataComparisonStatus.ParentMissingInDestination;
                     item.ConflictMessage = "ابتدا گروه تفصیلی مربوطه را با همان GUID به مقصد منتقل کنید.";
                     continue;
                 }
@@ -883,32 +883,32 @@ ORDER BY SubDetailCode;";
                 {
                     if (sameCodeItem != null)
                     {
-                        item.ComparisonStatus = MasterDataComparisonStatus.GuidConflict;
+                        item.ComparisonStatus = MasterDataComparisonStatus.Conflict;
                         item.ConflictMessage = "کد تفصیلی «" + item.SubDetailCode + "» در مقصد برای GUID دیگری استفاده شده است. برای انتقال، ابتدا کد رکورد متعارض را در باتیز مقصد تغییر دهید و سپس «بازخوانی اطلاعات» را بزنید.";
                     }
                     else
                     {
-                        item.ComparisonStatus = MasterDataComparisonStatus.MissingInDestination;
+                        item.ComparisonStatus = MasterDataComparisonStatus.ReadyToTransfer;
                     }
                 }
                 else if (sameCodeItem != null && sameCodeItem.GSubDetailId != item.GSubDetailId)
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.GuidConflict;
+                    item.ComparisonStatus = MasterDataComparisonStatus.Conflict;
                     item.ConflictMessage = "این تفصیلی با GUID یکسان در مقصد وجود دارد، اما کد مبدأ توسط رکورد دیگری در مقصد استفاده شده است. ابتدا کد رکورد متعارض مقصد را تغییر دهید.";
                 }
                 else if (item.RelatedRowCount == 1 && destinationItem.RelatedRowCount == 1 &&
                          !string.Equals(item.RelatedIdentitySignature ?? string.Empty, destinationItem.RelatedIdentitySignature ?? string.Empty, StringComparison.OrdinalIgnoreCase))
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.GuidConflict;
+                    item.ComparisonStatus = MasterDataComparisonStatus.Conflict;
                     item.ConflictMessage = "تفصیلی با همان GUID در مقصد وجود دارد، اما رکورد جدول مرتبط «" + (item.RelatedTables ?? string.Empty) + "» GUID متفاوت دارد. برای جلوگیری از ایجاد رکورد مرتبط تکراری، انتقال خودکار انجام نمی‌شود؛ ابتدا اطلاعات مرتبط مقصد را بررسی و اصلاح کنید و سپس بازخوانی کنید.";
                 }
                 else if (SameSignature(item.DataSignature, destinationItem.DataSignature))
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.AlreadySame;
+                    item.ComparisonStatus = MasterDataComparisonStatus.ExistsSame;
                 }
                 else
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.Different;
+                    item.ComparisonStatus = MasterDataComparisonStatus.ExistsDifferent;
                     item.ConflictMessage = "GUID تفصیلی در مبدأ و مقصد یکسان است، اما اطلاعات tblSubDetailGroup یا جدول مرتبط متفاوت است. با انتخاب این ردیف، اطلاعات مقصد با مبدأ همگام می‌شود.";
                 }
             }
@@ -916,7 +916,7 @@ ORDER BY SubDetailCode;";
             // Destination rows only show what exists. They never take part in a transfer, so they
             // are marked the same.
             foreach (SubDetailItem item in destination)
-                item.ComparisonStatus = MasterDataComparisonStatus.AlreadySame;
+                item.ComparisonStatus = MasterDataComparisonStatus.ExistsSame;
         }
 
         private DataTable ReadRowsByGuid(ConnectionProfile profile, string tableName, string guidColumn, IList<Guid> ids)
@@ -1041,7 +1041,7 @@ ORDER BY SubDetailCode;";
             // Only conflicts and group mismatches block the transfer, and at most 12 messages are
             // shown. The message is used when present, otherwise the title.
             List<string> messages = problems
-                .Where(x => x.Status == MasterDataComparisonStatus.GuidConflict || x.Status == MasterDataComparisonStatus.GroupMismatch)
+                .Where(x => x.Status == MasterDataComparisonStatus.Conflict || x.Status == MasterDataComparisonStatus.ParentMissingInDestination)
                 .Select(x => string.IsNullOrWhiteSpace(x.Message) ? x.Title : x.Message)
                 .Where(x => !string.IsNullOrWhiteSpace(x))
                 .Take(12)

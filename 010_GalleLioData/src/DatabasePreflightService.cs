@@ -157,13 +157,13 @@ namespace GalleLio.Data
 
         /// <summary>
         /// A table present on both sides is Ready whatever its Required flag. A missing optional
-        /// table is Optional and never reaches the Missing statuses.
+        /// table is OptionalMissing and never reaches the Missing statuses.
         /// </summary>
-        private static InventoryItemStatus DetermineStatus(TransferTableDefinition definition, bool sourceExists, bool destinationExists)
+        internal static InventoryItemStatus DetermineStatus(TransferTableDefinition definition, bool sourceExists, bool destinationExists)
         {
             if (sourceExists && destinationExists) return InventoryItemStatus.Ready;
-            if (!definition.RequiredForModule) return InventoryItemStatus.Optional;
-            if (!sourceExists && !destinationExists) return InventoryItemStatus.MissingBoth;
+            if (!definition.RequiredForModule) return InventoryItemStatus.OptionalMissing;
+            if (!sourceExists && !destinationExists) return InventoryItemStatus.MissingInBoth;
             if (!sourceExists) return InventoryItemStatus.MissingInSource;
             return InventoryItemStatus.MissingInDestination;
         }

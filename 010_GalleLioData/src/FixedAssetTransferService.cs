@@ -44,9 +44,9 @@ namespace GalleLio.Data
             if(selected.Count!=ids.Count) throw new InvalidOperationException("بعضی رکوردهای انتخاب‌شده در مبدأ پیدا نشدند. اطلاعات را Refresh کنید.");
             // Selected rows with an id or business-key conflict stop the whole transfer before any
             // connection or transaction is opened.
-            var conflict=selected.FirstOrDefault(x=>x.ComparisonStatus==MasterDataComparisonStatus.SameGuidButDifferentData || x.ComparisonStatus==MasterDataComparisonStatus.SameKeyButDifferentGuid);
+            var conflict=selected.FirstOrDefault(x=>x.ComparisonStatus == MasterDataComparisonStatus.Conflict);
             if(conflict!=null) throw new InvalidOperationException(string.IsNullOrWhiteSpace(conflict.ConflictMessage)?"یکی از رکوردها تعارض دارد.":conflict.ConflictMessage);
-            var result=new FixedAssetMasterTransferResult{RequestedCount=selected.Count,ExistingSameCount=selected.Count(x=>x.ComparisonStatus==MasterDataComparisonStatus.Same)};
+            var result=new FixedAssetMasterTransferResult{RequestedCount=selected.Count,ExistingSameCount=selected.Count(x=>x.ComparisonStatus==MasterDataComparisonStatus.ExistsSame)};
             using(var source=Open(sourceProfile))using(var destination=Open(destinationProfile)){
                 // All selected masters and their lookups share one transaction, so any failure
                 // leaves the destination exactly as it was.
@@ -58,7 +58,7 @@ namespace GalleLio.Data
                         result.DependencyInsertedCount += SyncAssetLookups(source,destination,tx,destinationCompanyId,destinationGlobalCompanyId,guard);
                         // Rows that are already Same are not written again; only new rows and rows
                         // whose data differs are upserted.
-                        foreach(var item in selected.Where(x=>x.ComparisonStatus==MasterDataComparisonStatus.NewInSource || x.ComparisonStatus==MasterDataComparisonStatus.DifferentData)){
+                        foreach(var item in selected.Where(x=>x.ComparisonStatus==MasterDataComparisonStatus.ReadyToTransfer || x.ComparisonStatus==MasterDataComparisonStatus.ExistsDifferent)){
                             var row=TreasurySqlGraph.ReadSingle(source,null,item.TableName,item.IdColumn,item.GlobalId);
                             if(row==null) throw new InvalidOperationException("رکورد اموال با GUID "+item.GlobalId+" در مبدأ پیدا نشد.");
                             EnsureFixedAssetDependencies(source,destination,tx,row,destinationCompanyId,destinationGlobalCompanyId,guard,null);
@@ -87,7 +87,7 @@ namespace GalleLio.Data
                 res.DestinationItems.AddRange(ReadOperations(destination,kind,destinationFinancialYear));
                 // Operations are matched across databases only by their GUID.
                 var ids=new HashSet<Guid>(res.DestinationItems.Select(x=>x.OperationId));
-                foreach(var item in res.SourceItems) if(ids.Contains(item.OperationId)) item.ComparisonStatus=FixedAssetOperationComparisonStatus.AlreadyExists;
+                foreach(var item in res.SourceItems) if(ids.Contains(item.OperationId)) item.ComparisonStatus=FixedAssetOperationComparisonStatus.ExistsInDestination;
             }
             return res;
         }
@@ -143,8 +143,8 @@ namespace GalleLio.Data
                                 // column fall back to the source value.
                                 if(overrides.TryGetValue(GetNumberColumn(item.Kind),out newNo) && newNo!=null) result.NewOperationNumbers.Add(Convert.ToString(newNo,CultureInfo.InvariantCulture)); else result.NewOperationNumbers.Add(item.OperationNo);
                             }
-                            if(kind==FixedAssetOperationKind.ReceiptAssets) CopyReceiptOperation(source,destination,tx,item,destinationFinancialYear,destinationCompanyId,destinationGlobalCompanyId,guard,result);
-                            else if(kind==FixedAssetOperationKind.ExitAssets) CopyExitOperation(source,destination,tx,item,destinationCompanyId,destinationGlobalCompanyId,guard,result);
+                            if(kind==FixedAssetOperationKind.Receipt) CopyReceiptOperation(source,destination,tx,item,destinationFinancialYear,destinationCompanyId,destinationGlobalCompanyId,guard,result);
+                            else if(kind==FixedAssetOperationKind.ExitFromOrganization) CopyExitOperation(source,destination,tx,item,destinationCompanyId,destinationGlobalCompanyId,guard,result);
                             else CopyGenericFixedAssetOperation(source,destination,tx,item,destinationCompanyId,destinationGlobalCompanyId,guard,result);
                             // The voucher id is taken from the master row first and falls back to
                             // the id found during comparison, which was looked up through GOperID.
@@ -169,15 +169,15 @@ namespace GalleLio.Data
                 foreach(DataRow row in dt.Rows){
                     // Rows without a GUID cannot be compared or copied and are left out.
                     var id=TreasurySqlGraph.GetGuid(row,cfg.IdColumn); if(id==Guid.Empty) continue;
-                    // Every item starts as NewInSource; ApplyMasterComparison changes the status
+                    // Every item starts as ReadyToTransfer; ApplyMasterComparison changes the status
                     // only on a GUID or business-key match.
-                    list.Add(new FixedAssetMasterItem{Kind=kind,TableName=cfg.Table,IdColumn=cfg.IdColumn,GlobalId=id,Code=ReadFirst(row,cfg.CodeColumns),Name=ReadFirst(row,cfg.NameColumns),RelatedInfo=BuildMasterRelatedInfo(row,kind),DataSignature=BuildSignature(row),ComparisonStatus=MasterDataComparisonStatus.NewInSource});
+                    list.Add(new FixedAssetMasterItem{Kind=kind,TableName=cfg.Table,IdColumn=cfg.IdColumn,GlobalId=id,Code=ReadFirst(row,cfg.CodeColumns),Name=ReadFirst(row,cfg.NameColumns),RelatedInfo=BuildMasterRelatedInfo(row,kind),DataSignature=BuildSignature(row),ComparisonStatus=MasterDataComparisonStatus.ReadyToTransfer});
                 }
                 return list;
             }
         }
 
-        private static void ApplyMasterComparison(List<FixedAssetMasterItem> source, List<FixedAssetMasterItem> destination)
+        internal static void ApplyMasterComparison(List<FixedAssetMasterItem> source, List<FixedAssetMasterItem> destination)
         {
             // Duplicate GUIDs in the destination keep only their first row; the comparison never
             // fails on them.
@@ -188,12 +188,12 @@ namespace GalleLio.Data
                 if(byId.TryGetValue(item.GlobalId,out same)){
                     // A GUID match is decided by the data signature alone and never reaches the
                     // business-key check.
-                    item.ComparisonStatus=string.Equals(item.DataSignature,same.DataSignature,StringComparison.Ordinal)?MasterDataComparisonStatus.Same:MasterDataComparisonStatus.DifferentData; continue;
+                    item.ComparisonStatus=string.Equals(item.DataSignature,same.DataSignature,StringComparison.Ordinal)?MasterDataComparisonStatus.ExistsSame:MasterDataComparisonStatus.ExistsDifferent; continue;
                 }
                 var key=BusinessKey(item);
                 // A business-key match under another GUID is flagged as a conflict; items with an
-                // empty key can only be NewInSource, Same or DifferentData.
-                if(!string.IsNullOrWhiteSpace(key) && byKey.TryGetValue(key,out same) && same.GlobalId!=item.GlobalId){item.ComparisonStatus=MasterDataComparisonStatus.SameKeyButDifferentGuid;item.ConflictMessage="در مقصد یک رکورد اموال با همان کلید تجاری ولی GUID متفاوت وجود دارد: "+key+". ابتدا تعارض را در باتیز مقصد رفع کنید.";}
+                // empty key can only be ReadyToTransfer, ExistsSame or ExistsDifferent.
+                if(!string.IsNullOrWhiteSpace(key) && byKey.TryGetValue(key,out same) && same.GlobalId!=item.GlobalId){item.ComparisonStatus=MasterDataComparisonStatus.Conflict;item.ConflictMessage="در مقصد یک رکورد اموال با همان کلید تجاری ولی GUID متفاوت وجود دارد: "+key+". ابتدا تعارض را در باتیز مقصد رفع کنید.";}
             }
         }
 
@@ -206,18 +206,18 @@ namespace GalleLio.Data
                 // id so HasAccountingDocument still reflects a linked voucher.
                 var sanad=TreasurySqlGraph.GetGuid(row,"GSanadID","GSanadId"); if(sanad==Guid.Empty) sanad=FindAccountingDocumentId(c,id);
                 int detail=0,assets=0;
-                if(kind==FixedAssetOperationKind.ReceiptAssets){detail=CountByGuid(c,"ReceiptAssetsItem","GReceiptAssetsID",id)+CountByGuid(c,"OtherCostAssets","GRecieptAssetsId",id);assets=CountByGuid(c,"ChattelsInfo","GReceiptAssetsID",id);}
-                else if(kind==FixedAssetOperationKind.ExitAssets){detail=CountByGuid(c,"AssetsExitFromOrganDetail","GAssetsExitFromOrganID",id);assets=CountDistinctAssets(c,"AssetsExitFromOrganDetail","GAssetsExitFromOrganID",id);}
+                if(kind==FixedAssetOperationKind.Receipt){detail=CountByGuid(c,"ReceiptAssetsItem","GReceiptAssetsID",id)+CountByGuid(c,"OtherCostAssets","GRecieptAssetsId",id);assets=CountByGuid(c,"ChattelsInfo","GReceiptAssetsID",id);}
+                else if(kind==FixedAssetOperationKind.ExitFromOrganization){detail=CountByGuid(c,"AssetsExitFromOrganDetail","GAssetsExitFromOrganID",id);assets=CountDistinctAssets(c,"AssetsExitFromOrganDetail","GAssetsExitFromOrganID",id);}
                 else if(!string.IsNullOrWhiteSpace(cfg.DetailTable)){detail=CountByGuid(c,cfg.DetailTable,cfg.DetailParentColumn,id);assets=CountDistinctAssets(c,cfg.DetailTable,cfg.DetailParentColumn,id);}
                 else if(TreasurySqlGraph.GetGuid(row,"GChattelsID")!=Guid.Empty)assets=1;
-                // For FiscalCloseout the number is built from year and month, e.g. DemolYear 1402
+                // For Demolition the number is built from year and month, e.g. DemolYear 1402
                 // and DemolMonth 6 give "1402/6"; kinds without a number column use the operation
                 // GUID text.
-                string number=kind==FixedAssetOperationKind.FiscalCloseout?(JoinInfo(TreasurySqlGraph.GetString(row,"DemolYear"),TreasurySqlGraph.GetString(row,"DemolMonth")).Replace(" | ","/")):(string.IsNullOrWhiteSpace(cfg.NumberColumn)?id.ToString():TreasurySqlGraph.GetString(row,cfg.NumberColumn));
-                // FiscalCloseout has no date column of its own, so the year/month text doubles as
+                string number=kind==FixedAssetOperationKind.Demolition?(JoinInfo(TreasurySqlGraph.GetString(row,"DemolYear"),TreasurySqlGraph.GetString(row,"DemolMonth")).Replace(" | ","/")):(string.IsNullOrWhiteSpace(cfg.NumberColumn)?id.ToString():TreasurySqlGraph.GetString(row,cfg.NumberColumn));
+                // Demolition has no date column of its own, so the year/month text doubles as
                 // its date for sorting.
-                var date=kind==FixedAssetOperationKind.FiscalCloseout?number:ReadDate(row,cfg.DateColumn);
-                list.Add(new FixedAssetOperationItem{Kind=kind,OperationId=id,MasterTable=cfg.Table,MasterIdColumn=cfg.IdColumn,OperationNo=number,OperationDate=date,Description=ReadFirst(row,cfg.DescriptionColumns),RelatedInfo=BuildOperationRelatedInfo(row,kind),DetailCount=detail,AssetCount=assets,HasAccountingDocument=sanad!=Guid.Empty,AccountingDocumentId=sanad,ComparisonStatus=FixedAssetOperationComparisonStatus.OnlyInSource});
+                var date=kind==FixedAssetOperationKind.Demolition?number:ReadDate(row,cfg.DateColumn);
+                list.Add(new FixedAssetOperationItem{Kind=kind,OperationId=id,MasterTable=cfg.Table,MasterIdColumn=cfg.IdColumn,OperationNo=number,OperationDate=date,Description=ReadFirst(row,cfg.DescriptionColumns),RelatedInfo=BuildOperationRelatedInfo(row,kind),DetailCount=detail,AssetCount=assets,HasAccountingDocument=sanad!=Guid.Empty,AccountingDocumentId=sanad,ComparisonStatus=FixedAssetOperationComparisonStatus.ReadyToTransfer});
             }
             // Dates are compared as strings, so ordering is only chronological when every date
             // shares the yyyy/MM/dd shape produced by ReadDate.
@@ -324,8 +324,8 @@ namespace GalleLio.Data
             // ChattelsInfo rows are skipped here because EnsureChattelsInfo itself calls this
             // method on the asset row, and following the row's own GChattelsID would recurse back
             // into the same asset.
-            var chattelsId=TreasurySqlGraph.GetGuid(row,"GChattelsID"); if(chattelsId!=Guid.Empty && !string.Equals(row.Table.TableName,"ChattelsInfo",StringComparison.OrdinalIgnoreCase)) EnsureChattelsInfo(source,destination,tx,chattelsId,companyId,globalCompanyId,guard,currentOperation!=null&&currentOperation.Kind==FixedAssetOperationKind.ReceiptAssets);
-            if(currentOperation!=null && currentOperation.Kind==FixedAssetOperationKind.ReceiptAssets){
+            var chattelsId=TreasurySqlGraph.GetGuid(row,"GChattelsID"); if(chattelsId!=Guid.Empty && !string.Equals(row.Table.TableName,"ChattelsInfo",StringComparison.OrdinalIgnoreCase)) EnsureChattelsInfo(source,destination,tx,chattelsId,companyId,globalCompanyId,guard,currentOperation!=null&&currentOperation.Kind==FixedAssetOperationKind.Receipt);
+            if(currentOperation!=null && currentOperation.Kind==FixedAssetOperationKind.Receipt){
                 // Payment and BillStock rows are never copied here; a receipt that references one
                 // missing in the destination fails so the receipt is not left half transferred.
                 var pardakht=TreasurySqlGraph.GetGuid(row,"GPardakhtID"); RequireExternalReference(destination,tx,"tblPardakht",new[]{"GPardakhtID"},pardakht,"پرداخت مرتبط با رسید اموال");
@@ -544,15 +544,15 @@ namespace GalleLio.Data
         private static string BuildOperationRelatedInfo(DataRow row, FixedAssetOperationKind kind)
         {
             switch(kind){
-                case FixedAssetOperationKind.ReceiptAssets: return JoinInfo(TreasurySqlGraph.GetString(row,"AtfNo"),TreasurySqlGraph.GetString(row,"TahvilGirande"),TreasurySqlGraph.GetString(row,"TahvilDahande"));
-                case FixedAssetOperationKind.ExitAssets: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsExitFromOrganLetterNo"),TreasurySqlGraph.GetString(row,"ForSale"),TreasurySqlGraph.GetString(row,"ExitStatusCode"));
+                case FixedAssetOperationKind.Receipt: return JoinInfo(TreasurySqlGraph.GetString(row,"AtfNo"),TreasurySqlGraph.GetString(row,"TahvilGirande"),TreasurySqlGraph.GetString(row,"TahvilDahande"));
+                case FixedAssetOperationKind.ExitFromOrganization: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsExitFromOrganLetterNo"),TreasurySqlGraph.GetString(row,"ForSale"),TreasurySqlGraph.GetString(row,"ExitStatusCode"));
                 case FixedAssetOperationKind.Transfer: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsTransferLetterNo"),TreasurySqlGraph.GetString(row,"GcbID"),TreasurySqlGraph.GetString(row,"GTocbID"));
                 case FixedAssetOperationKind.Revaluation: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsRevaluationLetterNo"),TreasurySqlGraph.GetString(row,"GcbID"));
                 case FixedAssetOperationKind.BasicRepair: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsBasicRepairLetterNo"),TreasurySqlGraph.GetString(row,"Cost"),TreasurySqlGraph.GetString(row,"GChattelsID"));
-                case FixedAssetOperationKind.Surplus: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsSurPlusLetterNo"),TreasurySqlGraph.GetString(row,"GcbID"));
-                case FixedAssetOperationKind.UseSurplus: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsUseSurPlusLetterNo"),TreasurySqlGraph.GetString(row,"GSubDetailId"),TreasurySqlGraph.GetString(row,"GcbID"));
-                case FixedAssetOperationKind.ImpairmentOrReversal: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsEsghatLetterNo"),TreasurySqlGraph.GetString(row,"GcbID"));
-                case FixedAssetOperationKind.FiscalCloseout: return JoinInfo(TreasurySqlGraph.GetString(row,"DemolYear"),TreasurySqlGraph.GetString(row,"DemolMonth"));
+                case FixedAssetOperationKind.SurplusDeclare: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsSurPlusLetterNo"),TreasurySqlGraph.GetString(row,"GcbID"));
+                case FixedAssetOperationKind.SurplusUse: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsUseSurPlusLetterNo"),TreasurySqlGraph.GetString(row,"GSubDetailId"),TreasurySqlGraph.GetString(row,"GcbID"));
+                case FixedAssetOperationKind.Scrap: return JoinInfo(TreasurySqlGraph.GetString(row,"AssetsEsghatLetterNo"),TreasurySqlGraph.GetString(row,"GcbID"));
+                case FixedAssetOperationKind.Demolition: return JoinInfo(TreasurySqlGraph.GetString(row,"DemolYear"),TreasurySqlGraph.GetString(row,"DemolMonth"));
             }
             return string.Empty;
         }
@@ -562,7 +562,7 @@ namespace GalleLio.Data
             if(kind==FixedAssetMasterKind.AssetsDivision)return JoinInfo(TreasurySqlGraph.GetString(row,"GChattelsKindID"),TreasurySqlGraph.GetString(row,"GSubDetailId"));
             return JoinInfo(TreasurySqlGraph.GetString(row,"PlaqueNo"),TreasurySqlGraph.GetString(row,"BarCode"),TreasurySqlGraph.GetString(row,"AssetsStatusCode"));
         }
-        private static string BuildSignature(DataRow row)
+        internal static string BuildSignature(DataRow row)
         {
             if(row==null)return string.Empty;var sb=new StringBuilder();
             // Integer columns ending in ID, company columns and audit columns are left out so
@@ -591,8 +591,8 @@ namespace GalleLio.Data
         private static void ValidateOperationSchema(SqlConnection source,SqlConnection destination,FixedAssetOperationKind kind)
         {
             var cfg=GetOperationConfig(kind);RequireTable(source,cfg.Table);RequireTable(destination,cfg.Table);
-            if(kind==FixedAssetOperationKind.ReceiptAssets){RequireTable(source,"ReceiptAssetsItem");RequireTable(destination,"ReceiptAssetsItem");RequireTable(source,"ChattelsInfo");RequireTable(destination,"ChattelsInfo");}
-            else if(kind==FixedAssetOperationKind.ExitAssets){RequireTable(source,"AssetsExitFromOrganDetail");RequireTable(destination,"AssetsExitFromOrganDetail");RequireTable(source,"ChattelsInfo");RequireTable(destination,"ChattelsInfo");}
+            if(kind==FixedAssetOperationKind.Receipt){RequireTable(source,"ReceiptAssetsItem");RequireTable(destination,"ReceiptAssetsItem");RequireTable(source,"ChattelsInfo");RequireTable(destination,"ChattelsInfo");}
+            else if(kind==FixedAssetOperationKind.ExitFromOrganization){RequireTable(source,"AssetsExitFromOrganDetail");RequireTable(destination,"AssetsExitFromOrganDetail");RequireTable(source,"ChattelsInfo");RequireTable(destination,"ChattelsInfo");}
             else {if(!string.IsNullOrWhiteSpace(cfg.DetailTable)){RequireTable(source,cfg.DetailTable);RequireTable(destination,cfg.DetailTable);}RequireTable(source,"ChattelsInfo");RequireTable(destination,"ChattelsInfo");}
         }
         private static void ValidateYearMapping(FixedAssetOperationKind kind,int sourceYear,int destinationYear)
@@ -601,7 +601,7 @@ namespace GalleLio.Data
             if(sourceYear==destinationYear)return;
             // Only kinds with a stored year column may move to a different year; kinds whose year
             // comes from their date must keep it.
-            if(kind==FixedAssetOperationKind.FiscalCloseout||kind==FixedAssetOperationKind.ReceiptAssets||kind==FixedAssetOperationKind.ExitAssets)return;
+            if(kind==FixedAssetOperationKind.Demolition||kind==FixedAssetOperationKind.Receipt||kind==FixedAssetOperationKind.ExitFromOrganization)return;
             throw new InvalidOperationException("این عملیات اموال سال مالی مستقل ندارد و سال آن از تاریخ تاریخی عملیات تشخیص داده می‌شود. برای جلوگیری از تحریف سابقه دارایی، انتقال آن فقط وقتی مجاز است که سال مبدأ و مقصد یکسان باشند.");
         }
         private static void RequireTable(SqlConnection c,string table){if(!TreasurySqlGraph.TableExists(c,null,table))throw new InvalidOperationException("جدول الزامی dbo."+table+" پیدا نشد. نسخه دیتابیس باتیز را بررسی کنید.");}
@@ -621,15 +621,15 @@ namespace GalleLio.Data
         private static OperationConfig GetOperationConfig(FixedAssetOperationKind kind)
         {
             switch(kind){
-                case FixedAssetOperationKind.ExitAssets:return new OperationConfig("AssetsExitFromOrgan","GAssetsExitFromOrganID","AssetsExitFromOrganNo","DateRegister","FinancialYear",false,false,"AssetsExitFromOrganDetail","GAssetsExitFromOrganID",new[]{"AssetsExitFromOrganLetterNo"});
+                case FixedAssetOperationKind.ExitFromOrganization:return new OperationConfig("AssetsExitFromOrgan","GAssetsExitFromOrganID","AssetsExitFromOrganNo","DateRegister","FinancialYear",false,false,"AssetsExitFromOrganDetail","GAssetsExitFromOrganID",new[]{"AssetsExitFromOrganLetterNo"});
                 case FixedAssetOperationKind.Transfer:return new OperationConfig("AssetsTransfer","GAssetsTransferID","AssetsTransferNo","DateLetter",string.Empty,false,true,"AssetsTransferDetail","GAssetsTransferID",new[]{"AssetsTransferLetterNo"});
                 case FixedAssetOperationKind.Revaluation:return new OperationConfig("AssetsRevaluation","GAssetsRevaluationID","AssetsRevaluationNo","DateLetter",string.Empty,false,true,"AssetsRevaluationDetail","GAssetsRevaluationID",new[]{"AssetsRevaluationLetterNo"});
                 case FixedAssetOperationKind.BasicRepair:return new OperationConfig("AssetsBasicRepair","GAssetsBasicRepairID","AssetsBasicRepairNo","DateLetter",string.Empty,false,true,string.Empty,string.Empty,new[]{"AssetsBasicRepairLetterNo","Description"});
-                case FixedAssetOperationKind.Surplus:return new OperationConfig("AssetsSurPlus","GAssetsSurPlusID","AssetsSurPlusNo","DateLetter",string.Empty,false,true,"AssetsSurPlusDetail","GAssetsSurPlusID",new[]{"AssetsSurPlusLetterNo"});
-                case FixedAssetOperationKind.UseSurplus:return new OperationConfig("AssetsUseSurPlus","GAssetsUseSurPlusID","AssetsUseSurPlusNo","ShDateLetter",string.Empty,true,false,"AssetsUseSurPlusDetail","GAssetsUseSurPlusID",new[]{"AssetsUseSurPlusLetterNo"});
-                case FixedAssetOperationKind.ImpairmentOrReversal:return new OperationConfig("AssetsEsghat","GAssetsEsghatID","AssetsEsghatNo","DateLetter",string.Empty,false,true,"AssetsEsghatDetail","GAssetsEsghatID",new[]{"AssetsEsghatLetterNo"});
-                // FiscalCloseout has no number column, so it is never renumbered.
-                case FixedAssetOperationKind.FiscalCloseout:return new OperationConfig("AssetsDemolition","GDemolitionID",string.Empty,"DemolYear","DemolYear",false,false,"AssetsDemolitionDetail","GDemolitionID",new[]{"DemolYear","DemolMonth"});
+                case FixedAssetOperationKind.SurplusDeclare:return new OperationConfig("AssetsSurPlus","GAssetsSurPlusID","AssetsSurPlusNo","DateLetter",string.Empty,false,true,"AssetsSurPlusDetail","GAssetsSurPlusID",new[]{"AssetsSurPlusLetterNo"});
+                case FixedAssetOperationKind.SurplusUse:return new OperationConfig("AssetsUseSurPlus","GAssetsUseSurPlusID","AssetsUseSurPlusNo","ShDateLetter",string.Empty,true,false,"AssetsUseSurPlusDetail","GAssetsUseSurPlusID",new[]{"AssetsUseSurPlusLetterNo"});
+                case FixedAssetOperationKind.Scrap:return new OperationConfig("AssetsEsghat","GAssetsEsghatID","AssetsEsghatNo","DateLetter",string.Empty,false,true,"AssetsEsghatDetail","GAssetsEsghatID",new[]{"AssetsEsghatLetterNo"});
+                // Demolition has no number column, so it is never renumbered.
+                case FixedAssetOperationKind.Demolition:return new OperationConfig("AssetsDemolition","GDemolitionID",string.Empty,"DemolYear","DemolYear",false,false,"AssetsDemolitionDetail","GDemolitionID",new[]{"DemolYear","DemolMonth"});
                 default:return new OperationConfig("ReceiptAssets","GReceiptAssetsID","ReceiptAssetsNo","ReceiptAssetsDate","FinancialYear",false,false,"ReceiptAssetsItem","GReceiptAssetsID",new[]{"ReceiptAssetsDesc","ReceiptAssetsDesc1"});
             }
         }

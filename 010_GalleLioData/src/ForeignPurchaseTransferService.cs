@@ -33,11 +33,11 @@ namespace GalleLio.Data
             // Signatures are compared ordinally; any difference in a compared column of any row
             // marks the bundle as different.
             sourceItem.ComparisonStatus = string.Equals(sourceItem.DataSignature, destinationItem.DataSignature, StringComparison.Ordinal)
-                ? MasterDataComparisonStatus.SameInDestination
-                : MasterDataComparisonStatus.DifferentInDestination;
+                ? MasterDataComparisonStatus.ExistsSame
+                : MasterDataComparisonStatus.ExistsDifferent;
             // An empty destination signature, meaning no bundle data exists there, overrides the
             // equal or different result.
-            if (string.IsNullOrWhiteSpace(destinationItem.DataSignature)) sourceItem.ComparisonStatus = MasterDataComparisonStatus.NotInDestination;
+            if (string.IsNullOrWhiteSpace(destinationItem.DataSignature)) sourceItem.ComparisonStatus = MasterDataComparisonStatus.ReadyToTransfer;
             var result = new ForeignPurchaseMasterComparisonResult();
             result.SourceItems.Add(sourceItem);
             result.DestinationItems.Add(destinationItem);
@@ -66,7 +66,7 @@ namespace GalleLio.Data
             ForeignPurchaseMasterItem source = comparison.SourceItems.First();
             var result = new ForeignPurchaseMasterTransferResult { RequestedCount = 1 };
             // An identical bundle is counted and nothing is written.
-            if (source.ComparisonStatus == MasterDataComparisonStatus.SameInDestination)
+            if (source.ComparisonStatus == MasterDataComparisonStatus.ExistsSame)
             {
                 result.ExistingSameCount = 1;
                 return result;
@@ -83,7 +83,7 @@ namespace GalleLio.Data
                     // rolls back every table of the bundle.
                     int rows = SyncBundle(sourceConnection, destinationConnection, tx, kind, destinationCompanyId, destinationGlobalCompanyId, guard, result);
                     result.RowTransferredCount += rows;
-                    if (source.ComparisonStatus == MasterDataComparisonStatus.NotInDestination) result.InsertedCount = 1; else result.UpdatedCount = 1;
+                    if (source.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer) result.InsertedCount = 1; else result.UpdatedCount = 1;
                     tx.Commit();
                 }
                 catch
@@ -116,7 +116,7 @@ namespace GalleLio.Data
                 // different GUID still counts as not present.
                 foreach (ForeignPurchaseOperationItem item in source)
                     if (TreasurySqlGraph.Exists(destinationConnection, null, cfg.Table, cfg.IdColumn, item.OperationId))
-                        item.ComparisonStatus = ForeignPurchaseOperationComparisonStatus.AlreadyExistsInDestination;
+                        item.ComparisonStatus = ForeignPurchaseOperationComparisonStatus.ExistsInDestination;
             }
             var result = new ForeignPurchaseOperationComparisonResult();
             result.SourceItems.AddRange(source);
@@ -203,7 +203,7 @@ namespace GalleLio.Data
                 Name = GetMasterTitle(kind),
                 RelatedInfo = string.Join(" + ", tables) + " | " + rows.ToString("N0", CultureInfo.CurrentCulture) + " ردیف",
                 DataSignature = signature,
-                ComparisonStatus = MasterDataComparisonStatus.NotInDestination
+                ComparisonStatus = MasterDataComparisonStatus.ReadyToTransfer
             };
         }
 
@@ -284,7 +284,7 @@ namespace GalleLio.Data
                     HasAccountingDocument = doc != Guid.Empty,
                     AccountingDocumentId = doc,
                     RequiresSameFinancialYear = cfg.RequiresSameYear,
-                    ComparisonStatus = ForeignPurchaseOperationComparisonStatus.NotInDestination
+                    ComparisonStatus = ForeignPurchaseOperationComparisonStatus.ReadyToTransfer
                 });
             }
             // Dates are sorted as text, which follows the calendar only for fixed-width formats

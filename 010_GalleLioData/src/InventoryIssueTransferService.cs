@@ -32,7 +32,7 @@ namespace GalleLio.Data
             // Existence is checked against all destination issues across every year. An issue
             // copied into another destination year still counts as existing.
             var destinationIds = new HashSet<Guid>(ReadAllIssueIds(destinationProfile));
-            foreach (var row in source) row.ComparisonStatus = destinationIds.Contains(row.GOrderStockId) ? InventoryIssueComparisonStatus.ExistsInDestination : InventoryIssueComparisonStatus.MissingInDestination;
+            foreach (var row in source) row.ComparisonStatus = destinationIds.Contains(row.GOrderStockId) ? InventoryIssueComparisonStatus.ExistsInDestination : InventoryIssueComparisonStatus.ReadyToTransfer;
             // Destination rows are, by definition, present in the destination.
             foreach (var row in destination) row.ComparisonStatus = InventoryIssueComparisonStatus.ExistsInDestination;
             var r = new InventoryIssueComparisonResult();
@@ -328,7 +328,7 @@ namespace GalleLio.Data
             var missingWarehouse = warehouseIds.FirstOrDefault(x => !availableWarehouse.Contains(x));
             if (missingWarehouse != Guid.Empty)
                 throw new InvalidOperationException("انبار مورد استفاده در حواله با GUID «" + missingWarehouse + "» در tblInv مبدأ پیدا نشد.");
-            var warehousesToCopy = warehouseComparison.SourceItems.Where(x => warehouseIds.Contains(x.GlobalId) && x.ComparisonStatus != MasterDataComparisonStatus.Same).Select(x => x.GlobalId).Distinct().ToList();
+            var warehousesToCopy = warehouseComparison.SourceItems.Where(x => warehouseIds.Contains(x.GlobalId) && x.ComparisonStatus != MasterDataComparisonStatus.ExistsSame).Select(x => x.GlobalId).Distinct().ToList();
             if (warehousesToCopy.Count > 0)
             {
                 var warehouseResult = inventoryMasterDataService.TransferSelected(sourceProfile, destinationProfile, InventoryMasterKind.Warehouse, warehousesToCopy, destinationCompanyId, destinationGlobalCompanyId);
@@ -341,7 +341,7 @@ namespace GalleLio.Data
             var missingKala = kalaIds.FirstOrDefault(x => !availableKala.Contains(x));
             if (missingKala != Guid.Empty)
                 throw new InvalidOperationException("کالای مورد استفاده در حواله با GUID «" + missingKala + "» در tblKala مبدأ پیدا نشد.");
-            var kalaToCopy = kalaComparison.SourceItems.Where(x => kalaIds.Contains(x.GlobalId) && x.ComparisonStatus != MasterDataComparisonStatus.Same).Select(x => x.GlobalId).Distinct().ToList();
+            var kalaToCopy = kalaComparison.SourceItems.Where(x => kalaIds.Contains(x.GlobalId) && x.ComparisonStatus != MasterDataComparisonStatus.ExistsSame).Select(x => x.GlobalId).Distinct().ToList();
             if (kalaToCopy.Count > 0)
             {
                 var kalaResult = inventoryMasterDataService.TransferSelected(sourceProfile, destinationProfile, InventoryMasterKind.Kala, kalaToCopy, destinationCompanyId, destinationGlobalCompanyId);

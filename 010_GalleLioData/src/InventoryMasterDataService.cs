@@ -62,7 +62,7 @@ namespace GalleLio.Data
 
             // Conflicting records abort the whole batch rather than being skipped, so nothing is
             // written when any selected record has a conflict.
-            var conflict = source.FirstOrDefault(x => x.ComparisonStatus == MasterDataComparisonStatus.GuidCodeConflict || x.ComparisonStatus == MasterDataComparisonStatus.DuplicateCode);
+            var conflict = source.FirstOrDefault(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict);
             if (conflict != null)
                 throw new InvalidOperationException(string.IsNullOrWhiteSpace(conflict.ConflictMessage) ? "یکی از رکوردهای انتخاب‌شده تعارض دارد." : conflict.ConflictMessage);
 
@@ -90,7 +90,7 @@ namespace GalleLio.Data
                         {
                             // Records that are identical in both databases are counted but not
                             // rewritten.
-                            if (item.ComparisonStatus == MasterDataComparisonStatus.SameInBoth)
+                            if (item.ComparisonStatus == MasterDataComparisonStatus.ExistsSame)
                             {
                                 result.ExistingSameCount++;
                                 continue;
@@ -275,12 +275,12 @@ namespace GalleLio.Data
                 InventoryMasterItem dest;
                 if (destinationById.TryGetValue(item.GlobalId, out dest))
                 {
-                    // A record is SameInBoth only when both the row signature and the related
+                    // A record is ExistsSame only when both the row signature and the related
                     // signature match exactly (ordinal). A null related signature is treated as
                     // empty.
                     bool same = string.Equals(item.DataSignature, dest.DataSignature, StringComparison.Ordinal)
                         && string.Equals(item.RelatedSignature ?? string.Empty, dest.RelatedSignature ?? string.Empty, StringComparison.Ordinal);
-                    item.ComparisonStatus = same ? MasterDataComparisonStatus.SameInBoth : MasterDataComparisonStatus.ExistsDifferent;
+                    item.ComparisonStatus = same ? MasterDataComparisonStatus.ExistsSame : MasterDataComparisonStatus.ExistsDifferent;
                     continue;
                 }
 
@@ -289,12 +289,12 @@ namespace GalleLio.Data
                 // belongs to another record.
                 if (!string.IsNullOrWhiteSpace(item.Code) && destinationByCode.TryGetValue(NormalizeKey(item.Code), out codeDest) && codeDest.GlobalId != item.GlobalId)
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.GuidCodeConflict;
+                    item.ComparisonStatus = MasterDataComparisonStatus.Conflict;
                     item.ConflictMessage = "کد «" + item.Code + "» در مقصد با GUID دیگری (" + codeDest.GlobalId + ") وجود دارد. ابتدا کد رکورد مقصد را در باتیز اصلاح کنید و سپس Refresh بزنید.";
                     continue;
                 }
 
-                item.ComparisonStatus = MasterDataComparisonStatus.MissingInDestination;
+                item.ComparisonStatus = MasterDataComparisonStatus.ReadyToTransfer;
             }
         }
 
@@ -768,7 +768,7 @@ namespace GalleLio.Data
             return result;
         }
 
-        private static string BuildRowSignature(DataRow row, HashSet<string> ignored)
+        internal static string BuildRowSignature(DataRow row, HashSet<string> ignored)
         {
             var sb = new System.Text.StringBuilder();
             // Columns are sorted by name and upper-cased, so column order and name case do not

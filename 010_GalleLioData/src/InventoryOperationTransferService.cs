@@ -50,19 +50,19 @@ namespace GalleLio.Data
             List<InventoryOperationItem> destinationItems = ReadOperationItems(destinationProfile, kind, destinationFinancialYear);
 
             // Existence is judged against every id in the destination table, regardless of year. A
-            // source operation already stored under another year still counts as AlreadyExists.
+            // source operation already stored under another year still counts as ExistsInDestination.
             HashSet<Guid> destinationIds = new HashSet<Guid>(ReadAllOperationIds(destinationProfile, kind));
             foreach (InventoryOperationItem item in sourceItems)
             {
                 item.ComparisonStatus = destinationIds.Contains(item.OperationId)
-                    ? InventoryOperationComparisonStatus.AlreadyExists
-                    : InventoryOperationComparisonStatus.Missing;
+                    ? InventoryOperationComparisonStatus.ExistsInDestination
+                    : InventoryOperationComparisonStatus.ReadyToTransfer;
             }
             // Destination items are by definition present there, so they are all marked
-            // AlreadyExists.
+            // ExistsInDestination.
             foreach (InventoryOperationItem item in destinationItems)
             {
-                item.ComparisonStatus = InventoryOperationComparisonStatus.AlreadyExists;
+                item.ComparisonStatus = InventoryOperationComparisonStatus.ExistsInDestination;
             }
 
             InventoryOperationComparisonResult result = new InventoryOperationComparisonResult();
@@ -188,8 +188,8 @@ namespace GalleLio.Data
                         // when mandatory destination columns are validated.
                         List<string> forcedMasterColumns = new List<string> { config.NumberColumn };
                         if (config.HasFinancialYearColumn) forcedMasterColumns.Add("FinancialYear");
-                        if (kind == InventoryOperationKind.Transfer) forcedMasterColumns.Add("GTransferRequestID");
-                        if (kind == InventoryOperationKind.StockInventoryBalancing) forcedMasterColumns.Add("SentStatusCode");
+                        if (kind == InventoryOperationKind.WarehouseTransfer) forcedMasterColumns.Add("GTransferRequestID");
+                        if (kind == InventoryOperationKind.StockAdjustment) forcedMasterColumns.Add("SentStatusCode");
 
                         // This fails early if the destination has a NOT NULL column without a
                         // default that neither the source row nor the overrides can fill.
@@ -267,10 +267,10 @@ namespace GalleLio.Data
                             // The transfer-request link is cleared because the request it points
                             // to is not copied. The column is nulled only if the destination table
                             // actually has it.
-                            if (kind == InventoryOperationKind.Transfer && masterColumns.Any(c => string.Equals(c.Name, "GTransferRequestID", StringComparison.OrdinalIgnoreCase))) overrides["GTransferRequestID"] = DBNull.Value;
+                            if (kind == InventoryOperationKind.WarehouseTransfer && masterColumns.Any(c => string.Equals(c.Name, "GTransferRequestID", StringComparison.OrdinalIgnoreCase))) overrides["GTransferRequestID"] = DBNull.Value;
                             // The sent-status code is reset to 0 for the copied balancing row,
                             // again only when the column exists.
-                            if (kind == InventoryOperationKind.StockInventoryBalancing && masterColumns.Any(c => string.Equals(c.Name, "SentStatusCode", StringComparison.OrdinalIgnoreCase))) overrides["SentStatusCode"] = 0;
+                            if (kind == InventoryOperationKind.StockAdjustment && masterColumns.Any(c => string.Equals(c.Name, "SentStatusCode", StringComparison.OrdinalIgnoreCase))) overrides["SentStatusCode"] = 0;
 
                             InsertGenericRow(destination, tx, config.MasterTable, sourceRow, BuildWriteColumns(masterColumns, masters.Columns, destinationGlobalCompanyId, overrides.Keys), destinationCompanyId, destinationGlobalCompanyId, overrides);
                             // Detail rows are inserted only if any were read. They keep their
@@ -315,7 +315,7 @@ namespace GalleLio.Data
             HashSet<Guid> accountIds = new HashSet<Guid>();
             HashSet<Guid> detailIds = new HashSet<Guid>();
 
-            if (kind == InventoryOperationKind.Transfer)
+            if (kind == InventoryOperationKind.WarehouseTransfer)
             {
                 AddGuids(warehouseIds, masters, "GFromInvID");
                 AddGuids(warehouseIds, masters, "GToInvID");
@@ -324,7 +324,7 @@ namespace GalleLio.Data
                 AddGuids(detailIds, masters, "GTafzilID5");
                 AddGuids(detailIds, masters, "GTafzilID6");
             }
-            else if (kind == InventoryOperationKind.StockInventoryBalancing)
+            else if (kind == InventoryOperationKind.StockAdjustment)
             {
                 AddGuids(warehouseIds, masters, "GInvID");
                 AddGuids(kalaIds, masters, "GKalaID");
@@ -337,7 +337,7 @@ namespace GalleLio.Data
                 AddGuids(detailIds, masters, "GCreditTafzil5Id");
                 AddGuids(detailIds, masters, "GCreditTafzil6Id");
             }
-            else if (kind == InventoryOperationKind.AssemblyCutting)
+            else if (kind == InventoryOperationKind.AssemblyCut)
             {
                 AddGuids(warehouseIds, detail1, "GInvID");
                 AddGuids(warehouseIds, detail2, "GInvID");
@@ -411,7 +411,7 @@ namespace GalleLio.Data
             // before any operation is written.
             Guid missing = requiredIds.FirstOrDefault(x => !available.Contains(x));
             if (missing != Guid.Empty) throw new InvalidOperationException((warehouse ? "انبار" : "کالا") + " مورد استفاده با GUID «" + missing + "» در مبدأ پیدا نشد.");
-            List<Guid> sourceIds = comparison.SourceItems.Where(x => requiredIds.Contains(x.GlobalId) && x.ComparisonStatus != MasterDataComparisonStatus.AlreadyExists).Select(x => x.GlobalId).Distinct().ToList();
+            List<Guid> sourceIds = comparison.SourceItems.Where(x => requiredIds.Contains(x.GlobalId) && x.ComparisonStatus != MasterDataComparisonStatus.ExistsSame).Select(x => x.GlobalId).Distinct().ToList();
             if (sourceIds.Count == 0) return;
             InventoryMasterTransferResult rr = inventoryMasterDataService.TransferSelected(sourceProfile, destinationProfile, kind, sourceIds, destinationCompanyId, destinationGlobalCompanyId);
             if (warehouse) result.DependencyWarehouseCount += rr.InsertedCount + rr.UpdatedCount; else result.DependencyKalaCount += rr.InsertedCount + rr.UpdatedCount;
@@ -424,14 +424,14 @@ namespace GalleLio.Data
         /// </summary>
         private static void ValidateReferenceLookups(SqlConnection destination, InventoryOperationKind kind, DataTable masters, DataTable detail1, DataTable detail2, DataTable kalaSerialDependencies)
         {
-            if (kind == InventoryOperationKind.Transfer)
+            if (kind == InventoryOperationKind.WarehouseTransfer)
             {
                 ValidateGuidReferences(destination, masters, "GFromInvID", "tblInv", "GInvID", "انبار مبدأ");
                 ValidateGuidReferences(destination, masters, "GToInvID", "tblInv", "GInvID", "انبار مقصد");
                 ValidateGuidReferences(destination, detail1, "GKalaID", "tblKala", "GKalaID", "کالا");
                 ValidateGuidReferences(destination, detail1, "GKalaSecUnitID", "tblSecondaryUnits", "GSecUnitID", "واحد فرعی");
             }
-            else if (kind == InventoryOperationKind.StockInventoryBalancing)
+            else if (kind == InventoryOperationKind.StockAdjustment)
             {
                 ValidateGuidReferences(destination, masters, "GInvID", "tblInv", "GInvID", "انبار");
                 ValidateGuidReferences(destination, masters, "GKalaID", "tblKala", "GKalaID", "کالا");
@@ -466,7 +466,7 @@ namespace GalleLio.Data
                 {
                     command.CommandTimeout = 120;
                     command.Parameters.Add("@y", SqlDbType.Int).Value = financialYear;
-                    if (kind == InventoryOperationKind.Transfer)
+                    if (kind == InventoryOperationKind.WarehouseTransfer)
                     {
                         command.CommandText = @"
 SELECT t.GTransferID OperationId, ISNULL(t.TransferNo,'') OperationNo, ISNULL(t.TransferDate,'') OperationDate,
@@ -484,7 +484,7 @@ OUTER APPLY (SELECT COUNT(*) ItemCount, ISNULL(SUM(Quantityv1),0) TotalQuantity,
              FROM dbo.tblTransferItems d WHERE d.GTransferID=t.GTransferID) d
 WHERE t.FinancialYear=@y";
                     }
-                    else if (kind == InventoryOperationKind.StockInventoryBalancing)
+                    else if (kind == InventoryOperationKind.StockAdjustment)
                     {
                         // This table has no FinancialYear column, so the year is taken as the
                         // first four characters of the date converted by dbo.DateMDToSHD2.
@@ -594,9 +594,9 @@ WHERE a.FinancialYear=@y";
         /// </summary>
         private static OperationConfig GetConfig(InventoryOperationKind kind)
         {
-            if (kind == InventoryOperationKind.Transfer) return new OperationConfig { Kind = kind, MasterTable = "tblTransfer", MasterIdColumn = "GTransferID", NumberColumn = "TransferNo", DateColumn = "TransferDate", DetailTable1 = "tblTransferItems", DetailForeignKeyColumn = "GTransferID", OperKind = 135, HasFinancialYearColumn = true };
-            if (kind == InventoryOperationKind.StockInventoryBalancing) return new OperationConfig { Kind = kind, MasterTable = "StockInventoryBalancing", MasterIdColumn = "GStockInventoryBalancingID", NumberColumn = "StockInventoryBalancingNo", DateColumn = "DateRegister", OperKind = 136, HasFinancialYearColumn = false };
-            if (kind == InventoryOperationKind.AssemblyCutting) return new OperationConfig { Kind = kind, MasterTable = "KalaAssembly", MasterIdColumn = "GKalaAssemblyID", NumberColumn = "KalaAssemblyNo", DateColumn = "KalaAssemblyDate", DetailTable1 = "KalaAssemblyConsum", DetailTable2 = "KalaAssemblyProduct", DetailForeignKeyColumn = "GKalaAssemblyID", OperKind = 140, HasFinancialYearColumn = true };
+            if (kind == InventoryOperationKind.WarehouseTransfer) return new OperationConfig { Kind = kind, MasterTable = "tblTransfer", MasterIdColumn = "GTransferID", NumberColumn = "TransferNo", DateColumn = "TransferDate", DetailTable1 = "tblTransferItems", DetailForeignKeyColumn = "GTransferID", OperKind = 135, HasFinancialYearColumn = true };
+            if (kind == InventoryOperationKind.StockAdjustment) return new OperationConfig { Kind = kind, MasterTable = "StockInventoryBalancing", MasterIdColumn = "GStockInventoryBalancingID", NumberColumn = "StockInventoryBalancingNo", DateColumn = "DateRegister", OperKind = 136, HasFinancialYearColumn = false };
+            if (kind == InventoryOperationKind.AssemblyCut) return new OperationConfig { Kind = kind, MasterTable = "KalaAssembly", MasterIdColumn = "GKalaAssemblyID", NumberColumn = "KalaAssemblyNo", DateColumn = "KalaAssemblyDate", DetailTable1 = "KalaAssemblyConsum", DetailTable2 = "KalaAssemblyProduct", DetailForeignKeyColumn = "GKalaAssemblyID", OperKind = 140, HasFinancialYearColumn = true };
             throw new InvalidOperationException("نوع عملیات انبار پشتیبانی نمی‌شود.");
         }
 
@@ -1021,7 +1021,7 @@ WHERE C.object_id=OBJECT_ID(@TableName) ORDER BY C.column_id;";
         /// Empty GUIDs and duplicates are removed. An empty selection throws.
         /// </summary>
         private static List<Guid> NormalizeIds(IEnumerable<Guid> ids, InventoryOperationKind kind) { List<Guid> result = (ids ?? Enumerable.Empty<Guid>()).Where(x => x != Guid.Empty).Distinct().ToList(); if (result.Count == 0) throw new InvalidOperationException("حداقل یک " + GetKindTitle(kind) + " را انتخاب کنید."); return result; }
-        private static string GetKindTitle(InventoryOperationKind kind) { return kind == InventoryOperationKind.Transfer ? "انتقال بین انبار" : kind == InventoryOperationKind.StockInventoryBalancing ? "تعدیل موجودی" : "مونتاژ و برش"; }
+        private static string GetKindTitle(InventoryOperationKind kind) { return kind == InventoryOperationKind.WarehouseTransfer ? "انتقال بین انبار" : kind == InventoryOperationKind.StockAdjustment ? "تعدیل موجودی" : "مونتاژ و برش"; }
         private static List<string> AddGuidParameters(SqlCommand command, IList<Guid> ids, string prefix) { List<string> result = new List<string>(); for (int i = 0; i < ids.Count; i++) { string name = prefix + i.ToString(); command.Parameters.Add(name, SqlDbType.UniqueIdentifier).Value = ids[i]; result.Add(name); } return result; }
         /// <summary>
         /// This yields consecutive slices of at most size ids; an empty list yields no batches.

@@ -48,14 +48,14 @@ namespace GalleLio.Data
             foreach (InventoryReceiptItem item in source)
             {
                 item.ComparisonStatus = destinationIds.Contains(item.GReceiptStockId)
-                    ? InventoryReceiptComparisonStatus.Existing
-                    : InventoryReceiptComparisonStatus.MissingInDestination;
+                    ? InventoryReceiptComparisonStatus.ExistsInDestination
+                    : InventoryReceiptComparisonStatus.ReadyToTransfer;
             }
 
             // Every destination row is marked Existing, as it already belongs to the destination.
             foreach (InventoryReceiptItem item in destination)
             {
-                item.ComparisonStatus = InventoryReceiptComparisonStatus.Existing;
+                item.ComparisonStatus = InventoryReceiptComparisonStatus.ExistsInDestination;
             }
 
             InventoryReceiptComparisonResult result = new InventoryReceiptComparisonResult();
@@ -471,7 +471,7 @@ namespace GalleLio.Data
             // Only warehouses this receipt set uses that are not already Existing are sent, so
             // other warehouses are left alone.
             List<Guid> warehousesToTransfer = warehouseComparison.SourceItems
-                .Where(x => warehouseIds.Contains(x.GlobalId) && x.ComparisonStatus != MasterDataComparisonStatus.Existing)
+                .Where(x => warehouseIds.Contains(x.GlobalId) && x.ComparisonStatus != MasterDataComparisonStatus.ExistsSame)
                 .Select(x => x.GlobalId).Distinct().ToList();
             if (warehousesToTransfer.Count > 0)
             {
@@ -481,7 +481,7 @@ namespace GalleLio.Data
 
             InventoryMasterComparisonResult kalaComparison = inventoryMasterDataService.LoadComparison(sourceProfile, destinationProfile, InventoryMasterKind.Kala);
             List<Guid> kalaToTransfer = kalaComparison.SourceItems
-                .Where(x => kalaIds.Contains(x.GlobalId) && x.ComparisonStatus != MasterDataComparisonStatus.Existing)
+                .Where(x => kalaIds.Contains(x.GlobalId) && x.ComparisonStatus != MasterDataComparisonStatus.ExistsSame)
                 .Select(x => x.GlobalId).Distinct().ToList();
             HashSet<Guid> availableSourceKala = new HashSet<Guid>(kalaComparison.SourceItems.Select(x => x.GlobalId));
             // Any goods id that is not in the source master list stops the run, even though no

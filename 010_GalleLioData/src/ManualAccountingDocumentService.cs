@@ -42,7 +42,7 @@ namespace GalleLio.Data
             {
                 item.ComparisonStatus = destinationIds.Contains(item.GSanadId)
                     ? ManualDocumentComparisonStatus.ExistsInDestination
-                    : ManualDocumentComparisonStatus.OnlyInSource;
+                    : ManualDocumentComparisonStatus.ReadyToTransfer;
             }
 
             // Every destination row is in the destination by definition, so its status is fixed.
@@ -413,7 +413,7 @@ ORDER BY S.[" + EscapeIdentifier(mosalsalColumn) + @"], S.SanadNo;";
                                && destinationByCodeItem.Id != sourceItem.Id;
                 var item = new ManualDocumentDependencyItem
                 {
-                    DependencyType = ManualDocumentDependencyType.Account,
+                    DependencyType = ManualDocumentDependencyType.Coding,
                     EntityId = sourceItem.Id,
                     Code = sourceItem.Code,
                     Name = sourceItem.Name,

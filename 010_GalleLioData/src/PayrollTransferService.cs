@@ -76,13 +76,13 @@ namespace GalleLio.Data
             // Guid.Empty entries were dropped from ids, so this fails only when a real selected id
             // has vanished from the source or no longer matches the year filter.
             if (selected.Count != ids.Count) throw new InvalidOperationException("بعضی رکوردهای انتخاب‌شده در مبدأ پیدا نشدند. اطلاعات را Refresh کنید.");
-            // Conflict and Cancelled block the whole request before any write. Same and Different
+            // Conflict blocks the whole request before any write. ExistsSame and ExistsDifferent
             // items pass and are upserted again.
-            PayrollMasterItem conflict = selected.FirstOrDefault(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict || x.ComparisonStatus == MasterDataComparisonStatus.Cancelled);
+            PayrollMasterItem conflict = selected.FirstOrDefault(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict);
             if (conflict != null) throw new InvalidOperationException(string.IsNullOrWhiteSpace(conflict.ConflictMessage) ? "یکی از رکوردهای حقوق تعارض دارد." : conflict.ConflictMessage);
 
             PayrollMasterTransferResult result = new PayrollMasterTransferResult { RequestedCount = selected.Count };
-            result.ExistingSameCount = selected.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.Same);
+            result.ExistingSameCount = selected.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame);
             using (SqlConnection source = Open(sourceProfile))
             using (SqlConnection destination = Open(destinationProfile))
             using (SqlTransaction tx = destination.BeginTransaction(IsolationLevel.ReadCommitted))
@@ -103,7 +103,7 @@ namespace GalleLio.Data
                         // allowCurrentYearUpdate is true here, so an existing master row may be
                         // updated. Operation rows below pass false. A return of 1 means inserted
                         // and 2 means updated. Any other value is counted nowhere.
-                        int r = TreasurySqlGraph.UpsertRow(source, destination, tx, item.TableName, row, destinationCompanyId, destinationGlobalCompanyId, overrides, guard, allowCurrentYearUpdate: true);
+                        int r = TreasurySqlGraph.UpsertRow(source, destination, tx, item.TableName, row, destinationCompanyId, destinationGlobalCompanyId, overrides, guard, allowUpdate: true);
                         if (r == 1) result.InsertedCount++;
                         else if (r == 2) result.UpdatedCount++;
                         result.ChildInsertedCount += CopyMasterChildren(source, destination, tx, kind, item, sourceYear, destinationYear, destinationCompanyId, destinationGlobalCompanyId, guard);
@@ -130,7 +130,7 @@ namespace GalleLio.Data
                     // operations are matched by id against destination items read for the
                     // destination year only.
                     bool exists = item.IsMonthlyBatch ? MonthlyBatchFullyExists(source, destination, null, item.Kind, sourceYear, destinationYear, item.Month) : result.DestinationItems.Any(x => x.OperationId == item.OperationId);
-                    if (exists) item.ComparisonStatus = PayrollOperationComparisonStatus.AlreadyExists;
+                    if (exists) item.ComparisonStatus = PayrollOperationComparisonStatus.ExistsInDestination;
                 }
             }
             return result;
@@ -175,7 +175,7 @@ namespace GalleLio.Data
                             HashSet<string> guard = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                             result.DependencyInsertedCount += SyncPayrollSupportLookups(source, destination, tx, sourceYear, destinationYear, destinationCompanyId, destinationGlobalCompanyId, guard);
                             if (kind == PayrollOperationKind.MonthlyFunction) TransferMonthlyFunction(source, destination, tx, item.Month, sourceYear, destinationYear, destinationCompanyId, destinationGlobalCompanyId, guard, result);
-                            else if (kind == PayrollOperationKind.SalaryBatch) TransferSalaryBatch(source, destination, tx, item.Month, sourceYear, destinationYear, destinationCompanyId, destinationGlobalCompanyId, guard, result);
+                            else if (kind == PayrollOperationKind.SalaryCalculation) TransferSalaryBatch(source, destination, tx, item.Month, sourceYear, destinationYear, destinationCompanyId, destinationGlobalCompanyId, guard, result);
                             else TransferMasterOperation(source, destination, tx, item, sourceYear, destinationYear, destinationCompanyId, destinationGlobalCompanyId, guard, result);
                             // Counts one per operation or batch, not per row. Row-level counts are
                             // added to the detail and employee counters inside the transfer
@@ -208,9 +208,9 @@ namespace GalleLio.Data
                 {
                     // Rows without a GUID key cannot be matched or moved, so they are left out.
                     Guid id = TreasurySqlGraph.GetGuid(row, cfg.IdColumn); if (id == Guid.Empty) continue;
-                    // Every item starts as NotInDestination. ApplyMasterComparison refines the
+                    // Every item starts as ReadyToTransfer. ApplyMasterComparison refines the
                     // status afterwards.
-                    list.Add(new PayrollMasterItem { Kind = kind, TableName = cfg.Table, IdColumn = cfg.IdColumn, GlobalId = id, Code = ReadFirst(row, cfg.CodeColumns), Name = BuildName(row, cfg.NameColumns), RelatedInfo = BuildMasterRelatedInfo(row, kind), DataSignature = BuildSignature(row), ComparisonStatus = MasterDataComparisonStatus.NotInDestination });
+                    list.Add(new PayrollMasterItem { Kind = kind, TableName = cfg.Table, IdColumn = cfg.IdColumn, GlobalId = id, Code = ReadFirst(row, cfg.CodeColumns), Name = BuildName(row, cfg.NameColumns), RelatedInfo = BuildMasterRelatedInfo(row, kind), DataSignature = BuildSignature(row), ComparisonStatus = MasterDataComparisonStatus.ReadyToTransfer });
                 }
                 return list;
             }
@@ -225,8 +225,8 @@ namespace GalleLio.Data
             {
                 PayrollMasterItem dest;
                 // Signature equality is ordinal over all column values except most Date columns. A
-                // value change in any other column marks the item as Different.
-                if (destById.TryGetValue(item.GlobalId, out dest)) item.ComparisonStatus = string.Equals(item.DataSignature, dest.DataSignature, StringComparison.Ordinal) ? MasterDataComparisonStatus.Same : MasterDataComparisonStatus.Different;
+                // value change in any other column marks the item as ExistsDifferent.
+                if (destById.TryGetValue(item.GlobalId, out dest)) item.ComparisonStatus = string.Equals(item.DataSignature, dest.DataSignature, StringComparison.Ordinal) ? MasterDataComparisonStatus.ExistsSame : MasterDataComparisonStatus.ExistsDifferent;
                 else
                 {
                     // A code clash is looked for only when the GUID is missing from the
@@ -240,21 +240,21 @@ namespace GalleLio.Data
 
         private int CopyMasterChildren(SqlConnection source, SqlConnection destination, SqlTransaction tx, PayrollMasterKind kind, PayrollMasterItem item, int sourceYear, int destinationYear, int companyId, Guid? globalCompanyId, HashSet<string> guard)
         {
-            // Child tables are copied per selected master. For TaxPayment these are whole tables,
+            // Child tables are copied per selected master. For Parameter these are whole tables,
             // not rows tied to this item. For the other two kinds, only rows keyed by the item's
             // GUID are copied.
             int n = 0;
-            if (kind == PayrollMasterKind.TaxPayment)
+            if (kind == PayrollMasterKind.Parameter)
             {
                 n += CopyAllGuidRows(source, destination, tx, "tblChangeParam", companyId, globalCompanyId, guard);
                 n += SyncNaturalKeyTable(source, destination, tx, "tblConstant", new[] { "GcID", "gcID" }, new[] { "workno", "genno" }, companyId, globalCompanyId, guard);
             }
-            else if (kind == PayrollMasterKind.CodingSalary)
+            else if (kind == PayrollMasterKind.Coding)
             {
                 n += CopyByGuid(source, destination, tx, "CodingSalaryToCenterBace", "GCodingSalaryID", item.GlobalId, companyId, globalCompanyId, guard, true);
                 n += CopyByGuid(source, destination, tx, "CodingSalarySaveToCenterBace", "GCodingSalaryID", item.GlobalId, companyId, globalCompanyId, guard, true);
             }
-            else if (kind == PayrollMasterKind.PayrollItem) n += CopyByGuid(source, destination, tx, "PayrollItemsDetail", "PayrollItemsId", item.GlobalId, companyId, globalCompanyId, guard, true);
+            else if (kind == PayrollMasterKind.PayrollItems) n += CopyByGuid(source, destination, tx, "PayrollItemsDetail", "PayrollItemsId", item.GlobalId, companyId, globalCompanyId, guard, true);
             return n;
         }
 
@@ -263,7 +263,7 @@ namespace GalleLio.Data
             // The monthly kinds have no header table. They are listed as one synthetic item per
             // month, built from the rows themselves.
             if (kind == PayrollOperationKind.MonthlyFunction) return ReadMonthlyBatches(c, kind, "tblChange", "cYear", "cMonth", year);
-            if (kind == PayrollOperationKind.SalaryBatch) return ReadMonthlyBatches(c, kind, "tblSalary", "sYear", "sMonth", year);
+            if (kind == PayrollOperationKind.SalaryCalculation) return ReadMonthlyBatches(c, kind, "tblSalary", "sYear", "sMonth", year);
             OperationConfig cfg = GetOperationConfig(kind); RequireTable(c, cfg.Table);
             string filter = string.Empty; List<SqlParameter> ps = new List<SqlParameter>();
             // The year is matched as trimmed text, so padded or numeric storage of the year
@@ -284,7 +284,7 @@ namespace GalleLio.Data
                 // table. A header with its own employee GUID then counts as one.
                 int employeeCount = CountDistinctEmployees(c, cfg.DetailTable, cfg.DetailFkColumn, id);
                 if (employeeCount == 0 && TreasurySqlGraph.GetGuid(row, "GEmpID", "GEmpId") != Guid.Empty) employeeCount = 1;
-                list.Add(new PayrollOperationItem { Kind = kind, OperationId = id, MasterTable = cfg.Table, MasterIdColumn = cfg.IdColumn, OperationNo = TreasurySqlGraph.GetString(row, cfg.NumberColumn), OperationDate = TreasurySqlGraph.GetString(row, cfg.DateColumn), Description = ReadFirst(row, cfg.DescriptionColumns), RelatedInfo = BuildOperationRelatedInfo(row, kind), FinancialYear = year, Month = month, DetailCount = detailCount, EmployeeCount = employeeCount, HasAccountingDocument = sanadId != Guid.Empty, AccountingDocumentId = sanadId, ComparisonStatus = PayrollOperationComparisonStatus.NotInDestination });
+                list.Add(new PayrollOperationItem { Kind = kind, OperationId = id, MasterTable = cfg.Table, MasterIdColumn = cfg.IdColumn, OperationNo = TreasurySqlGraph.GetString(row, cfg.NumberColumn), OperationDate = TreasurySqlGraph.GetString(row, cfg.DateColumn), Description = ReadFirst(row, cfg.DescriptionColumns), RelatedInfo = BuildOperationRelatedInfo(row, kind), FinancialYear = year, Month = month, DetailCount = detailCount, EmployeeCount = employeeCount, HasAccountingDocument = sanadId != Guid.Empty, AccountingDocumentId = sanadId, ComparisonStatus = PayrollOperationComparisonStatus.ReadyToTransfer });
             }
             // OperationDate is sorted with the default ordinal-based string order. The number is
             // the tie-breaker, ignoring case.
@@ -301,8 +301,8 @@ namespace GalleLio.Data
             {
                 // Only salary batches look up a voucher, using the first SalarySanadNo row for
                 // that year and month.
-                int month = g.Key; List<DataRow> rows = g.ToList(); Guid doc = kind == PayrollOperationKind.SalaryBatch ? FindSalaryBatchDocument(c, year, month) : Guid.Empty;
-                list.Add(new PayrollOperationItem { Kind = kind, OperationId = MakeBatchId(kind, year, month), MasterTable = table, MasterIdColumn = string.Empty, OperationNo = year.ToString(CultureInfo.InvariantCulture) + "/" + month.ToString("00", CultureInfo.InvariantCulture), OperationDate = string.Empty, Description = kind == PayrollOperationKind.MonthlyFunction ? "کارکرد ماهانه" : "محاسبه حقوق ماهانه", RelatedInfo = string.Format(CultureInfo.InvariantCulture, "{0:N0} ردیف", rows.Count), FinancialYear = year, Month = month, DetailCount = rows.Count, EmployeeCount = rows.Select(x => TreasurySqlGraph.GetGuid(x, "GEmpID", "GEmpId")).Where(x => x != Guid.Empty).Distinct().Count(), HasAccountingDocument = doc != Guid.Empty, AccountingDocumentId = doc, ComparisonStatus = PayrollOperationComparisonStatus.NotInDestination, IsMonthlyBatch = true });
+                int month = g.Key; List<DataRow> rows = g.ToList(); Guid doc = kind == PayrollOperationKind.SalaryCalculation ? FindSalaryBatchDocument(c, year, month) : Guid.Empty;
+                list.Add(new PayrollOperationItem { Kind = kind, OperationId = MakeBatchId(kind, year, month), MasterTable = table, MasterIdColumn = string.Empty, OperationNo = year.ToString(CultureInfo.InvariantCulture) + "/" + month.ToString("00", CultureInfo.InvariantCulture), OperationDate = string.Empty, Description = kind == PayrollOperationKind.MonthlyFunction ? "کارکرد ماهانه" : "محاسبه حقوق ماهانه", RelatedInfo = string.Format(CultureInfo.InvariantCulture, "{0:N0} ردیف", rows.Count), FinancialYear = year, Month = month, DetailCount = rows.Count, EmployeeCount = rows.Select(x => TreasurySqlGraph.GetGuid(x, "GEmpID", "GEmpId")).Where(x => x != Guid.Empty).Distinct().Count(), HasAccountingDocument = doc != Guid.Empty, AccountingDocumentId = doc, ComparisonStatus = PayrollOperationComparisonStatus.ReadyToTransfer, IsMonthlyBatch = true });
             }
             return list;
         }
@@ -376,7 +376,7 @@ namespace GalleLio.Data
                     // A final payment row may point at a salary row absent from the destination.
                     // That salary, and its work record, are brought over first so the detail row
                     // has a target.
-                    if (item.Kind == PayrollOperationKind.FinalPayment)
+                    if (item.Kind == PayrollOperationKind.Payment)
                     {
                         Guid salaryId = TreasurySqlGraph.GetGuid(d, "GSalaryID", "GSalaryId");
                         if (salaryId != Guid.Empty && !TreasurySqlGraph.Exists(destination, tx, "tblSalary", "GSalaryID", salaryId)) TransferSalaryForEmployee(source, destination, tx, salaryId, sourceYear, destinationYear, companyId, globalCompanyId, guard, result);
@@ -484,7 +484,7 @@ namespace GalleLio.Data
             if (!TreasurySqlGraph.TableExists(source, null, table) || !TreasurySqlGraph.TableExists(destination, tx, table)) return 0;
             string guidCol = TreasurySqlGraph.FindGuidIdentityColumn(source, null, table); if (string.IsNullOrWhiteSpace(guidCol)) return 0;
             DataTable rows = TreasurySqlGraph.ReadRows(source, null, table, string.Empty, null); int copied = 0;
-            foreach (DataRow r in rows.Rows) if (TreasurySqlGraph.UpsertRow(source, destination, tx, table, r, companyId, globalCompanyId, null, guard, allowCurrentYearUpdate: true) == 1) copied++;
+            foreach (DataRow r in rows.Rows) if (TreasurySqlGraph.UpsertRow(source, destination, tx, table, r, companyId, globalCompanyId, null, guard, allowUpdate: true) == 1) copied++;
             return copied;
         }
 
@@ -635,7 +635,7 @@ namespace GalleLio.Data
         {
             string table, yearCol, monthCol, key;
             if (kind == PayrollOperationKind.MonthlyFunction) { table = "tblChange"; yearCol = "cYear"; monthCol = "cMonth"; key = "GChangeID"; }
-            else if (kind == PayrollOperationKind.SalaryBatch) { table = "tblSalary"; yearCol = "sYear"; monthCol = "sMonth"; key = "GSalaryID"; }
+            else if (kind == PayrollOperationKind.SalaryCalculation) { table = "tblSalary"; yearCol = "sYear"; monthCol = "sMonth"; key = "GSalaryID"; }
             else return false;
             DataTable src = ReadYearMonthRows(source, null, table, yearCol, monthCol, sourceYear, month); if (src.Rows.Count == 0) return false;
             if (!TreasurySqlGraph.TableExists(destination, tx, table) || !TreasurySqlGraph.ColumnExists(destination, tx, table, key)) return false;
@@ -745,8 +745,8 @@ namespace GalleLio.Data
         /// contains "Birth". Renaming or reordering columns therefore changes every signature.
         /// </summary>
         private static string BuildSignature(DataRow row) { if (row == null) return string.Empty; StringBuilder sb = new StringBuilder(); foreach (DataColumn c in row.Table.Columns) { if (c.ColumnName.IndexOf("Date", StringComparison.OrdinalIgnoreCase) >= 0 && c.ColumnName.IndexOf("Birth", StringComparison.OrdinalIgnoreCase) < 0) continue; object v = row[c]; sb.Append(c.ColumnName).Append('=').Append(v == null || v == DBNull.Value ? "" : Convert.ToString(v, CultureInfo.InvariantCulture)).Append('|'); } return sb.ToString(); }
-        private static string BuildMasterRelatedInfo(DataRow row, PayrollMasterKind kind) { if (kind == PayrollMasterKind.Employee) return JoinInfo(TreasurySqlGraph.GetString(row, "empMeli"), TreasurySqlGraph.GetString(row, "empAccount"), TreasurySqlGraph.GetString(row, "empBimeNo")); if (kind == PayrollMasterKind.Formula) return JoinInfo(TreasurySqlGraph.GetString(row, "FYear"), TreasurySqlGraph.GetString(row, "FMonth"), TreasurySqlGraph.GetString(row, "GEmpParamID")); if (kind == PayrollMasterKind.CodingSalary) return JoinInfo(TreasurySqlGraph.GetString(row, "AccLevelTypeCode"), TreasurySqlGraph.GetString(row, "GAccID"), TreasurySqlGraph.GetString(row, "GTafzilID")); return JoinInfo(TreasurySqlGraph.GetString(row, "code"), TreasurySqlGraph.GetString(row, "PayrollDesc")); }
-        private static string BuildOperationRelatedInfo(DataRow row, PayrollOperationKind kind) { if (kind == PayrollOperationKind.FinalPayment) return JoinInfo(TreasurySqlGraph.GetString(row, "PardakhtTypeTitle"), TreasurySqlGraph.GetString(row, "PaidPercent"), TreasurySqlGraph.GetString(row, "PMonth")); if (kind == PayrollOperationKind.FinalAccountant) return JoinInfo(TreasurySqlGraph.GetString(row, "KpCode"), TreasurySqlGraph.GetString(row, "PayPlace"), TreasurySqlGraph.GetString(row, "PayMosaedePrice")); if (kind == PayrollOperationKind.GroupLoan) return JoinInfo(TreasurySqlGraph.GetString(row, "lSharh"), TreasurySqlGraph.GetString(row, "lAmount"), TreasurySqlGraph.GetString(row, "PaidMonth")); return JoinInfo(TreasurySqlGraph.GetString(row, "FinancialYear"), TreasurySqlGraph.GetString(row, "ThisYear")); }
+        private static string BuildMasterRelatedInfo(DataRow row, PayrollMasterKind kind) { if (kind == PayrollMasterKind.Employee) return JoinInfo(TreasurySqlGraph.GetString(row, "empMeli"), TreasurySqlGraph.GetString(row, "empAccount"), TreasurySqlGraph.GetString(row, "empBimeNo")); if (kind == PayrollMasterKind.Formula) return JoinInfo(TreasurySqlGraph.GetString(row, "FYear"), TreasurySqlGraph.GetString(row, "FMonth"), TreasurySqlGraph.GetString(row, "GEmpParamID")); if (kind == PayrollMasterKind.Coding) return JoinInfo(TreasurySqlGraph.GetString(row, "AccLevelTypeCode"), TreasurySqlGraph.GetString(row, "GAccID"), TreasurySqlGraph.GetString(row, "GTafzilID")); return JoinInfo(TreasurySqlGraph.GetString(row, "code"), TreasurySqlGraph.GetString(row, "PayrollDesc")); }
+        private static string BuildOperationRelatedInfo(DataRow row, PayrollOperationKind kind) { if (kind == PayrollOperationKind.Payment) return JoinInfo(TreasurySqlGraph.GetString(row, "PardakhtTypeTitle"), TreasurySqlGraph.GetString(row, "PaidPercent"), TreasurySqlGraph.GetString(row, "PMonth")); if (kind == PayrollOperationKind.Advance) return JoinInfo(TreasurySqlGraph.GetString(row, "KpCode"), TreasurySqlGraph.GetString(row, "PayPlace"), TreasurySqlGraph.GetString(row, "PayMosaedePrice")); if (kind == PayrollOperationKind.Loan) return JoinInfo(TreasurySqlGraph.GetString(row, "lSharh"), TreasurySqlGraph.GetString(row, "lAmount"), TreasurySqlGraph.GetString(row, "PaidMonth")); return JoinInfo(TreasurySqlGraph.GetString(row, "FinancialYear"), TreasurySqlGraph.GetString(row, "ThisYear")); }
         /// <summary>
         /// Drops blank parts and separates the rest with " | ".
         /// </summary>
@@ -770,17 +770,17 @@ namespace GalleLio.Data
         /// records first.
         /// </summary>
         private static void ValidateOperationSchema(SqlConnection source, SqlConnection destination, PayrollOperationKind kind)
-        { if (kind == PayrollOperationKind.MonthlyFunction) { RequireTable(source, "tblChange"); RequireTable(destination, "tblChange"); } else if (kind == PayrollOperationKind.SalaryBatch) { RequireTable(source, "tblSalary"); RequireTable(destination, "tblSalary"); RequireTable(source, "tblChange"); RequireTable(destination, "tblChange"); } else { OperationConfig cfg = GetOperationConfig(kind); RequireTable(source, cfg.Table); RequireTable(destination, cfg.Table); if (!string.IsNullOrWhiteSpace(cfg.DetailTable)) { RequireTable(source, cfg.DetailTable); RequireTable(destination, cfg.DetailTable); } } }
+        { if (kind == PayrollOperationKind.MonthlyFunction) { RequireTable(source, "tblChange"); RequireTable(destination, "tblChange"); } else if (kind == PayrollOperationKind.SalaryCalculation) { RequireTable(source, "tblSalary"); RequireTable(destination, "tblSalary"); RequireTable(source, "tblChange"); RequireTable(destination, "tblChange"); } else { OperationConfig cfg = GetOperationConfig(kind); RequireTable(source, cfg.Table); RequireTable(destination, cfg.Table); if (!string.IsNullOrWhiteSpace(cfg.DetailTable)) { RequireTable(source, cfg.DetailTable); RequireTable(destination, cfg.DetailTable); } } }
 
         /// <summary>
         /// Any kind not listed falls back to the employee table.
         /// </summary>
         private static MasterConfig GetMasterConfig(PayrollMasterKind kind)
-        { switch (kind) { case PayrollMasterKind.TaxPayment: return new MasterConfig("tblEmpParam", "GEmpParamID", new[] { "code", "Name" }, new[] { "Name" }); case PayrollMasterKind.Formula: return new MasterConfig("tblFormula", "GFormulaID", new[] { "fCode" }, new[] { "fName" }); case PayrollMasterKind.CodingSalary: return new MasterConfig("CodingSalary", "GCodingSalaryID", new[] { "fCode" }, new[] { "fName" }); case PayrollMasterKind.PayrollItem: return new MasterConfig("PayrollItems", "PayrollItemsId", new[] { "PayrollTitle" }, new[] { "PayrollTitle" }); default: return new MasterConfig("tblEmploy", "GempID", new[] { "empCode" }, new[] { "empFamily", "empName" }); } }
+        { switch (kind) { case PayrollMasterKind.Parameter: return new MasterConfig("tblEmpParam", "GEmpParamID", new[] { "code", "Name" }, new[] { "Name" }); case PayrollMasterKind.Formula: return new MasterConfig("tblFormula", "GFormulaID", new[] { "fCode" }, new[] { "fName" }); case PayrollMasterKind.Coding: return new MasterConfig("CodingSalary", "GCodingSalaryID", new[] { "fCode" }, new[] { "fName" }); case PayrollMasterKind.PayrollItems: return new MasterConfig("PayrollItems", "PayrollItemsId", new[] { "PayrollTitle" }, new[] { "PayrollTitle" }); default: return new MasterConfig("tblEmploy", "GempID", new[] { "empCode" }, new[] { "empFamily", "empName" }); } }
         /// <summary>
         /// Kinds not listed here throw. The two monthly kinds are handled before this is reached.
         /// </summary>
         private static OperationConfig GetOperationConfig(PayrollOperationKind kind)
-        { switch (kind) { case PayrollOperationKind.MonthlyAid: return new OperationConfig("PayrolEid", "PayrolEidId", "PayrolEidNo", "PayrolEidDate", "FinancialYear", string.Empty, "PayrolEidDetail", "PayrolEidId", new[] { "PayrolEidDesc" }); case PayrollOperationKind.MonthlyBonus: return new OperationConfig("PayrolSanavat", "PayrolSanavatId", "PayrolSanavatNo", "PayrolSanavatDate", "FinancialYear", string.Empty, "PayrolSanavatDetail", "PayrolSanavatId", new[] { "PayrolSanavatDesc" }); case PayrollOperationKind.FinalPayment: return new OperationConfig("PayrollPardakht", "PayrollPardakhtId", "PayrollPardakhtNo", "PayrollPardakhtDate", "PYear", "PMonth", "PayrollPardakhtDetail", "PayrollPardakhtId", new[] { "PardakhtTypeTitle", "AtfNo" }); case PayrollOperationKind.FinalAccountant: return new OperationConfig("PayMosaede", "PayMosaedeId", "PayMosaedeNo", "PayMosaedeDate", "PYear", "pMonth", "PayMosaedeDetail", "PayMosaedeId", new[] { "PDesc", "PayMosaedeAtfNo" }); case PayrollOperationKind.GroupLoan: return new OperationConfig("tblLoans", "GLoansID", "LoanNumber", "lDate", "PaidYear", "PaidMonth", string.Empty, string.Empty, new[] { "lSharh" }); default: throw new InvalidOperationException("نوع عملیات حقوق پشتیبانی نشده است."); } }
+        { switch (kind) { case PayrollOperationKind.Eid: return new OperationConfig("PayrolEid", "PayrolEidId", "PayrolEidNo", "PayrolEidDate", "FinancialYear", string.Empty, "PayrolEidDetail", "PayrolEidId", new[] { "PayrolEidDesc" }); case PayrollOperationKind.Sanavat: return new OperationConfig("PayrolSanavat", "PayrolSanavatId", "PayrolSanavatNo", "PayrolSanavatDate", "FinancialYear", string.Empty, "PayrolSanavatDetail", "PayrolSanavatId", new[] { "PayrolSanavatDesc" }); case PayrollOperationKind.Payment: return new OperationConfig("PayrollPardakht", "PayrollPardakhtId", "PayrollPardakhtNo", "PayrollPardakhtDate", "PYear", "PMonth", "PayrollPardakhtDetail", "PayrollPardakhtId", new[] { "PardakhtTypeTitle", "AtfNo" }); case PayrollOperationKind.Advance: return new OperationConfig("PayMosaede", "PayMosaedeId", "PayMosaedeNo", "PayMosaedeDate", "PYear", "pMonth", "PayMosaedeDetail", "PayMosaedeId", new[] { "PDesc", "PayMosaedeAtfNo" }); case PayrollOperationKind.Loan: return new OperationConfig("tblLoans", "GLoansID", "LoanNumber", "lDate", "PaidYear", "PaidMonth", string.Empty, string.Empty, new[] { "lSharh" }); default: throw new InvalidOperationException("نوع عملیات حقوق پشتیبانی نشده است."); } }
     }
 }

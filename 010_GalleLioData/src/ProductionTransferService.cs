@@ -18,13 +18,13 @@ namespace GalleLio.Data
             public readonly Dictionary<Guid, Guid> AccountingDocuments = new Dictionary<Guid, Guid>();
         }
 
-        private sealed class ChildSpec
+        internal sealed class ChildSpec
         {
             public string Table; public string ParentColumn;
             public ChildSpec(string table, string parentColumn) { Table = table; ParentColumn = parentColumn; }
         }
 
-        private sealed class OperationConfig
+        internal sealed class OperationConfig
         {
             public ProductionOperationKind Kind; public string Table; public string IdColumn; public string NumberColumn; public string DateColumn; public string YearColumn;
             public bool PersianDate; public bool GregorianDate; public bool RequiresSameYear; public string[] DescriptionColumns; public ChildSpec[] Children;
@@ -62,7 +62,7 @@ namespace GalleLio.Data
             var selected = comparison.SourceItems.Where(x => ids.Contains(x.GlobalId)).ToList();
             // Any selected id that is missing from the fresh source read fails the whole request.
             if (selected.Count != ids.Count) throw new InvalidOperationException("بعضی رکوردهای انتخاب‌شده در مبدأ پیدا نشدند. اطلاعات را Refresh کنید.");
-            var conflict = selected.FirstOrDefault(x => x.ComparisonStatus == MasterDataComparisonStatus.BusinessCodeConflict || x.ComparisonStatus == MasterDataComparisonStatus.DependencyConflict);
+            var conflict = selected.FirstOrDefault(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict || x.ComparisonStatus == MasterDataComparisonStatus.ParentMissingInDestination);
             if (conflict != null) throw new InvalidOperationException(string.IsNullOrWhiteSpace(conflict.ConflictMessage) ? "یکی از رکوردهای تولید تعارض دارد." : conflict.ConflictMessage);
             var result = new ProductionMasterTransferResult { RequestedCount = selected.Count };
             result.ExistingSameCount = selected.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame);
@@ -88,7 +88,7 @@ namespace GalleLio.Data
                         var o = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                         // Only overhead rates are re-stamped with the destination year; other
                         // masters keep their source columns.
-                        if (kind == ProductionMasterKind.NerkhJazb && TreasurySqlGraph.ColumnExists(destination, tx, item.TableName, "FinancialYear")) o["FinancialYear"] = destinationYear;
+                        if (kind == ProductionMasterKind.AbsorptionRate && TreasurySqlGraph.ColumnExists(destination, tx, item.TableName, "FinancialYear")) o["FinancialYear"] = destinationYear;
                         // The last argument is true only for masters; operations pass false.
                         // Return values: 1 means inserted, 2 means updated, anything else is
                         // neither.
@@ -116,7 +116,7 @@ namespace GalleLio.Data
                     // Only the table and GUID are compared, and any match is reported as the same
                     // date; dates and contents are never compared.
                     bool exists = result.DestinationItems.Any(x => string.Equals(x.MasterTable, item.MasterTable, StringComparison.OrdinalIgnoreCase) && x.OperationId == item.OperationId);
-                    if (exists) item.ComparisonStatus = ProductionOperationComparisonStatus.ExistsSameDate;
+                    if (exists) item.ComparisonStatus = ProductionOperationComparisonStatus.ExistsInDestination;
                 }
             }
             return result;
@@ -175,7 +175,7 @@ namespace GalleLio.Data
             if (kind == ProductionMasterKind.WorkStation) ReadMasterTable(c, result, kind, "WorkStation", "GWorkStationId", "WorkStationCode", "WorkStationName", null, year);
             else if (kind == ProductionMasterKind.Formula) ReadMasterTable(c, result, kind, "Formula", "GFormulaId", "FormulaCode", "FormulaName", null, year);
             else if (kind == ProductionMasterKind.ProductionLine) ReadMasterTable(c, result, kind, "IndProductionLine", "GIndProductionLineID", "ProductionLineCode", "ProductionLineName", null, year);
-            else if (kind == ProductionMasterKind.NerkhJazb) ReadMasterTable(c, result, kind, "NerkhJazb", "NerkhJazbId", "CalcKind", "NerkhJazbPrice", "FinancialYear", year);
+            else if (kind == ProductionMasterKind.AbsorptionRate) ReadMasterTable(c, result, kind, "NerkhJazb", "NerkhJazbId", "CalcKind", "NerkhJazbPrice", "FinancialYear", year);
             return result;
         }
 
@@ -191,12 +191,12 @@ namespace GalleLio.Data
                 var code = TreasurySqlGraph.GetString(row, codeColumn); var name = TreasurySqlGraph.GetString(row, nameColumn);
                 // NerkhJazb rows have no code or name, so the centre and calc kind form the
                 // business key and the rate stands in for the name.
-                if (kind == ProductionMasterKind.NerkhJazb) { code = JoinInfo(TreasurySqlGraph.GetString(row, "GcbId"), TreasurySqlGraph.GetString(row, "CalcKind")); name = "نرخ جذب: " + TreasurySqlGraph.GetString(row, "NerkhJazbPrice"); }
-                result.Add(new ProductionMasterItem { Kind = kind, TableName = table, IdColumn = idColumn, GlobalId = id, Code = code, Name = name, RelatedInfo = BuildMasterRelatedInfo(row, kind), DataSignature = BuildSignature(row, kind), ComparisonStatus = MasterDataComparisonStatus.MissingInDestination });
+                if (kind == ProductionMasterKind.AbsorptionRate) { code = JoinInfo(TreasurySqlGraph.GetString(row, "GcbId"), TreasurySqlGraph.GetString(row, "CalcKind")); name = "نرخ جذب: " + TreasurySqlGraph.GetString(row, "NerkhJazbPrice"); }
+                result.Add(new ProductionMasterItem { Kind = kind, TableName = table, IdColumn = idColumn, GlobalId = id, Code = code, Name = name, RelatedInfo = BuildMasterRelatedInfo(row, kind), DataSignature = BuildSignature(row, kind), ComparisonStatus = MasterDataComparisonStatus.ReadyToTransfer });
             }
         }
 
-        private static void ApplyMasterComparison(List<ProductionMasterItem> source, List<ProductionMasterItem> destination)
+        internal static void ApplyMasterComparison(List<ProductionMasterItem> source, List<ProductionMasterItem> destination)
         {
             // Matching by GUID is scoped per table, because the quality-control kind mixes two
             // tables in one list.
@@ -207,9 +207,9 @@ namespace GalleLio.Data
                 ProductionMasterItem same;
                 // A matching GUID with a different signature is only flagged as different data. A
                 // different GUID under the same table and code is a conflict and blocks the
-                // transfer. Items with neither match stay MissingInDestination.
-                if (destByGuid.TryGetValue(item.TableName.ToUpperInvariant() + ":" + item.GlobalId, out same)) item.ComparisonStatus = string.Equals(item.DataSignature, same.DataSignature, StringComparison.Ordinal) ? MasterDataComparisonStatus.ExistsSame : MasterDataComparisonStatus.SameKeyDifferentData;
-                else { var key = BusinessKey(item); ProductionMasterItem sameByCode; if (!string.IsNullOrWhiteSpace(key) && destByCode.TryGetValue(key, out sameByCode) && sameByCode.GlobalId != item.GlobalId) { item.ComparisonStatus = MasterDataComparisonStatus.BusinessCodeConflict; item.ConflictMessage = "در مقصد رکورد تولیدی با همان کلید تجاری ولی GUID متفاوت وجود دارد: " + key + ". ابتدا تعارض را در باتیز مقصد رفع کنید."; } }
+                // transfer. Items with neither match stay ReadyToTransfer.
+                if (destByGuid.TryGetValue(item.TableName.ToUpperInvariant() + ":" + item.GlobalId, out same)) item.ComparisonStatus = string.Equals(item.DataSignature, same.DataSignature, StringComparison.Ordinal) ? MasterDataComparisonStatus.ExistsSame : MasterDataComparisonStatus.ExistsDifferent;
+                else { var key = BusinessKey(item); ProductionMasterItem sameByCode; if (!string.IsNullOrWhiteSpace(key) && destByCode.TryGetValue(key, out sameByCode) && sameByCode.GlobalId != item.GlobalId) { item.ComparisonStatus = MasterDataComparisonStatus.Conflict; item.ConflictMessage = "در مقصد رکورد تولیدی با همان کلید تجاری ولی GUID متفاوت وجود دارد: " + key + ". ابتدا تعارض را در باتیز مقصد رفع کنید."; } }
             }
         }
 
@@ -246,7 +246,7 @@ namespace GalleLio.Data
                         details = CountOperationDetails(c, cfg, id);
                         products = CountProducts(c, cfg, id);
                     }
-                    result.Add(new ProductionOperationItem { Kind = kind, OperationId = id, MasterTable = cfg.Table, MasterIdColumn = cfg.IdColumn, OperationNo = string.IsNullOrWhiteSpace(cfg.NumberColumn) ? id.ToString() : TreasurySqlGraph.GetString(row, cfg.NumberColumn), OperationDate = ReadOperationDate(row, cfg), Description = ReadFirst(row, cfg.DescriptionColumns), RelatedInfo = BuildOperationRelatedInfo(row, cfg), FinancialYear = year, DetailCount = details, ProductCount = products, HasAccountingDocument = sid != Guid.Empty, AccountingDocumentId = sid, RequiresSameFinancialYear = cfg.RequiresSameYear, ComparisonStatus = ProductionOperationComparisonStatus.MissingInDestination });
+                    result.Add(new ProductionOperationItem { Kind = kind, OperationId = id, MasterTable = cfg.Table, MasterIdColumn = cfg.IdColumn, OperationNo = string.IsNullOrWhiteSpace(cfg.NumberColumn) ? id.ToString() : TreasurySqlGraph.GetString(row, cfg.NumberColumn), OperationDate = ReadOperationDate(row, cfg), Description = ReadFirst(row, cfg.DescriptionColumns), RelatedInfo = BuildOperationRelatedInfo(row, cfg), FinancialYear = year, DetailCount = details, ProductCount = products, HasAccountingDocument = sid != Guid.Empty, AccountingDocumentId = sid, RequiresSameFinancialYear = cfg.RequiresSameYear, ComparisonStatus = ProductionOperationComparisonStatus.ReadyToTransfer });
                 }
             }
             // Dates are sorted as ordinal text, which orders correctly only for fixed-width
@@ -429,11 +429,11 @@ namespace GalleLio.Data
                     CopyProductionNestedRows(source, destination, tx, item.OperationId, companyId, globalCompanyId, guard, result);
                     result.InsertedSanadKalaRowCount += CopySanadKala(source, destination, tx, item.OperationId, destinationYear, no, companyId, globalCompanyId, guard);
                 }
-                else if (item.Kind == ProductionOperationKind.ProductionAggregate || item.Kind == ProductionOperationKind.PreProduction)
+                else if (item.Kind == ProductionOperationKind.AggregateProduction || item.Kind == ProductionOperationKind.PinpProduct)
                     result.InsertedSanadKalaRowCount += CopySanadKala(source, destination, tx, item.OperationId, destinationYear, no, companyId, globalCompanyId, guard);
                 // For this kind, the formula the row references is copied with its detail and
                 // ingredient rows, after the row's own children.
-                if (item.Kind == ProductionOperationKind.PreProduction) CopyPinpFormulaForProduct(source, destination, tx, row, companyId, globalCompanyId, guard, result);
+                if (item.Kind == ProductionOperationKind.PinpProduct) CopyPinpFormulaForProduct(source, destination, tx, row, companyId, globalCompanyId, guard, result);
             }
         }
 
@@ -466,7 +466,7 @@ namespace GalleLio.Data
                 string[] tables = { "Ingredients", "Capsule", "LossProduct", "FormulaToCenterBase", "FormulaToWorkStation", "FormulaQualityControl" };
                 foreach (var table in tables) n += CopyChildRows(source, destination, tx, table, "GFormulaId", item.GlobalId, companyId, globalCompanyId, guard, null);
             }
-            else if (kind == ProductionMasterKind.NerkhJazb) n += CopyChildRows(source, destination, tx, "NerkhJazbDetail", "NerkhJazbId", item.GlobalId, companyId, globalCompanyId, guard, null);
+            else if (kind == ProductionMasterKind.AbsorptionRate) n += CopyChildRows(source, destination, tx, "NerkhJazbDetail", "NerkhJazbId", item.GlobalId, companyId, globalCompanyId, guard, null);
             return n;
         }
 
@@ -647,8 +647,8 @@ namespace GalleLio.Data
             // Production and PinpProduct count 1 for the main product plus their loss or detail
             // rows. The aggregate kind has no implicit main product. Other kinds report 0.
             if (cfg.Kind == ProductionOperationKind.Production) return 1 + CountByGuid(c, "ProductionLossProduct", "GProductionId", id);
-            if (cfg.Kind == ProductionOperationKind.ProductionAggregate) return CountByGuid(c, "IndAggregateProduction", "GIndAggregateProductionMasterId", id) + CountByGuid(c, "IndAggregateProductionLossProduct", "GIndAggregateProductionMasterId", id);
-            if (cfg.Kind == ProductionOperationKind.PreProduction) return 1 + CountByGuid(c, "PinpProductDetail", "GPinpProductID", id);
+            if (cfg.Kind == ProductionOperationKind.AggregateProduction) return CountByGuid(c, "IndAggregateProduction", "GIndAggregateProductionMasterId", id) + CountByGuid(c, "IndAggregateProductionLossProduct", "GIndAggregateProductionMasterId", id);
+            if (cfg.Kind == ProductionOperationKind.PinpProduct) return 1 + CountByGuid(c, "PinpProductDetail", "GPinpProductID", id);
             return 0;
         }
 
@@ -710,7 +710,7 @@ namespace GalleLio.Data
             {
                 var c = col.ColumnName;
                 if (Eq(c, "CompanyID") || Eq(c, "GCompanyID") || c.IndexOf("Created", StringComparison.OrdinalIgnoreCase) >= 0 || c.IndexOf("Updated", StringComparison.OrdinalIgnoreCase) >= 0 || c.IndexOf("Deleted", StringComparison.OrdinalIgnoreCase) >= 0) continue;
-                if (kind == ProductionMasterKind.NerkhJazb && Eq(c, "FinancialYear")) continue;
+                if (kind == ProductionMasterKind.AbsorptionRate && Eq(c, "FinancialYear")) continue;
                 var v = row[col]; sb.Append(c).Append('=').Append(v == null || v == DBNull.Value ? string.Empty : Convert.ToString(v, CultureInfo.InvariantCulture)).Append('|');
             }
             return sb.ToString();
@@ -721,16 +721,16 @@ namespace GalleLio.Data
             if (kind == ProductionMasterKind.WorkStation) return JoinInfo(TreasurySqlGraph.GetString(row, "WorkStationTypeCode"), TreasurySqlGraph.GetString(row, "GMachineId"), TreasurySqlGraph.GetString(row, "GProductionUnitID"));
             if (kind == ProductionMasterKind.Formula) return JoinInfo(TreasurySqlGraph.GetString(row, "GProductId"), TreasurySqlGraph.GetString(row, "GInvID"), TreasurySqlGraph.GetString(row, "Amount"));
             if (kind == ProductionMasterKind.QualityControl) return TreasurySqlGraph.GetString(row, "TestMethodDesc", "QCIndexDesc");
-            if (kind == ProductionMasterKind.NerkhJazb) return JoinInfo(TreasurySqlGraph.GetString(row, "GcbId"), TreasurySqlGraph.GetString(row, "CalcKind"), TreasurySqlGraph.GetString(row, "FinancialYear"));
+            if (kind == ProductionMasterKind.AbsorptionRate) return JoinInfo(TreasurySqlGraph.GetString(row, "GcbId"), TreasurySqlGraph.GetString(row, "CalcKind"), TreasurySqlGraph.GetString(row, "FinancialYear"));
             return string.Empty;
         }
 
         private static string BuildOperationRelatedInfo(DataRow row, OperationConfig cfg)
         {
             if (cfg.Kind == ProductionOperationKind.Production) return JoinInfo(TreasurySqlGraph.GetString(row, "GProductId"), TreasurySqlGraph.GetString(row, "Amount"), TreasurySqlGraph.GetString(row, "GInvID"));
-            if (cfg.Kind == ProductionOperationKind.ProductionAggregate) return "تولید تجمیعی";
-            if (cfg.Kind == ProductionOperationKind.PreProduction) return JoinInfo(TreasurySqlGraph.GetString(row, "GPinpKalaID"), TreasurySqlGraph.GetString(row, "Amount"), TreasurySqlGraph.GetString(row, "GPinpFormulaId"));
-            if (cfg.Kind == ProductionOperationKind.MoavenatPayment) return JoinInfo(TreasurySqlGraph.GetString(row, "GFormulaID"), TreasurySqlGraph.GetString(row, "GProductID"), TreasurySqlGraph.GetString(row, "Amount"));
+            if (cfg.Kind == ProductionOperationKind.AggregateProduction) return "تولید تجمیعی";
+            if (cfg.Kind == ProductionOperationKind.PinpProduct) return JoinInfo(TreasurySqlGraph.GetString(row, "GPinpKalaID"), TreasurySqlGraph.GetString(row, "Amount"), TreasurySqlGraph.GetString(row, "GPinpFormulaId"));
+            if (cfg.Kind == ProductionOperationKind.PreProduction) return JoinInfo(TreasurySqlGraph.GetString(row, "GFormulaID"), TreasurySqlGraph.GetString(row, "GProductID"), TreasurySqlGraph.GetString(row, "Amount"));
             return cfg.Table;
         }
 
@@ -768,12 +768,12 @@ namespace GalleLio.Data
         /// The order configs list several tables. Every other kind has exactly one, and any kind
         /// not matched above falls through to the PreProduction table.
         /// </summary>
-        private static IEnumerable<OperationConfig> GetOperationConfigs(ProductionOperationKind kind)
+        internal static IEnumerable<OperationConfig> GetOperationConfigs(ProductionOperationKind kind)
         {
-            if (kind == ProductionOperationKind.Order) return new[] { new OperationConfig(kind, "ProductionOrder", "GProductionOrderId", "OrderNo", "OrderDate", null, true, false, true, new[] { "OrderDescription" }, new[] { new ChildSpec("ProductionOrderDetail", "GProductionOrderId") }), new OperationConfig(kind, "ProductionOrderPriority", "GProductionOrderPriorityID", "ProductionOrderPriorityNo", "ProductionOrderPriorityDate", null, true, false, true, new[] { "PriorityDesc" }, new[] { new ChildSpec("ProductionOrderPriorityDetail", "GProductionOrderPriorityID") }), new OperationConfig(kind, "IndEstimatePlanning", "GEstimatePlanningID", "EstimatePlanningNo", "EstimatePlanningDate", null, true, false, true, new[] { "EstimatePlanningDesc" }, new[] { new ChildSpec("IndEstimatePlanningDetail", "GEstimatePlanningID") }) };
+            if (kind == ProductionOperationKind.OrderPlanning) return new[] { new OperationConfig(kind, "ProductionOrder", "GProductionOrderId", "OrderNo", "OrderDate", null, true, false, true, new[] { "OrderDescription" }, new[] { new ChildSpec("ProductionOrderDetail", "GProductionOrderId") }), new OperationConfig(kind, "ProductionOrderPriority", "GProductionOrderPriorityID", "ProductionOrderPriorityNo", "ProductionOrderPriorityDate", null, true, false, true, new[] { "PriorityDesc" }, new[] { new ChildSpec("ProductionOrderPriorityDetail", "GProductionOrderPriorityID") }), new OperationConfig(kind, "IndEstimatePlanning", "GEstimatePlanningID", "EstimatePlanningNo", "EstimatePlanningDate", null, true, false, true, new[] { "EstimatePlanningDesc" }, new[] { new ChildSpec("IndEstimatePlanningDetail", "GEstimatePlanningID") }) };
             if (kind == ProductionOperationKind.Production) return new[] { new OperationConfig(kind, "Production", "GProductionId", "ProductionNo", "ProductionDate", "FinancialYear", false, true, true, new[] { "pDesc", "Atf" }, new[] { new ChildSpec("ProductionIngredients", "GProductionId"), new ChildSpec("ProductionLossProduct", "GProductionId"), new ChildSpec("ProductionOtherCost", "GProductionId"), new ChildSpec("ProductionService", "GProductionId"), new ChildSpec("ProductionQC", "GProductionID"), new ChildSpec("ProductionToCenterBase", "GProductionId"), new ChildSpec("ProductionToWorkStation", "GProductionId"), new ChildSpec("ProductionToOperator", "GProductionID"), new ChildSpec("ProductionKardex", "GProductionId") }) };
-            if (kind == ProductionOperationKind.ProductionAggregate) return new[] { new OperationConfig(kind, "IndAggregateProductionMaster", "GIndAggregateProductionMasterId", "IndAggregateProductionNo", "IndAggregateProductionDate", null, false, true, true, new string[0], new[] { new ChildSpec("IndAggregateProduction", "GIndAggregateProductionMasterId"), new ChildSpec("IndAggregateProductionIngredients", "GIndAggregateProductionMasterId"), new ChildSpec("IndAggregateProductionLossProduct", "GIndAggregateProductionMasterId") }) };
-            if (kind == ProductionOperationKind.PreProduction) return new[] { new OperationConfig(kind, "PinpProduct", "GPinpProductID", "PinpProductNo", "PinpProductDate", "FinancialYear", true, false, true, new[] { "pDesc", "AtfNo" }, new[] { new ChildSpec("PinpProductDetail", "GPinpProductID"), new ChildSpec("PinpProductIng", "GPinpProductID") }) };
+            if (kind == ProductionOperationKind.AggregateProduction) return new[] { new OperationConfig(kind, "IndAggregateProductionMaster", "GIndAggregateProductionMasterId", "IndAggregateProductionNo", "IndAggregateProductionDate", null, false, true, true, new string[0], new[] { new ChildSpec("IndAggregateProduction", "GIndAggregateProductionMasterId"), new ChildSpec("IndAggregateProductionIngredients", "GIndAggregateProductionMasterId"), new ChildSpec("IndAggregateProductionLossProduct", "GIndAggregateProductionMasterId") }) };
+            if (kind == ProductionOperationKind.PinpProduct) return new[] { new OperationConfig(kind, "PinpProduct", "GPinpProductID", "PinpProductNo", "PinpProductDate", "FinancialYear", true, false, true, new[] { "pDesc", "AtfNo" }, new[] { new ChildSpec("PinpProductDetail", "GPinpProductID"), new ChildSpec("PinpProductIng", "GPinpProductID") }) };
             return new[] { new OperationConfig(kind, "PreProduction", "GPreProductionId", null, "PreProductionDate", null, false, true, true, new[] { "Description" }, new[] { new ChildSpec("PreProductionIngredients", "GPreProductionId"), new ChildSpec("PreProductionLoss", "GPreProductionId") }) };
         }
     }

@@ -43,14 +43,14 @@ namespace GalleLio.Data
             if (selected.Count != requestedIds.Count) throw new InvalidOperationException("بعضی از رکوردهای انتخاب‌شده در مبدأ پیدا نشدند. اطلاعات را Refresh کنید.");
             // One conflicting record stops the whole batch before anything is written,
             // dependencies included.
-            var conflict = selected.FirstOrDefault(x => x.ComparisonStatus == MasterDataComparisonStatus.SameGuidDifferentCode || x.ComparisonStatus == MasterDataComparisonStatus.CodeConflict);
+            var conflict = selected.FirstOrDefault(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict);
             if (conflict != null) throw new InvalidOperationException(string.IsNullOrWhiteSpace(conflict.ConflictMessage) ? "یکی از رکوردهای انتخاب‌شده تعارض دارد." : conflict.ConflictMessage);
 
             var result = new SalesMasterTransferResult { RequestedCount = selected.Count };
             result.ExistingSameCount = selected.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame);
             // ExistsSame records are only counted. Only missing and changed records reach the
             // writes.
-            var toWrite = selected.Where(x => x.ComparisonStatus == MasterDataComparisonStatus.MissingInDestination || x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent).ToList();
+            var toWrite = selected.Where(x => x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer || x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent).ToList();
             if (toWrite.Count == 0) return result;
 
             // Accounts and sub-ledger details are copied here through their own services and
@@ -76,7 +76,7 @@ namespace GalleLio.Data
                         var processedGroups = new HashSet<Guid>();
                         foreach (var item in toWrite)
                         {
-                            if (kind == SalesMasterKind.ServiceTitle)
+                            if (kind == SalesMasterKind.Service)
                             {
                                 var service = ReadSingleRow(sourceConnection, null, "ServiceInfo", "GServiceID", item.GlobalId);
                                 if (service == null) throw new InvalidOperationException("خدمت انتخاب‌شده در مبدأ پیدا نشد.");
@@ -87,7 +87,7 @@ namespace GalleLio.Data
                                 UpsertByGuid(sourceConnection, destinationConnection, tx, "ServiceInfo", "GServiceID", item.GlobalId, destinationCompanyId, destinationGlobalCompanyId,
                                     new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), result, item.ComparisonStatus);
                             }
-                            else if (kind == SalesMasterKind.SalesCostElement)
+                            else if (kind == SalesMasterKind.SaleElement)
                             {
                                 UpsertByGuid(sourceConnection, destinationConnection, tx, "SaleElement", "GSaleElementsID", item.GlobalId, destinationCompanyId, destinationGlobalCompanyId,
                                     new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), result, item.ComparisonStatus);
@@ -129,7 +129,7 @@ namespace GalleLio.Data
             using (var sourceConnection = new SqlConnection(sourceConnectionString))
             {
                 sourceConnection.Open();
-                if (kind == SalesMasterKind.ServiceTitle)
+                if (kind == SalesMasterKind.Service)
                 {
                     var services = ReadRowsByIds(sourceConnection, null, "ServiceInfo", "GServiceID", selectedIds);
                     AddGuids(subDetailIds, services, "GSubDetailID");
@@ -144,7 +144,7 @@ namespace GalleLio.Data
                     // that kind are picked up without listing them.
                     AddGuidColumnsContaining(subDetailIds, chain, "Tafzil");
                 }
-                else if (kind == SalesMasterKind.SalesCostElement)
+                else if (kind == SalesMasterKind.SaleElement)
                 {
                     var costs = ReadRowsByIds(sourceConnection, null, "SaleElement", "GSaleElementsID", selectedIds);
                     AddGuids(codingIds, costs, "GAccID");
@@ -266,14 +266,14 @@ namespace GalleLio.Data
                         Name = GetString(row, nameColumn),
                         DataSignature = BuildSignature(row, ignored)
                     };
-                    if (kind == SalesMasterKind.ServiceTitle)
+                    if (kind == SalesMasterKind.Service)
                     {
                         var groupId = GetGuid(row, "SGroupID");
                         // This runs one lookup query per service row, on the same open connection.
                         item.ParentInfo = LookupDisplay(connection, "ServiceGroup", "SGroupID", groupId, "SGroupCode", "SGroupName");
                         item.RelatedInfo = GetGuid(row, "GSubDetailID") == Guid.Empty ? string.Empty : "تفصیل متصل";
                     }
-                    else if (kind == SalesMasterKind.SalesCostElement)
+                    else if (kind == SalesMasterKind.SaleElement)
                     {
                         item.ParentInfo = GetString(row, "CalcKindCode");
                         item.RelatedInfo = GetGuid(row, "GAccID") == Guid.Empty ? string.Empty : "حساب/تفصیل حسابداری";
@@ -288,7 +288,7 @@ namespace GalleLio.Data
                 return result;
             }
         }
-        private static void ApplyComparison(List<SalesMasterItem> source, List<SalesMasterItem> destination)
+        internal static void ApplyComparison(List<SalesMasterItem> source, List<SalesMasterItem> destination)
         {
             // Both lookups are built from the destination list, keyed by GUID and by trimmed code;
             // when several destination rows share a key, the first one wins.
@@ -307,14 +307,14 @@ namespace GalleLio.Data
                 {
                     if (codeOwner != null)
                     {
-                        item.ComparisonStatus = MasterDataComparisonStatus.CodeConflict;
+                        item.ComparisonStatus = MasterDataComparisonStatus.Conflict;
                         item.ConflictMessage = "کد «" + item.Code + "» در مقصد متعلق به GUID دیگری است. ابتدا تعارض را در باتیز مقصد اصلاح کنید.";
                     }
-                    else item.ComparisonStatus = MasterDataComparisonStatus.MissingInDestination;
+                    else item.ComparisonStatus = MasterDataComparisonStatus.ReadyToTransfer;
                 }
                 else if (codeOwner != null && codeOwner.GlobalId != item.GlobalId)
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.CodeConflict;
+                    item.ComparisonStatus = MasterDataComparisonStatus.Conflict;
                     item.ConflictMessage = "GUID رکورد در مقصد موجود است اما کد «" + item.Code + "» به رکورد دیگری تعلق دارد.";
                 }
                 else item.ComparisonStatus = string.Equals(item.DataSignature, existing.DataSignature, StringComparison.Ordinal)
@@ -354,7 +354,7 @@ namespace GalleLio.Data
             if (row == null) throw new InvalidOperationException("رکورد " + table + " با GUID موردنظر در مبدأ پیدا نشد.");
             UpsertGenericRow(destination, transaction, table, idColumn, id, row, destinationCompanyId, destinationGlobalCompanyId, overrides);
             // The count follows the comparison status, not what the upsert actually did.
-            if (status == MasterDataComparisonStatus.MissingInDestination) result.InsertedCount++; else result.UpdatedCount++;
+            if (status == MasterDataComparisonStatus.ReadyToTransfer) result.InsertedCount++; else result.UpdatedCount++;
         }
         /// <summary>
         /// Copies a source row into the destination table by GUID: an update when the GUID already
@@ -498,11 +498,11 @@ namespace GalleLio.Data
             if (value is DateTime) return ((DateTime)value).ToString("O", CultureInfo.InvariantCulture);
             return Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty;
         }
-        private static string GetTable(SalesMasterKind kind) { return kind == SalesMasterKind.ServiceTitle ? "ServiceInfo" : kind == SalesMasterKind.SalesCostElement ? "SaleElement" : "Branches"; }
-        private static string GetIdColumn(SalesMasterKind kind) { return kind == SalesMasterKind.ServiceTitle ? "GServiceID" : kind == SalesMasterKind.SalesCostElement ? "GSaleElementsID" : "GBranchId"; }
-        private static string GetCodeColumn(SalesMasterKind kind) { return kind == SalesMasterKind.ServiceTitle ? "ServiceCode" : kind == SalesMasterKind.SalesCostElement ? "ElementCode" : "BranchCode"; }
-        private static string GetNameColumn(SalesMasterKind kind) { return kind == SalesMasterKind.ServiceTitle ? "ServiceName" : kind == SalesMasterKind.SalesCostElement ? "ElementName" : "BranchName"; }
-        private static string GetIdentityColumn(SalesMasterKind kind) { return kind == SalesMasterKind.ServiceTitle ? "ServiceID" : kind == SalesMasterKind.SalesCostElement ? "SaleElementsID" : "BranchId"; }
+        private static string GetTable(SalesMasterKind kind) { return kind == SalesMasterKind.Service ? "ServiceInfo" : kind == SalesMasterKind.SaleElement ? "SaleElement" : "Branches"; }
+        private static string GetIdColumn(SalesMasterKind kind) { return kind == SalesMasterKind.Service ? "GServiceID" : kind == SalesMasterKind.SaleElement ? "GSaleElementsID" : "GBranchId"; }
+        private static string GetCodeColumn(SalesMasterKind kind) { return kind == SalesMasterKind.Service ? "ServiceCode" : kind == SalesMasterKind.SaleElement ? "ElementCode" : "BranchCode"; }
+        private static string GetNameColumn(SalesMasterKind kind) { return kind == SalesMasterKind.Service ? "ServiceName" : kind == SalesMasterKind.SaleElement ? "ElementName" : "BranchName"; }
+        private static string GetIdentityColumn(SalesMasterKind kind) { return kind == SalesMasterKind.Service ? "ServiceID" : kind == SalesMasterKind.SaleElement ? "SaleElementsID" : "BranchId"; }
         /// <summary>
         /// Trims only. Case is handled by the comparers that use the key.
         /// </summary>

@@ -24,7 +24,7 @@ namespace GalleLio.Data
             // Documents are matched across the two databases only by their GUID, never by number
             // or date. A copied document keeps its GUID, so after transfer it shows as
             // ExistsInDestination even though its number has changed.
-            foreach (var item in source) item.ComparisonStatus = destinationIds.Contains(item.OperationId) ? SalesOperationComparisonStatus.ExistsInDestination : SalesOperationComparisonStatus.OnlyInSource;
+            foreach (var item in source) item.ComparisonStatus = destinationIds.Contains(item.OperationId) ? SalesOperationComparisonStatus.ExistsInDestination : SalesOperationComparisonStatus.ReadyToTransfer;
             var result = new SalesOperationComparisonResult();
             // Dates are compared as strings. Numbers that do not parse sort after all numeric
             // ones.
@@ -46,7 +46,7 @@ namespace GalleLio.Data
             // Otherwise the comparison is stale and nothing is copied.
             if (selectedSource.Count != ids.Count) throw new InvalidOperationException("بعضی از فاکتورهای انتخاب‌شده در مبدأ پیدا نشدند. اطلاعات را Refresh کنید.");
             var result = new SalesOperationTransferResult { Kind = kind, RequestedCount = ids.Count };
-            var toTransfer = selectedSource.Where(x => x.ComparisonStatus == SalesOperationComparisonStatus.OnlyInSource).Select(x => x.OperationId).ToList();
+            var toTransfer = selectedSource.Where(x => x.ComparisonStatus == SalesOperationComparisonStatus.ReadyToTransfer).Select(x => x.OperationId).ToList();
             // Documents already in the destination are counted here. Any more found during the
             // insert loop are added to this count.
             result.AlreadyExistingCount = selectedSource.Count - toTransfer.Count;
@@ -162,14 +162,14 @@ namespace GalleLio.Data
             var branches = new HashSet<Guid>(); AddGuids(branches, masters, "GBranchID"); if (branches.Count > 0) { var r = salesMasterService.TransferSelected(sourceProfile, destinationProfile, SalesMasterKind.Branch, branches, destinationCompanyId, destinationGlobalCompanyId); result.DependencyCount += r.InsertedCount + r.UpdatedCount + r.DependencyInsertedCount + r.DependencyUpdatedCount; }
             // Both spellings of the inventory column are collected from the details, so either
             // schema variant is covered.
-            var inventories = new HashSet<Guid>(); AddGuids(inventories, masters, "GInvID"); AddGuids(inventories, details, "GInvID"); AddGuids(inventories, details, "GInvId"); if (inventories.Count > 0) { var r = inventoryMasterService.TransferSelected(sourceProfile, destinationProfile, InventoryMasterKind.Inventory, inventories, destinationCompanyId, destinationGlobalCompanyId); result.DependencyCount += r.InsertedCount + r.UpdatedCount + r.DependencyInsertedCount + r.DependencyUpdatedCount; }
+            var inventories = new HashSet<Guid>(); AddGuids(inventories, masters, "GInvID"); AddGuids(inventories, details, "GInvID"); AddGuids(inventories, details, "GInvId"); if (inventories.Count > 0) { var r = inventoryMasterService.TransferSelected(sourceProfile, destinationProfile, InventoryMasterKind.Warehouse, inventories, destinationCompanyId, destinationGlobalCompanyId); result.DependencyCount += r.InsertedCount + r.UpdatedCount + r.DependencyInsertedCount + r.DependencyUpdatedCount; }
             var products = new HashSet<Guid>(); AddGuids(products, details, "GKalaID"); AddGuids(products, details, "GAwardKalaID");
             var goods = new HashSet<Guid>(); var services = new HashSet<Guid>();
             // Each referenced item is first looked up as a good in tblKala, then as a service in
             // ServiceInfo. An id found in neither table stops the whole transfer before anything
             // is written to the destination by this method.
             foreach (var id in products) { if (RowExists(source, "tblKala", "GKalaID", id)) goods.Add(id); else if (RowExists(source, "ServiceInfo", "GServiceID", id)) services.Add(id); else throw new InvalidOperationException("کالا/خدمت وابسته با GUID " + id + " در مبدأ پیدا نشد."); }
-            if (goods.Count > 0) { var r = inventoryMasterService.TransferSelected(sourceProfile, destinationProfile, InventoryMasterKind.Product, goods, destinationCompanyId, destinationGlobalCompanyId); result.DependencyCount += r.InsertedCount + r.UpdatedCount + r.DependencyInsertedCount + r.DependencyUpdatedCount; }
+            if (goods.Count > 0) { var r = inventoryMasterService.TransferSelected(sourceProfile, destinationProfile, InventoryMasterKind.Kala, goods, destinationCompanyId, destinationGlobalCompanyId); result.DependencyCount += r.InsertedCount + r.UpdatedCount + r.DependencyInsertedCount + r.DependencyUpdatedCount; }
             if (services.Count > 0) { var r = salesMasterService.TransferSelected(sourceProfile, destinationProfile, SalesMasterKind.Service, services, destinationCompanyId, destinationGlobalCompanyId); result.DependencyCount += r.InsertedCount + r.UpdatedCount + r.DependencyInsertedCount + r.DependencyUpdatedCount; }
             var elements = new HashSet<Guid>(); AddGuids(elements, factorElements, "GSaleElementID"); AddGuids(elements, detailElements, "GElementID"); if (elements.Count > 0) { var r = salesMasterService.TransferSelected(sourceProfile, destinationProfile, SalesMasterKind.SaleElement, elements, destinationCompanyId, destinationGlobalCompanyId); result.DependencyCount += r.InsertedCount + r.UpdatedCount + r.DependencyInsertedCount + r.DependencyUpdatedCount; }
             var customerIds = new HashSet<Guid>(); AddGuids(customerIds, masters, "GCustomerID"); AddGuids(customerIds, masters, "GTahvilGirandeID"); var visitorIds = new HashSet<Guid>(); AddGuids(visitorIds, masters, "GVisitorID"); AddGuids(visitorIds, visitors, "GVisitorID");
@@ -194,16 +194,16 @@ namespace GalleLio.Data
             {
                 // The lookup code sits in a different master column for invoices and for returns,
                 // but both are stored in the same TypeSale table.
-                CopyLookupByValue(source, destination, tx, "TypeSale", "TypeSaleCode", kind == SalesOperationKind.Invoice ? GetValue(row, "TypeSaleCode") : GetValue(row, "TypeSaleReturnCode"), destinationCompanyId, destinationGlobalCompanyId, result);
+                CopyLookupByValue(source, destination, tx, "TypeSale", "TypeSaleCode", kind == SalesOperationKind.SaleFactor ? GetValue(row, "TypeSaleCode") : GetValue(row, "TypeSaleReturnCode"), destinationCompanyId, destinationGlobalCompanyId, result);
                 CopyLookupByValue(source, destination, tx, "TransferLocation", "TransferLocationCode", GetValue(row, "TransferLocationCode"), destinationCompanyId, destinationGlobalCompanyId, result);
                 CopyLookupByValue(source, destination, tx, "ReceiptType", "ReceiptTypeCode", GetValue(row, "ReceiptTypeCode"), destinationCompanyId, destinationGlobalCompanyId, result);
                 // Send ways exist only on invoices.
-                if (kind == SalesOperationKind.Invoice) CopyLookupByValue(source, destination, tx, "FactorSendWays", "SendWaysCode", GetValue(row, "SendWaysCode"), destinationCompanyId, destinationGlobalCompanyId, result);
+                if (kind == SalesOperationKind.SaleFactor) CopyLookupByValue(source, destination, tx, "FactorSendWays", "SendWaysCode", GetValue(row, "SendWaysCode"), destinationCompanyId, destinationGlobalCompanyId, result);
                 // The PaymentMode key is read from the master's GReceiptTypeID column.
                 CopyLookupByGuid(source, destination, tx, "PaymentMode", "GPaymentModeID", GetGuid(row, "GReceiptTypeID"), destinationCompanyId, destinationGlobalCompanyId, result);
                 CopyLookupByGuid(source, destination, tx, "CurrencyType", "GCurrencyTypeID", GetGuid(row, "GCurrencyTypeID"), destinationCompanyId, destinationGlobalCompanyId, result);
             }
-            if (kind == SalesOperationKind.ReturnInvoice && TableExists(source, null, "SaleRetReason") && TableExists(destination, tx, "SaleRetReason"))
+            if (kind == SalesOperationKind.SaleReturn && TableExists(source, null, "SaleRetReason") && TableExists(destination, tx, "SaleRetReason"))
             {
                 // Return reasons are carried by name, not id. Names that differ only in case under
                 // the current culture count as one, and blank names are ignored.
@@ -252,7 +252,7 @@ namespace GalleLio.Data
         private static Dictionary<string, object> BuildMasterOverrides(SalesOperationKind kind, int destinationFinancialYear, string newNo)
         {
             var ov = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            if (kind == SalesOperationKind.Invoice)
+            if (kind == SalesOperationKind.SaleFactor)
             {
                 ov["SaleFactorNo"] = newNo; ov["AccYear"] = destinationFinancialYear; ov["SaleFactorStatusCode"] = 9; ov["MabnaKind"] = 0;
                 ov["GMabnaOperID"] = DBNull.Value; ov["GOrderStockID"] = DBNull.Value; ov["GDaryaftID"] = DBNull.Value; ov["GSanadID"] = DBNull.Value; ov["GEbtalSanadID"] = DBNull.Value;
@@ -275,7 +275,7 @@ namespace GalleLio.Data
             var ov = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             // Integer link columns are cleared, and contract percent and price become zero. Rows
             // still link to the master through the GUID columns, which are copied unchanged.
-            if (kind == SalesOperationKind.Invoice) { ov["GOrderStockID"] = DBNull.Value; ov["SaleContractId"] = DBNull.Value; ov["SaleContractPercent"] = 0m; ov["SaleContractPrice"] = 0m; }
+            if (kind == SalesOperationKind.SaleFactor) { ov["GOrderStockID"] = DBNull.Value; ov["SaleContractId"] = DBNull.Value; ov["SaleContractPercent"] = 0m; ov["SaleContractPrice"] = 0m; }
             else { ov["SaleReturnFactorMasterID"] = DBNull.Value; ov["KalaID"] = DBNull.Value; ov["KalaSecUnitID"] = DBNull.Value; }
             return ov;
         }
@@ -283,14 +283,14 @@ namespace GalleLio.Data
         {
             var ov = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             // The integer master and element ids are cleared. The GUID links are kept.
-            if (kind == SalesOperationKind.Invoice) { ov["SaleFactorMasterID"] = DBNull.Value; ov["SaleElementID"] = DBNull.Value; }
+            if (kind == SalesOperationKind.SaleFactor) { ov["SaleFactorMasterID"] = DBNull.Value; ov["SaleElementID"] = DBNull.Value; }
             else { ov["SaleReturnFactorMasterID"] = DBNull.Value; ov["SaleReturnElementID"] = DBNull.Value; }
             return ov;
         }
         private static Dictionary<string, object> BuildDetailElementOverrides(SalesOperationKind kind)
         {
             var ov = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            if (kind == SalesOperationKind.Invoice) { ov["SaleFactorDetailID"] = DBNull.Value; ov["SaleFactorID"] = DBNull.Value; ov["ElementID"] = DBNull.Value; }
+            if (kind == SalesOperationKind.SaleFactor) { ov["SaleFactorDetailID"] = DBNull.Value; ov["SaleFactorID"] = DBNull.Value; ov["ElementID"] = DBNull.Value; }
             else { ov["SaleReturnFactorDetailID"] = DBNull.Value; ov["SaleReturnFactorID"] = DBNull.Value; ov["ElementID"] = DBNull.Value; }
             return ov;
         }
@@ -299,7 +299,7 @@ namespace GalleLio.Data
             var ov = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             // Returns have no visitor overrides, so their visitor rows are copied as they are,
             // apart from the company columns.
-            if (kind == SalesOperationKind.Invoice) { ov["VisitorID"] = DBNull.Value; ov["SaleFactorId"] = DBNull.Value; }
+            if (kind == SalesOperationKind.SaleFactor) { ov["VisitorID"] = DBNull.Value; ov["SaleFactorId"] = DBNull.Value; }
             return ov;
         }
         private List<SalesOperationItem> ReadOperationItems(ConnectionProfile profile, SalesOperationKind kind, int financialYear)
@@ -313,7 +313,7 @@ namespace GalleLio.Data
                 EnsureTable(c, null, cfg.MasterTable);
                 EnsureTable(c, null, cfg.DetailTable);
                 string sql;
-                if (kind == SalesOperationKind.Invoice)
+                if (kind == SalesOperationKind.SaleFactor)
                     sql = "SELECT M.GSaleFactorMasterID AS GId,M.SaleFactorNo AS OperNo,M.SaleFactorDate AS OperDate,\nC.CustNo,C.CustName,B.BranchCode,B.BranchName,\nCOUNT(D.GSaleFactorDetailID) AS ItemCount,ISNULL(SUM(ISNULL(D.Quantity,0)*ISNULL(D.UnitPrice,0)),0) AS TotalAmount,\n(SELECT COUNT(*) FROM dbo.SaleFactorToVisitor V WHERE V.GSaleFactorId=M.GSaleFactorMasterID) AS VisitorCount,\nCASE WHEN EXISTS(SELECT 1 FROM dbo.SaleSerial S WHERE S.GOperID=M.GSaleFactorMasterID) THEN 1 ELSE 0 END AS HasSerial\nFROM dbo.SaleFactorMaster M LEFT JOIN dbo.tblCustomer C ON M.GCustomerID=C.GCustomerID LEFT JOIN dbo.Branches B ON M.GBranchID=B.GBranchId\nLEFT JOIN dbo.SaleFactorDetail D ON M.GSaleFactorMasterID=D.GSaleFactorMasterID\nWHERE M.AccYear=@Year GROUP BY M.GSaleFactorMasterID,M.SaleFactorNo,M.SaleFactorDate,C.CustNo,C.CustName,B.BranchCode,B.BranchName";
                 else
                     sql = "SELECT M.GSaleReturnFactorMasterID AS GId,M.SaleReturnFactorNo AS OperNo,M.SaleReturnFactorDate AS OperDate,\nC.CustNo,C.CustName,B.BranchCode,B.BranchName,\nCOUNT(D.GSaleReturnFactorDetailID) AS ItemCount,ISNULL(SUM(ISNULL(D.Quantity,0)*ISNULL(D.UnitPrice,0)),0) AS TotalAmount,\n(SELECT COUNT(*) FROM dbo.SaleReturnFactorToVisitor V WHERE V.GSaleReturnFactorId=M.GSaleReturnFactorMasterID) AS VisitorCount,\nCASE WHEN EXISTS(SELECT 1 FROM dbo.SaleSerial S WHERE S.GOperID=M.GSaleReturnFactorMasterID) THEN 1 ELSE 0 END AS HasSerial\nFROM dbo.SaleReturnFactorMaster M LEFT JOIN dbo.tblCustomer C ON M.GCustomerID=C.GCustomerID LEFT JOIN dbo.Branches B ON M.GBranchID=B.GBranchId\nLEFT JOIN dbo.SaleReturnFactorDetail D ON M.GSaleReturnFactorMasterID=D.GSaleReturnFactorMasterID\nWHERE M.AccYear=@Year GROUP BY M.GSaleReturnFactorMasterID,M.SaleReturnFactorNo,M.SaleReturnFactorDate,C.CustNo,C.CustName,B.BranchCode,B.BranchName";
@@ -474,7 +474,7 @@ namespace GalleLio.Data
         {
             // Invoice and return tables differ only in the names below. All other logic is shared,
             // keyed by these names.
-            if (kind==SalesOperationKind.Invoice) return new OperationConfig{MasterTable="SaleFactorMaster",MasterIdColumn="GSaleFactorMasterID",NumberColumn="SaleFactorNo",DateColumn="SaleFactorDate",DetailTable="SaleFactorDetail",DetailIdColumn="GSaleFactorDetailID",MasterForeignKeyColumn="GSaleFactorMasterID",FactorElementTable="SaleFactorElement",FactorElementMasterColumn="GSaleFactorMasterID",DetailElementTable="SaleFactorDetailElement",DetailElementMasterColumn="GSaleFactorID",DetailElementDetailColumn="GSaleFactorDetailID",VisitorTable="SaleFactorToVisitor",VisitorMasterColumn="GSaleFactorId"};
+            if (kind==SalesOperationKind.SaleFactor) return new OperationConfig{MasterTable="SaleFactorMaster",MasterIdColumn="GSaleFactorMasterID",NumberColumn="SaleFactorNo",DateColumn="SaleFactorDate",DetailTable="SaleFactorDetail",DetailIdColumn="GSaleFactorDetailID",MasterForeignKeyColumn="GSaleFactorMasterID",FactorElementTable="SaleFactorElement",FactorElementMasterColumn="GSaleFactorMasterID",DetailElementTable="SaleFactorDetailElement",DetailElementMasterColumn="GSaleFactorID",DetailElementDetailColumn="GSaleFactorDetailID",VisitorTable="SaleFactorToVisitor",VisitorMasterColumn="GSaleFactorId"};
             return new OperationConfig{MasterTable="SaleReturnFactorMaster",MasterIdColumn="GSaleReturnFactorMasterID",NumberColumn="SaleReturnFactorNo",DateColumn="SaleReturnFactorDate",DetailTable="SaleReturnFactorDetail",DetailIdColumn="GSaleReturnFactorDetailID",MasterForeignKeyColumn="GSaleReturnFactorMasterID",FactorElementTable="SaleReturnFactorElement",FactorElementMasterColumn="GSaleReturnFactorMasterID",DetailElementTable="SaleReturnFactorDetailElement",DetailElementMasterColumn="GSaleReturnFactorID",DetailElementDetailColumn="GSaleReturnFactorDetailID",VisitorTable="SaleReturnFactorToVisitor",VisitorMasterColumn="GSaleReturnFactorId"};
         }
         private sealed class OperationConfig { public string MasterTable; public string MasterIdColumn; public string NumberColumn; public string DateColumn; public string DetailTable; public string DetailIdColumn; public string MasterForeignKeyColumn; public string FactorElementTable; public string FactorElementMasterColumn; public string DetailElementTable; public string DetailElementMasterColumn; public string DetailElementDetailColumn; public string VisitorTable; public string VisitorMasterColumn; }

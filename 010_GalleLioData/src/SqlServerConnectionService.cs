@@ -38,7 +38,7 @@ namespace GalleLio.Data
                 PersistSecurityInfo = false
             };
 
-            if (profile.AuthenticationMode == SqlAuthenticationMode.WindowsAuthentication)
+            if (profile.AuthenticationMode == SqlAuthenticationMode.Windows)
             {
                 builder.IntegratedSecurity = true;
             }

@@ -42,7 +42,7 @@ namespace GalleLio.Data
             var comparison = LoadComparison(sourceProfile, destinationProfile, kind);
             var selected = comparison.SourceItems.Where(x => ids.Contains(x.GlobalId)).ToList();
             if (selected.Count != ids.Count) throw new InvalidOperationException("بعضی رکوردهای انتخاب‌شده در مبدأ پیدا نشدند. اطلاعات را Refresh کنید.");
-            var conflict = selected.FirstOrDefault(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsWithBusinessKeyConflict || x.ComparisonStatus == MasterDataComparisonStatus.Conflict);
+            var conflict = selected.FirstOrDefault(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict);
             if (conflict != null) throw new InvalidOperationException(string.IsNullOrWhiteSpace(conflict.ConflictMessage) ? "یکی از رکوردها تعارض دارد." : conflict.ConflictMessage);
 
             var result = new TreasuryMasterTransferResult { RequestedCount = selected.Count };
@@ -67,7 +67,7 @@ namespace GalleLio.Data
                         var guard = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                         // ExistsSame rows are counted above but never written. Only missing or
                         // changed rows are upserted, together with their child rows.
-                        foreach (var item in selected.Where(x => x.ComparisonStatus == MasterDataComparisonStatus.MissingInDestination || x.ComparisonStatus == MasterDataComparisonStatus.Different))
+                        foreach (var item in selected.Where(x => x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer || x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent))
                         {
                             var row = TreasurySqlGraph.ReadSingle(source, null, item.TableName, item.IdColumn, item.GlobalId);
                             if (row == null) throw new InvalidOperationException("رکورد " + item.Name + " در جدول " + item.TableName + " پیدا نشد.");
@@ -76,7 +76,7 @@ namespace GalleLio.Data
                             // value is left uncounted.
                             if (op == 1) result.InsertedCount++; else if (op == 2) result.UpdatedCount++;
                             if (kind == TreasuryMasterKind.CheckBook) result.ChildInsertedCount += CopyCheckBookDetails(source, destination, tx, row, destinationCompanyId, destinationGlobalCompanyId, guard);
-                            else if (kind == TreasuryMasterKind.BankAccount) result.ChildInsertedCount += CopyAccountChildren(source, destination, tx, row, destinationCompanyId, destinationGlobalCompanyId, guard);
+                            else if (kind == TreasuryMasterKind.CurrentAccount) result.ChildInsertedCount += CopyAccountChildren(source, destination, tx, row, destinationCompanyId, destinationGlobalCompanyId, guard);
                         }
                         tx.Commit();
                     }
@@ -117,7 +117,7 @@ namespace GalleLio.Data
                         Name = ReadFirst(row, config.NameColumns),
                         RelatedInfo = BuildRelatedInfo(row, kind),
                         DataSignature = BuildSignature(row),
-                        ComparisonStatus = MasterDataComparisonStatus.MissingInDestination
+                        ComparisonStatus = MasterDataComparisonStatus.ReadyToTransfer
                     };
                     list.Add(item);
                 }
@@ -145,18 +145,18 @@ namespace GalleLio.Data
                 {
                     item.ComparisonStatus = string.Equals(item.DataSignature, existing.DataSignature, StringComparison.Ordinal)
                         ? MasterDataComparisonStatus.ExistsSame
-                        : MasterDataComparisonStatus.Different;
+                        : MasterDataComparisonStatus.ExistsDifferent;
                     continue;
                 }
                 var key = BusinessKey(item);
                 if (!string.IsNullOrWhiteSpace(key) && destByKey.TryGetValue(key, out existing) && existing.GlobalId != item.GlobalId)
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.ExistsWithBusinessKeyConflict;
+                    item.ComparisonStatus = MasterDataComparisonStatus.Conflict;
                     item.ConflictMessage = "در مقصد رکوردی با همان کد/کلید تجاری ولی GUID متفاوت وجود دارد: " + key + ". ابتدا تعارض را در باتیز مقصد اصلاح کنید.";
                 }
                 else
                 {
-                    item.ComparisonStatus = MasterDataComparisonStatus.MissingInDestination;
+                    item.ComparisonStatus = MasterDataComparisonStatus.ReadyToTransfer;
                 }
             }
         }
@@ -186,9 +186,9 @@ namespace GalleLio.Data
 
         private static MasterConfig ResolveConfig(SqlConnection c, TreasuryMasterKind kind)
         {
-            if (kind == TreasuryMasterKind.CashDrawer)
+            if (kind == TreasuryMasterKind.Cash)
                 return Resolve(c, new[] { "Cash" }, new[] { "GCashID" }, new[] { "CashCode" }, new[] { "CashName" });
-            if (kind == TreasuryMasterKind.BankAccount)
+            if (kind == TreasuryMasterKind.CurrentAccount)
                 return Resolve(c, new[] { "tblAccount", "tblAccountNo" }, new[] { "GAccountID", "GAccountId", "GBankID" }, new[] { "AccountNo", "AccountCode", "AccNo" }, new[] { "AccountName", "BankName", "AccName" });
             if (kind == TreasuryMasterKind.CheckBook)
                 return Resolve(c, new[] { "dastehcheck", "tblDastehCheck", "DastehCheck" }, new[] { "GDastehCheckID", "GDastehcheckID", "GCheckBookID" }, new[] { "DastehCheckNo", "DastehNo", "CheckBookNo" }, new[] { "DastehCheckName", "CheckBookName", "Description" });
@@ -252,8 +252,8 @@ namespace GalleLio.Data
 
         private static string BuildRelatedInfo(DataRow row, TreasuryMasterKind kind)
         {
-            if (kind == TreasuryMasterKind.KartKhan) return string.Join(" | ", new[] { TreasurySqlGraph.GetString(row, "CommunicationType"), TreasurySqlGraph.GetString(row, "TCPPosIP"), TreasurySqlGraph.GetString(row, "SerialPortName") }.Where(x => !string.IsNullOrWhiteSpace(x)));
-            if (kind == TreasuryMasterKind.BankAccount) return string.Join(" | ", new[] { TreasurySqlGraph.GetString(row, "BankName"), TreasurySqlGraph.GetString(row, "BranchName"), TreasurySqlGraph.GetString(row, "ShebaNo", "IBAN") }.Where(x => !string.IsNullOrWhiteSpace(x)));
+            if (kind == TreasuryMasterKind.CardReader) return string.Join(" | ", new[] { TreasurySqlGraph.GetString(row, "CommunicationType"), TreasurySqlGraph.GetString(row, "TCPPosIP"), TreasurySqlGraph.GetString(row, "SerialPortName") }.Where(x => !string.IsNullOrWhiteSpace(x)));
+            if (kind == TreasuryMasterKind.CurrentAccount) return string.Join(" | ", new[] { TreasurySqlGraph.GetString(row, "BankName"), TreasurySqlGraph.GetString(row, "BranchName"), TreasurySqlGraph.GetString(row, "ShebaNo", "IBAN") }.Where(x => !string.IsNullOrWhiteSpace(x)));
             return string.Join(" | ", new[] { TreasurySqlGraph.GetString(row, "Description"), TreasurySqlGraph.GetString(row, "IsActive") }.Where(x => !string.IsNullOrWhiteSpace(x)));
         }
 

@@ -51,14 +51,14 @@ namespace GalleLio.Data
             foreach (var item in src)
             {
                 item.ComparisonStatus = destinationIds.Contains(item.OperationId)
-                    ? TreasuryOperationComparisonStatus.AlreadyExists
-                    : TreasuryOperationComparisonStatus.New;
+                    ? TreasuryOperationComparisonStatus.ExistsInDestination
+                    : TreasuryOperationComparisonStatus.ReadyToTransfer;
             }
 
             var result = new TreasuryOperationComparisonResult();
             result.SourceItems.AddRange(src.OrderBy(x => x.OperationDate, StringComparer.CurrentCultureIgnoreCase).ThenBy(x => ParseLong(x.OperationNo)));
             result.DestinationItems.AddRange(dst.OrderBy(x => x.OperationDate, StringComparer.CurrentCultureIgnoreCase).ThenBy(x => ParseLong(x.OperationNo)));
-            if (src.Count == 0 && kind == TreasuryOperationKind.TransferBetweenCashiers)
+            if (src.Count == 0 && kind == TreasuryOperationKind.FundsTransfer)
                 result.Diagnostic = "برای این عملیات، جدول/رکورد عملیاتی از روی سند حسابداری و متادیتای دیتابیس کشف می‌شود. اگر در سال انتخاب‌شده رکوردی وجود دارد ولی این لیست خالی است، گزارش تشخیصی برنامه را بررسی کنید.";
             return result;
         }
@@ -112,7 +112,7 @@ namespace GalleLio.Data
                             tx.Commit();
                             continue;
                         }
-                        if (kind == TreasuryOperationKind.OpeningChecks)
+                        if (kind == TreasuryOperationKind.OpeningReceivedCheck)
                         {
                             // An opening cheque is a single tblChkd row with no master table,
                             // details or voucher. It is copied as it is, with no renumbering.
@@ -129,7 +129,7 @@ namespace GalleLio.Data
                         // A transfer whose master table could not be found in the source is copied
                         // as its accounting voucher alone. The voucher number then stands for the
                         // operation number.
-                        if (kind == TreasuryOperationKind.TransferBetweenCashiers && string.IsNullOrWhiteSpace(item.MasterTable))
+                        if (kind == TreasuryOperationKind.FundsTransfer && string.IsNullOrWhiteSpace(item.MasterTable))
                         {
                             Guid accountingId = item.AccountingDocumentId;
                             if (accountingId == Guid.Empty) throw new InvalidOperationException("برای انتقال وجوه، نه جدول عملیاتی و نه سند حسابداری معتبر پیدا نشد.");
@@ -200,8 +200,8 @@ namespace GalleLio.Data
                 // Transfers between cashiers have no fixed master table. They are found through
                 // vouchers with OperKind 210, and the master table is then looked up from
                 // metadata.
-                if (kind == TreasuryOperationKind.TransferBetweenCashiers) return ReadDynamicFromSanad(c, kind, financialYear, new[] { 210 });
-                if (kind == TreasuryOperationKind.OpeningChecks)
+                if (kind == TreasuryOperationKind.FundsTransfer) return ReadDynamicFromSanad(c, kind, financialYear, new[] { 210 });
+                if (kind == TreasuryOperationKind.OpeningReceivedCheck)
                 {
                     return ReadOpeningChecks(c, financialYear);
                 }
@@ -261,7 +261,7 @@ namespace GalleLio.Data
                 Guid id = TreasurySqlGraph.GetGuid(row, "GChkdID"); if (id == Guid.Empty) continue;
                 // OperKind values of zero or less are stored as 0. The cheque number stands in as
                 // the operation number.
-                items.Add(new TreasuryOperationItem { Kind = TreasuryOperationKind.OpeningChecks, OperationId = id, OperKindCode = TreasurySqlGraph.GetDecimal(row, "OperKind") > 0 ? Convert.ToInt32(TreasurySqlGraph.GetDecimal(row, "OperKind")) : 0, MasterTable = "tblChkd", MasterIdColumn = "GChkdID", OperationNo = TreasurySqlGraph.GetString(row, "CheckNo"), OperationDate = TreasurySqlGraph.GetString(row, dateCol), PartyInfo = TreasurySqlGraph.GetString(row, "CheckFor", "OwnerName"), AccountInfo = TreasurySqlGraph.GetString(row, "HesabNo", "BranchName"), DetailCount = 1, RelatedCheckCount = 1, HasAccountingDocument = false, ComparisonStatus = TreasuryOperationComparisonStatus.New, Diagnostic = "چک اول دوره بر اساس OperKind=110 (یا رکورد قدیمی بدون GOperID) و سال تاریخ دریافت تشخیص داده شده است." });
+                items.Add(new TreasuryOperationItem { Kind = TreasuryOperationKind.OpeningReceivedCheck, OperationId = id, OperKindCode = TreasurySqlGraph.GetDecimal(row, "OperKind") > 0 ? Convert.ToInt32(TreasurySqlGraph.GetDecimal(row, "OperKind")) : 0, MasterTable = "tblChkd", MasterIdColumn = "GChkdID", OperationNo = TreasurySqlGraph.GetString(row, "CheckNo"), OperationDate = TreasurySqlGraph.GetString(row, dateCol), PartyInfo = TreasurySqlGraph.GetString(row, "CheckFor", "OwnerName"), AccountInfo = TreasurySqlGraph.GetString(row, "HesabNo", "BranchName"), DetailCount = 1, RelatedCheckCount = 1, HasAccountingDocument = false, ComparisonStatus = TreasuryOperationComparisonStatus.ReadyToTransfer, Diagnostic = "چک اول دوره بر اساس OperKind=110 (یا رکورد قدیمی بدون GOperID) و سال تاریخ دریافت تشخیص داده شده است." });
             }
             return items;
         }
@@ -292,7 +292,7 @@ namespace GalleLio.Data
                 RelatedCheckCount = checkCount,
                 HasAccountingDocument = accId != Guid.Empty,
                 AccountingDocumentId = accId,
-                ComparisonStatus = TreasuryOperationComparisonStatus.New
+                ComparisonStatus = TreasuryOperationComparisonStatus.ReadyToTransfer
             };
         }
 
@@ -334,7 +334,7 @@ namespace GalleLio.Data
                     // voucher.
                     if (master == null)
                     {
-                        items.Add(new TreasuryOperationItem { Kind = kind, OperationId = opId, OperKindCode = opKind, MasterTable = string.Empty, MasterIdColumn = string.Empty, OperationNo = TreasurySqlGraph.GetString(s, "SanadNo"), OperationDate = TreasurySqlGraph.GetString(s, "SanadDate"), PartyInfo = TreasurySqlGraph.GetString(s, "SanadDesc"), AccountInfo = "سند حسابداری", DetailCount = 0, HasAccountingDocument = true, AccountingDocumentId = TreasurySqlGraph.GetGuid(s, "GSanadID"), Diagnostic = "جدول عملیاتی برای GOperID به‌صورت یکتا کشف نشد.", ComparisonStatus = TreasuryOperationComparisonStatus.New });
+                        items.Add(new TreasuryOperationItem { Kind = kind, OperationId = opId, OperKindCode = opKind, MasterTable = string.Empty, MasterIdColumn = string.Empty, OperationNo = TreasurySqlGraph.GetString(s, "SanadNo"), OperationDate = TreasurySqlGraph.GetString(s, "SanadDate"), PartyInfo = TreasurySqlGraph.GetString(s, "SanadDesc"), AccountInfo = "سند حسابداری", DetailCount = 0, HasAccountingDocument = true, AccountingDocumentId = TreasurySqlGraph.GetGuid(s, "GSanadID"), Diagnostic = "جدول عملیاتی برای GOperID به‌صورت یکتا کشف نشد.", ComparisonStatus = TreasuryOperationComparisonStatus.ReadyToTransfer });
                         continue;
                     }
                     var row = TreasurySqlGraph.ReadSingle(c, null, master.Table, master.IdColumn, opId);
@@ -342,7 +342,7 @@ namespace GalleLio.Data
                     string date = FindOperationDateColumn(c, master.Table);
                     // Number and date fall back to the voucher's values when the master table has
                     // no matching column. DetailCount counts only rows linked by foreign keys.
-                    items.Add(new TreasuryOperationItem { Kind = kind, OperationId = opId, OperKindCode = opKind, MasterTable = master.Table, MasterIdColumn = master.IdColumn, OperationNo = string.IsNullOrWhiteSpace(no) ? TreasurySqlGraph.GetString(s, "SanadNo") : TreasurySqlGraph.GetString(row, no), OperationDate = string.IsNullOrWhiteSpace(date) ? TreasurySqlGraph.GetString(s, "SanadDate") : TreasurySqlGraph.GetString(row, date), PartyInfo = TreasurySqlGraph.GetString(s, "SanadDesc"), AccountInfo = master.Table, DetailCount = CountDirectChildren(c, master.Table, row), HasAccountingDocument = true, AccountingDocumentId = TreasurySqlGraph.GetGuid(s, "GSanadID"), Diagnostic = "جدول عملیاتی کشف‌شده: " + master.Table, ComparisonStatus = TreasuryOperationComparisonStatus.New });
+                    items.Add(new TreasuryOperationItem { Kind = kind, OperationId = opId, OperKindCode = opKind, MasterTable = master.Table, MasterIdColumn = master.IdColumn, OperationNo = string.IsNullOrWhiteSpace(no) ? TreasurySqlGraph.GetString(s, "SanadNo") : TreasurySqlGraph.GetString(row, no), OperationDate = string.IsNullOrWhiteSpace(date) ? TreasurySqlGraph.GetString(s, "SanadDate") : TreasurySqlGraph.GetString(row, date), PartyInfo = TreasurySqlGraph.GetString(s, "SanadDesc"), AccountInfo = master.Table, DetailCount = CountDirectChildren(c, master.Table, row), HasAccountingDocument = true, AccountingDocumentId = TreasurySqlGraph.GetGuid(s, "GSanadID"), Diagnostic = "جدول عملیاتی کشف‌شده: " + master.Table, ComparisonStatus = TreasuryOperationComparisonStatus.ReadyToTransfer });
                 }
                 return items;
             }
@@ -393,7 +393,7 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
 
         private static bool OperationExists(SqlConnection destination, SqlTransaction tx, TreasuryOperationItem item, int destinationYear)
         {
-            if (item.Kind == TreasuryOperationKind.OpeningChecks)
+            if (item.Kind == TreasuryOperationKind.OpeningReceivedCheck)
                 return TreasurySqlGraph.Exists(destination, tx, "tblChkd", "GChkdID", item.OperationId);
             // For financial operations, master GUID is identity too. Do not accept a remote tblSanad.GOperID match
             // to block copying a missing local master row.
@@ -477,33 +477,33 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
         private static void CopyOperationChildren(SqlConnection source, SqlConnection destination, SqlTransaction tx, TreasuryOperationItem item, DataRow master, int destinationYear, int companyId, Guid? globalCompanyId, HashSet<string> guard, TreasuryOperationTransferResult result)
         {
             Guid opId = item.OperationId;
-            if (item.Kind == TreasuryOperationKind.ReceiptCash)
+            if (item.Kind == TreasuryOperationKind.Receipt)
             {
                 result.InsertedDetailRowCount += CopyByGuid(source, destination, tx, "DaryaftDetail", "GDaryaftID", opId, companyId, globalCompanyId, guard);
                 result.InsertedDetailRowCount += CopyByGuid(source, destination, tx, "KasrDetail", "GPardakhtDaryaftID", opId, companyId, globalCompanyId, guard);
                 result.InsertedDetailRowCount += CopyByGuid(source, destination, tx, "DaryaftKartKhan", "GDaryaftId", opId, companyId, globalCompanyId, guard);
                 result.InsertedCheckRowCount += CopyChecksByOperation(source, destination, tx, opId, companyId, globalCompanyId, guard);
             }
-            else if (item.Kind == TreasuryOperationKind.PaymentCash)
+            else if (item.Kind == TreasuryOperationKind.Payment)
             {
                 result.InsertedDetailRowCount += CopyByGuid(source, destination, tx, "PardakhtDetail", "GPardakhtID", opId, companyId, globalCompanyId, guard);
                 result.InsertedDetailRowCount += CopyByGuid(source, destination, tx, "KasrDetail", "GPardakhtDaryaftID", opId, companyId, globalCompanyId, guard);
                 result.InsertedCheckRowCount += CopyPaymentChecks(source, destination, tx, opId, companyId, globalCompanyId, guard);
             }
-            else if (item.Kind == TreasuryOperationKind.ExpenseTankhah)
+            else if (item.Kind == TreasuryOperationKind.TankhahCost)
             {
                 result.InsertedDetailRowCount += CopyByGuid(source, destination, tx, "TankhahCostDetail", "GTankhahCostID", opId, companyId, globalCompanyId, guard);
                 // Petty-cash details can point to stock receipts, which must be in the destination
                 // as well.
                 CopyLinkedReceiptStocks(source, destination, tx, opId, destinationYear, companyId, globalCompanyId, guard, result);
             }
-            else if (item.Kind == TreasuryOperationKind.ExpansionCard)
+            else if (item.Kind == TreasuryOperationKind.CardReaderSettlement)
             {
                 result.InsertedDetailRowCount += CopyByGuid(source, destination, tx, "TasvKartkhanDetail", "TasvKartkhanID", opId, companyId, globalCompanyId, guard);
             }
-            else if (item.Kind == TreasuryOperationKind.PassCheckCash)
+            else if (item.Kind == TreasuryOperationKind.PaidCheckPass)
                 result.InsertedCheckRowCount += CopyPaidCheckLinks(source, destination, tx, master, opId, pass: true, companyId, globalCompanyId, guard);
-            else if (item.Kind == TreasuryOperationKind.EbtalCheckCash)
+            else if (item.Kind == TreasuryOperationKind.PaidCheckCancel)
                 result.InsertedCheckRowCount += CopyPaidCheckLinks(source, destination, tx, master, opId, pass: false, companyId, globalCompanyId, guard);
             else if (IsReceivedCheckMovement(item.Kind))
                 CopyReceivedCheckMovement(source, destination, tx, item, destinationYear, companyId, globalCompanyId, guard, result);
@@ -601,7 +601,7 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
             }
             // Only this kind also has PassChkd rows. Both spellings of the key column are
             // accepted.
-            if (item.Kind == TreasuryOperationKind.WarrantsPassedWaitingCompensation && TreasurySqlGraph.TableExists(source, null, "PassChkd"))
+            if (item.Kind == TreasuryOperationKind.ReceivedCheckCash && TreasurySqlGraph.TableExists(source, null, "PassChkd"))
             {
                 var fkCol = TreasurySqlGraph.FindFirstExistingColumn(source, null, "PassChkd", "GTransChkdMasterId", "GTransChkdMasterID");
                 if (!string.IsNullOrWhiteSpace(fkCol))
@@ -686,7 +686,7 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
 
         private static int CountChecks(SqlConnection c, TreasuryOperationKind kind, OperationConfig cfg, Guid id)
         {
-            if (kind == TreasuryOperationKind.ReceiptCash && TreasurySqlGraph.TableExists(c, null, "tblChkd") && TreasurySqlGraph.ColumnExists(c, null, "tblChkd", "GOperID"))
+            if (kind == TreasuryOperationKind.Receipt && TreasurySqlGraph.TableExists(c, null, "tblChkd") && TreasurySqlGraph.ColumnExists(c, null, "tblChkd", "GOperID"))
                 return TreasurySqlGraph.Count(c, null, "tblChkd", "GOperID=@Id", new[] { TreasurySqlGraph.MakeParameter("@Id", id) });
             if (IsReceivedCheckMovement(kind) && TreasurySqlGraph.TableExists(c, null, "tblTransChkd"))
                 return TreasurySqlGraph.Count(c, null, "tblTransChkd", "GTransChkdMasterId=@Id", new[] { TreasurySqlGraph.MakeParameter("@Id", id) });
@@ -811,14 +811,14 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
 
         private static bool IsReceivedCheckMovement(TreasuryOperationKind k)
         {
-            return k == TreasuryOperationKind.HandoverChecksToShareholderForPass ||
-                   k == TreasuryOperationKind.WarrantsPassedWaitingCompensation ||
-                   k == TreasuryOperationKind.CheckApprovalForwarding ||
-                   k == TreasuryOperationKind.CheckForwardToCashier ||
-                   k == TreasuryOperationKind.HandoverCheckForSettlement ||
-                   k == TreasuryOperationKind.CheckSettlementForwardToCashier ||
-                   k == TreasuryOperationKind.CheckCashReturnedForSettlement ||
-                   k == TreasuryOperationKind.CashSettlementChecksReturnedToShareholder;
+            return k == TreasuryOperationKind.ReceivedCheckMove ||
+                   k == TreasuryOperationKind.ReceivedCheckCash ||
+                   k == TreasuryOperationKind.ReceivedCheckToBank ||
+                   k == TreasuryOperationKind.ReceivedCheckPass ||
+                   k == TreasuryOperationKind.ReceivedCheckProtestBank ||
+                   k == TreasuryOperationKind.ReceivedCheckProtestSpent ||
+                   k == TreasuryOperationKind.ReceivedCheckReturnCustomer ||
+                   k == TreasuryOperationKind.ReceivedCheckReturnSpent;
         }
 
         private static long ParseLong(string text)
@@ -829,28 +829,28 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
 
         private static OperationConfig GetConfig(TreasuryOperationKind kind)
         {
-            if (kind == TreasuryOperationKind.ReceiptCash) return C(kind, "tblDaryaft", "GDaryaftID", "DaryaftNo", "DaryaftDate", "FinancialYear", 100, false, new ChildLink("DaryaftDetail", "GDaryaftID"), new ChildLink("KasrDetail", "GPardakhtDaryaftID"), new ChildLink("DaryaftKartKhan", "GDaryaftId"));
-            if (kind == TreasuryOperationKind.PaymentCash) return C(kind, "tblPardakht", "GPardakhtID", "PardakhtNo", "PardakhtDate", "FinancialYear", 101, false, new ChildLink("PardakhtDetail", "GPardakhtID"), new ChildLink("KasrDetail", "GPardakhtDaryaftID"));
-            if (kind == TreasuryOperationKind.ExpenseTankhah) return C(kind, "TankhahCost", "GTankhahCostID", "TankhahCostNo", "CreateDate", "FinancialYear", 102, false, new ChildLink("TankhahCostDetail", "GTankhahCostID"));
-            if (kind == TreasuryOperationKind.ExpansionCard) return C(kind, "TasvKartkhan", "GTasvID", "TasvNo", "TasvDate", "FinancialYear", 109, false, new ChildLink("TasvKartkhanDetail", "TasvKartkhanID"));
+            if (kind == TreasuryOperationKind.Receipt) return C(kind, "tblDaryaft", "GDaryaftID", "DaryaftNo", "DaryaftDate", "FinancialYear", 100, false, new ChildLink("DaryaftDetail", "GDaryaftID"), new ChildLink("KasrDetail", "GPardakhtDaryaftID"), new ChildLink("DaryaftKartKhan", "GDaryaftId"));
+            if (kind == TreasuryOperationKind.Payment) return C(kind, "tblPardakht", "GPardakhtID", "PardakhtNo", "PardakhtDate", "FinancialYear", 101, false, new ChildLink("PardakhtDetail", "GPardakhtID"), new ChildLink("KasrDetail", "GPardakhtDaryaftID"));
+            if (kind == TreasuryOperationKind.TankhahCost) return C(kind, "TankhahCost", "GTankhahCostID", "TankhahCostNo", "CreateDate", "FinancialYear", 102, false, new ChildLink("TankhahCostDetail", "GTankhahCostID"));
+            if (kind == TreasuryOperationKind.CardReaderSettlement) return C(kind, "TasvKartkhan", "GTasvID", "TasvNo", "TasvDate", "FinancialYear", 109, false, new ChildLink("TasvKartkhanDetail", "TasvKartkhanID"));
             // Cheque pass, cancel and bank-to-cash kinds have no year column, so BuildYearWhere
             // looks one up or falls back to the date text.
-            if (kind == TreasuryOperationKind.PassCheckCash) return C(kind, "tblChkpPass", "GPassID", "PassID", "PassDate", "", 103, false);
-            if (kind == TreasuryOperationKind.EbtalCheckCash) return C(kind, "tblChkpEbtal", "GEbtalID", "EbtalID", "EbtalDate", "", 104, false);
-            if (kind == TreasuryOperationKind.BankCheckCashRegister) return C(kind, "tblBankToCashChkp", "GBankToCashID", "BankToCashID", "BankToCashDate", "", 124, false);
+            if (kind == TreasuryOperationKind.PaidCheckPass) return C(kind, "tblChkpPass", "GPassID", "PassID", "PassDate", "", 103, false);
+            if (kind == TreasuryOperationKind.PaidCheckCancel) return C(kind, "tblChkpEbtal", "GEbtalID", "EbtalID", "EbtalDate", "", 104, false);
+            if (kind == TreasuryOperationKind.BankToCash) return C(kind, "tblBankToCashChkp", "GBankToCashID", "BankToCashID", "BankToCashDate", "", 124, false);
             // All movement kinds share TransChkdMaster. Filtering by OperKind is what keeps them
             // apart.
-            if (kind == TreasuryOperationKind.HandoverChecksToShareholderForPass) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 129, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
-            if (kind == TreasuryOperationKind.WarrantsPassedWaitingCompensation) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 121, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"), new ChildLink("PassChkd", "GTransChkdMasterId"));
-            if (kind == TreasuryOperationKind.CheckApprovalForwarding) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 120, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
-            if (kind == TreasuryOperationKind.CheckForwardToCashier) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 122, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
-            if (kind == TreasuryOperationKind.HandoverCheckForSettlement) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 125, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
-            if (kind == TreasuryOperationKind.CashSettlementChecksReturnedToShareholder) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 128, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
-            if (kind == TreasuryOperationKind.CheckSettlementForwardToCashier) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 126, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
-            if (kind == TreasuryOperationKind.CheckCashReturnedForSettlement) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 127, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
+            if (kind == TreasuryOperationKind.ReceivedCheckMove) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 129, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
+            if (kind == TreasuryOperationKind.ReceivedCheckCash) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 121, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"), new ChildLink("PassChkd", "GTransChkdMasterId"));
+            if (kind == TreasuryOperationKind.ReceivedCheckToBank) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 120, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
+            if (kind == TreasuryOperationKind.ReceivedCheckPass) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 122, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
+            if (kind == TreasuryOperationKind.ReceivedCheckProtestBank) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 125, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
+            if (kind == TreasuryOperationKind.ReceivedCheckReturnSpent) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 128, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
+            if (kind == TreasuryOperationKind.ReceivedCheckProtestSpent) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 126, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
+            if (kind == TreasuryOperationKind.ReceivedCheckReturnCustomer) return C(kind, "TransChkdMaster", "GTransChkdMasterId", "TransChkdNo", "TransDate", "FinancialYear", 127, true, new ChildLink("tblTransChkd", "GTransChkdMasterId"));
             // This config has no master table. GetConfig returns it but ReadItems never uses it
             // for this kind, and callers then take NumberColumn as null.
-            if (kind == TreasuryOperationKind.TransferBetweenCashiers) return new OperationConfig { Kind = kind, OperKindCode = 210 };
+            if (kind == TreasuryOperationKind.FundsTransfer) return new OperationConfig { Kind = kind, OperKindCode = 210 };
             return null;
         }
 

@@ -133,6 +133,9 @@ WHERE FKC.referenced_object_id=OBJECT_ID(@T)", c, tx))
             return dt;
         }
 
+        internal static DataTable ReadRows(SqlConnection c, SqlTransaction tx, string table) { return ReadRows(c, tx, table, null, (IEnumerable<SqlParameter>)null); }
+        internal static DataTable ReadRows(SqlConnection c, SqlTransaction tx, string table, string whereSql, params SqlParameter[] parameters) { return ReadRows(c, tx, table, whereSql, (IEnumerable<SqlParameter>)parameters); }
+
         internal static DataRow ReadSingle(SqlConnection c, SqlTransaction tx, string table, string column, object value)
         {
             if (!TableExists(c, tx, table) || !ColumnExists(c, tx, table, column)) return null;
@@ -165,6 +168,8 @@ WHERE FKC.referenced_object_id=OBJECT_ID(@T)", c, tx))
                 return checked((int)Math.Min(int.MaxValue, Convert.ToInt64(cmd.ExecuteScalar(), CultureInfo.InvariantCulture)));
             }
         }
+
+        internal static int Count(SqlConnection c, SqlTransaction tx, string table, string whereSql, params SqlParameter[] parameters) { return Count(c, tx, table, whereSql, (IEnumerable<SqlParameter>)parameters); }
 
         internal static Guid GetGuid(DataRow row, params string[] names)
         {
@@ -457,6 +462,8 @@ WHERE FKC.referenced_object_id=OBJECT_ID(@T)", c, tx))
             foreach (DataRow row in dt.Rows) { var r = UpsertRow(source, destination, tx, table, row, companyId, globalCompanyId, overrides, guard, allowUpdate); if (r == 1) copied++; }
             return copied;
         }
+
+        internal static int CopyRows(SqlConnection source, SqlConnection destination, SqlTransaction tx, string table, string whereSql, SqlParameter parameter, int companyId, Guid? globalCompanyId, IDictionary<string, object> overrides, HashSet<string> guard, bool allowUpdate) { return CopyRows(source, destination, tx, table, whereSql, new[] { parameter }, companyId, globalCompanyId, overrides, guard, allowUpdate); }
 
         internal static int CopyDirectChildren(SqlConnection source, SqlConnection destination, SqlTransaction tx, string parentTable, DataRow sourceParent, int companyId, Guid? globalCompanyId, HashSet<string> guard, int maxTables)
         {

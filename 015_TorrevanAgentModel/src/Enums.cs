@@ -37,7 +37,9 @@ namespace Torrevan.Agent.Model
     public enum FindingSeverity : byte
     {
         Information = 1,
+        Info = Information,
         Warning = 2,
-        Critical = 3
+        Critical = 3,
+        High = Critical
     }
 }

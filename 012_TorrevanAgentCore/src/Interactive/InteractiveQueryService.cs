@@ -62,7 +62,7 @@ namespace Torrevan.Agent.Core.Interactive
                 result.QueryId = queryId;
                 if (route == null)
                 {
-                    result.Status = InteractiveQueryStatus.Unsupported;
+                    result.Status = InteractiveQueryStatus.Unrecognized;
                     result.AnswerText = "این سؤال هنوز به یک Intent معتبر در کاتالوگ هوش مصنوعی باتیز نگاشت نشده است.";
                     result.Error = "Question could not be routed.";
                     result.Gaps.Add(_catalog.AddGap(queryId, request, null, null, "UNRECOGNIZED_QUESTION"));
@@ -73,7 +73,7 @@ namespace Torrevan.Agent.Core.Interactive
                 // A denied or unresolved scope stops before any provider is called.
                 if (scope == null || !scope.IsAllowed)
                 {
-                    result.Status = InteractiveQueryStatus.PermissionDenied;
+                    result.Status = InteractiveQueryStatus.Unauthorized;
                     result.AnswerText = "کاربر جاری برای مشاهده اطلاعات این شرکت/سال مالی یا این حوزه دسترسی لازم را ندارد.";
                     result.Error = scope == null ? "Scope resolution failed." : scope.DenyReason;
                     return result;
@@ -153,19 +153,19 @@ namespace Torrevan.Agent.Core.Interactive
                     foreach (var item in derived) { evidence.Add(item); _catalog.AddEvidence(queryId, item); }
                 }
 
-                // A write-back simulation that produces no derived result is reported as a gap.
-                if (route.QuestionClass == InteractiveQuestionClass.SimulationWriteBack && (derived == null || derived.Count == 0))
+                // A scenario that produces no derived result is reported as a gap.
+                if (route.QuestionClass == InteractiveQuestionClass.Scenario && (derived == null || derived.Count == 0))
                 {
                     gaps.Add(_catalog.AddGap(queryId, request, route.IntentCode, null, "ScenarioEngineNotImplemented:" + route.IntentCode));
                 }
 
-                // Status counts every gap, including the write-back gap, against required metrics;
-                // InsufficientEvidence needs both enough gaps and no evidence at all.
+                // Status counts every gap, including the scenario gap, against required metrics;
+                // CapabilityGap needs both enough gaps and no evidence at all.
                 var requiredCount = plan.Metrics.Count(x => x.IsRequired);
                 var missingRequired = gaps.Count;
-                if (requiredCount > 0 && missingRequired >= requiredCount && evidence.Count == 0) result.Status = InteractiveQueryStatus.InsufficientEvidence;
-                else if (missingRequired > 0) result.Status = InteractiveQueryStatus.PartialEvidence;
-                else result.Status = InteractiveQueryStatus.Succeeded;
+                if (requiredCount > 0 && missingRequired >= requiredCount && evidence.Count == 0) result.Status = InteractiveQueryStatus.CapabilityGap;
+                else if (missingRequired > 0) result.Status = InteractiveQueryStatus.Partial;
+                else result.Status = InteractiveQueryStatus.Success;
 
                 result.AnswerText = BuildLocalAnswer(request, route, evidence, gaps);
 

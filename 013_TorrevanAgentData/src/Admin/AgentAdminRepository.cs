@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using Torrevan.Agent.Model.Admin;
-using Torrevan.Agent.Model.Configuration;
 
 namespace Torrevan.Agent.Data.Admin
 {

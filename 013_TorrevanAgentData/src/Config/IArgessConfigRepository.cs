@@ -3,7 +3,7 @@ using Torrevan.Agent.Model;
 
 namespace Torrevan.Agent.Data.Config
 {
-    public interface IArgessConfigRepository
+    public interface IJalnovoConfigRepository
     {
         /// <summary>
         /// Lists the company databases that monitors may run against.

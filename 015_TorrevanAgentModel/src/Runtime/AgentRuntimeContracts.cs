@@ -234,4 +234,126 @@ namespace Torrevan.Agent.Model.Runtime
         public string CashName { get; set; }
         public string AccountNo { get; set; }
     }
+
+    /// <summary>
+    /// Shared shape for treasury checks; Name, Extra1 and Extra2 depend on which check produced the
+    /// row.
+    /// </summary>
+    public sealed class TreasuryAlertItem
+    {
+        public Guid EntityGuid { get; set; }
+        public string EntityId { get; set; }
+        public string Number { get; set; }
+        public string Date { get; set; }
+        public decimal Amount { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string Status { get; set; }
+        public byte? OperKind { get; set; }
+        public string Extra1 { get; set; }
+        public string Extra2 { get; set; }
+    }
+
+    /// <summary>
+    /// Shared shape for accounting checks; Count1, Value1 and the extra fields depend on the check.
+    /// </summary>
+    public sealed class AccountingAlertItem
+    {
+        public Guid EntityGuid { get; set; }
+        public string EntityId { get; set; }
+        public string Number { get; set; }
+        public string Date { get; set; }
+        public decimal Debit { get; set; }
+        public decimal Credit { get; set; }
+        public decimal Balance { get; set; }
+        public string AccountCode { get; set; }
+        public string AccountName { get; set; }
+        public string Description { get; set; }
+        public string Status { get; set; }
+        public string Extra1 { get; set; }
+        public string Extra2 { get; set; }
+        public int Count1 { get; set; }
+        public decimal Value1 { get; set; }
+    }
+
+    /// <summary>
+    /// Shared shape for payroll checks; Period is the payroll month the row belongs to.
+    /// </summary>
+    public sealed class PayrollAlertItem
+    {
+        public Guid EntityGuid { get; set; }
+        public string EntityId { get; set; }
+        public string Number { get; set; }
+        public string Period { get; set; }
+        public Guid EmployeeId { get; set; }
+        public string EmployeeCode { get; set; }
+        public string EmployeeName { get; set; }
+        public string Department { get; set; }
+        public decimal Amount { get; set; }
+        public decimal CompareAmount { get; set; }
+        public decimal Difference { get; set; }
+        public decimal PercentValue { get; set; }
+        public decimal Hours { get; set; }
+        public decimal Days { get; set; }
+        public int Count1 { get; set; }
+        public string Status { get; set; }
+        public string Description { get; set; }
+        public string Extra1 { get; set; }
+        public string Extra2 { get; set; }
+    }
+
+    /// <summary>
+    /// Shared shape for audit, data quality, management and system health checks; the generic
+    /// fields depend on the check.
+    /// </summary>
+    public sealed class ControlAlertItem
+    {
+        public Guid EntityGuid { get; set; }
+        public string EntityId { get; set; }
+        public string Number { get; set; }
+        public string Date { get; set; }
+        public string Name { get; set; }
+        public string Code { get; set; }
+        public string GroupName { get; set; }
+        public decimal Amount { get; set; }
+        public decimal CompareAmount { get; set; }
+        public decimal Difference { get; set; }
+        public decimal PercentValue { get; set; }
+        public int Count1 { get; set; }
+        public int Count2 { get; set; }
+        public string Status { get; set; }
+        public string Description { get; set; }
+        public string Extra1 { get; set; }
+        public string Extra2 { get; set; }
+    }
+
+    /// <summary>
+    /// Shared shape for sales checks; the customer and product parts are empty where the check
+    /// has none.
+    /// </summary>
+    public sealed class SalesAlertItem
+    {
+        public Guid EntityGuid { get; set; }
+        public string EntityId { get; set; }
+        public string Number { get; set; }
+        public string Date { get; set; }
+        public Guid CustomerId { get; set; }
+        public string CustomerCode { get; set; }
+        public string CustomerName { get; set; }
+        public Guid ProductId { get; set; }
+        public string ProductCode { get; set; }
+        public string ProductName { get; set; }
+        public decimal Amount { get; set; }
+        public decimal CompareAmount { get; set; }
+        public decimal PercentValue { get; set; }
+        public decimal Quantity { get; set; }
+        public decimal UnitPrice { get; set; }
+        public decimal CostPrice { get; set; }
+        public int Count1 { get; set; }
+        public int Days1 { get; set; }
+        public string Status { get; set; }
+        public string Description { get; set; }
+        public string Extra1 { get; set; }
+        public string Extra2 { get; set; }
+    }
 }

@@ -1,0 +1,9 @@
+using System;
+using System.Windows.Forms;
+
+namespace ObriRo {
+    static class Program {
+        [STAThread]
+        static void Main() { Application.EnableVisualStyles(); Application.SetCompatibleTextRenderingDefault(false); Application.Run(new FormExcelImportWizard()); }
+    }
+}
