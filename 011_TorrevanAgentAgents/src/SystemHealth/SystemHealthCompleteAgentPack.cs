@@ -29,7 +29,7 @@ namespace Torrevan.Agent.Agents.SystemHealth
             Register(registry, repository, "SYSTEM.AGENT.TIMEOUT", 180);
             Register(registry, repository, "SYSTEM.LONG_QUERY", 180);
             Register(registry, repository, "SYSTEM.QUEUE.BACKLOG", 60);
-            Register(registry, repository, "SYSTEM.ARGESS.CONNECTIVITY", 180);
+            Register(registry, repository, "SYSTEM.JALNOVO.CONNECTIVITY", 180);
             Register(registry, repository, "SYSTEM.LICENSE.STATUS", 180);
             Register(registry, repository, "SYSTEM.AGENT.VERSION", 180);
             Register(registry, repository, "SYSTEM.DISK.SPACE", 180);

@@ -14,8 +14,8 @@ namespace Torrevan.Agent.Core.Runtime
         {
             if (agent == null) throw new ArgumentNullException(nameof(agent));
             if (string.IsNullOrWhiteSpace(agent.AgentCode)) throw new InvalidOperationException("AgentCode is required.");
-            // Registering a second agent with the same code, in any casing, replaces the earlier
-            // one.
+            // A second agent with the same code, in any casing, is refused.
+            if (_items.ContainsKey(agent.AgentCode)) throw new InvalidOperationException("Duplicate AgentCode: " + agent.AgentCode);
             _items[agent.AgentCode] = new AgentRegistration(agent, defaultInterval);
         }
 

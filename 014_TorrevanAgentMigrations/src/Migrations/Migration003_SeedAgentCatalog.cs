@@ -1,0 +1,134 @@
+using System;
+using System.Text;
+
+namespace Torrevan.Agent.Migrations.Migrations
+{
+    /// <summary>
+    /// Seeds the agent categories and one definition per agent the service registers; existing rows
+    /// are left as they are, so the script can run again.
+    /// </summary>
+    public sealed class Migration003_SeedAgentCatalog : MigrationBase
+    {
+        private static readonly string[] Categories =
+        {
+            "TREASURY|خزانه‌داری", "ACCOUNTING|حسابداری", "SALES|فروش", "INVENTORY|انبار", "PRODUCTION|تولید",
+            "PAYROLL|حقوق و دستمزد", "ASSET|دارایی ثابت", "MANAGEMENT|مدیریت", "AUDIT|حسابرسی و کنترل",
+            "DATA_QUALITY|کیفیت اطلاعات", "SYSTEM|سلامت سیستم", "AI|هوش مصنوعی", "ACTION|اقدام هوشمند"
+        };
+
+        /// <summary>
+        /// Agent code and run interval in minutes; the category is the first part of the code.
+        /// </summary>
+        private static readonly string[] Agents =
+        {
+            "TREASURY.CHEQUE.DUE|30", "TREASURY.CHEQUE.STUCK_CASHBOX|60", "TREASURY.CHEQUE.BANK_DEPOSIT_PENDING|30",
+            "TREASURY.CHEQUE.SAYAD|60", "TREASURY.CHEQUE.RETURN_FOLLOWUP|60", "TREASURY.CHEQUE.PROTEST|60",
+            "TREASURY.CHEQUE.OVERDUE|30", "TREASURY.CHEQUE.STATUS_ANOMALY|60", "TREASURY.CHEQUE.COLLECTION_PENDING|30",
+            "TREASURY.CHEQUE.RETURNED|60", "TREASURY.CHEQUE.DATE_AGREEMENT|120", "TREASURY.CHEQUE.DUPLICATE|120",
+            "TREASURY.CHEQUE.AMOUNT_ANOMALY|120", "TREASURY.PAYABLE.DUE|30", "TREASURY.PAYABLE.OVERDUE|30",
+            "TREASURY.RECEIVABLE.DUE|30", "TREASURY.RECEIVABLE.OVERDUE|30", "TREASURY.CASH.BALANCE|60",
+            "TREASURY.CASH.NEGATIVE|30", "TREASURY.CASH.LOW|30", "TREASURY.BANK.BALANCE|60",
+            "TREASURY.BANK.SHORTAGE|30", "TREASURY.BANK.RECONCILIATION|120", "TREASURY.BANK.UNMATCHED_TRANSACTION|120",
+            "TREASURY.CASHFLOW.FORECAST|60", "TREASURY.LIQUIDITY.RISK|30", "TREASURY.DAILY.SUMMARY|360",
+            "ACCOUNTING.VOUCHER.UNBALANCED|30", "ACCOUNTING.VOUCHER.DRAFT_AGING|120", "ACCOUNTING.VOUCHER.DUPLICATE|180",
+            "ACCOUNTING.VOUCHER.MISSING_NUMBER|180", "ACCOUNTING.VOUCHER.DATE_ANOMALY|180", "ACCOUNTING.VOUCHER.ACCOUNT_ANOMALY|60",
+            "ACCOUNTING.ACCOUNT.UNUSUAL_USAGE|360", "ACCOUNTING.ACCOUNT.UNEXPECTED_DEBIT|180", "ACCOUNTING.ACCOUNT.UNEXPECTED_CREDIT|180",
+            "ACCOUNTING.ACCOUNT.TEMP_BALANCE|360", "ACCOUNTING.ACCOUNT.SUSPENSE|180", "ACCOUNTING.ACCOUNT.OPEN_BALANCE|360",
+            "ACCOUNTING.CLOSING.MONTH|360", "ACCOUNTING.CLOSING.YEAR|720", "ACCOUNTING.CODING.VALIDATION|360",
+            "ACCOUNTING.COSTCENTER.VALIDATION|180", "ACCOUNTING.SUBLEDGER.VALIDATION|180", "ACCOUNTING.DESCRIPTION.QUALITY|360",
+            "ACCOUNTING.AMOUNT.ANOMALY|360", "ACCOUNTING.TRIAL_BALANCE.ANALYSIS|360", "ACCOUNTING.LEDGER.CONTROL|120",
+            "SALES.CUSTOMER.CREDIT_LIMIT|30", "SALES.CUSTOMER.DEBT|120", "SALES.CUSTOMER.OVERDUE_DEBT|120",
+            "SALES.CUSTOMER.RISK|180", "SALES.PRICE.ANOMALY|120", "SALES.BELOW_COST|60",
+            "SALES.LOW_MARGIN|120", "SALES.HIGH_DISCOUNT|60", "SALES.INVOICE.DUPLICATE|120",
+            "SALES.INVOICE.CANCELLED|180", "SALES.RETURN.MONITOR|120", "SALES.TREND.DROP|360",
+            "SALES.TREND.SPIKE|360", "SALES.CUSTOMER.PURCHASE_DROP|360", "SALES.CUSTOMER.LOST|720",
+            "SALES.CUSTOMER.INACTIVE|720", "SALES.CUSTOMER.HIGH_VALUE|720", "SALES.PRODUCT.TREND|360",
+            "SALES.SALESPERSON.PERFORMANCE|360", "SALES.REVENUE.FORECAST|720", "SALES.ORDER.PENDING|120",
+            "SALES.ORDER.DELAYED|60", "SALES.PROFITABILITY.CUSTOMER|720", "SALES.PROFITABILITY.PRODUCT|720",
+            "SALES.PROFITABILITY.INVOICE|360",
+            "INVENTORY.STOCK.LOW|30", "INVENTORY.STOCK.OUT|30", "INVENTORY.STOCK.NEGATIVE|30",
+            "INVENTORY.STOCK.OVER|180", "INVENTORY.REORDER_POINT|60", "INVENTORY.PURCHASE.RECOMMENDATION|180",
+            "INVENTORY.SLOW_MOVING|720", "INVENTORY.DEAD_STOCK|720", "INVENTORY.FAST_MOVING|360",
+            "INVENTORY.AGING|720", "INVENTORY.DISCREPANCY|180", "INVENTORY.TRANSFER.DELAY|120",
+            "INVENTORY.RECEIPT.DELAY|120", "INVENTORY.ISSUE.DELAY|120", "INVENTORY.VALUE.ANOMALY|720",
+            "INVENTORY.RECEIPT.DUPLICATE|180", "INVENTORY.ISSUE.DUPLICATE|180", "INVENTORY.MOVEMENT.ANOMALY|360",
+            "INVENTORY.ABC|720", "INVENTORY.XYZ|720", "INVENTORY.EXPIRATION|180",
+            "INVENTORY.TURNOVER|720",
+            "PRODUCTION.ORDER.DELAY|60", "PRODUCTION.PLAN.DELAY|120", "PRODUCTION.MATERIAL.SHORTAGE|60",
+            "PRODUCTION.BOM.VALIDATION|360", "PRODUCTION.FORMULA.CHANGE|360", "PRODUCTION.MATERIAL.VARIANCE|360",
+            "PRODUCTION.WASTE|180", "PRODUCTION.WASTE.ANOMALY|360", "PRODUCTION.QUANTITY.VARIANCE|180",
+            "PRODUCTION.COST|360", "PRODUCTION.STANDARD_ACTUAL_COST|360", "PRODUCTION.LABOR.VARIANCE|360",
+            "PRODUCTION.OVERHEAD.VARIANCE|360", "PRODUCTION.WIP|180", "PRODUCTION.BOTTLENECK|360",
+            "PRODUCTION.EFFICIENCY|360", "PRODUCTION.YIELD|360",
+            "PAYROLL.CALCULATION.CONTROL|120", "PAYROLL.SALARY.CHANGE_ANOMALY|360", "PAYROLL.DUPLICATE|360",
+            "PAYROLL.UNEXPECTED_SALARY|360", "PAYROLL.OVERTIME.ANOMALY|360", "PAYROLL.ABSENCE.ANOMALY|360",
+            "PAYROLL.ATTENDANCE.DISCREPANCY|360", "PAYROLL.TAX.CONTROL|180", "PAYROLL.INSURANCE.CONTROL|180",
+            "PAYROLL.LOAN.DEDUCTION|180", "PAYROLL.PAYMENT.MONITOR|120", "PAYROLL.UNPAID_SALARY|120",
+            "PAYROLL.EMPLOYEE.COST_TREND|360", "PAYROLL.DEPARTMENT.ANALYSIS|360", "PAYROLL.CLOSING|360",
+            "ASSET.DEPRECIATION.DUE|180", "ASSET.DEPRECIATION.CONTROL|180", "ASSET.DEPRECIATION.MISSING|180",
+            "ASSET.TRANSFER|180", "ASSET.DISPOSAL|180", "ASSET.SALE|180",
+            "ASSET.REVALUATION|720", "ASSET.LOCATION|720", "ASSET.CUSTODIAN|720",
+            "ASSET.IDLE|720", "ASSET.AGE|720", "ASSET.BOOK_VALUE.ANOMALY|720",
+            "ASSET.REGISTER.RECONCILIATION|720",
+            "MANAGEMENT.CEO.DAILY_BRIEF|720", "MANAGEMENT.CFO.DAILY_BRIEF|720", "MANAGEMENT.WEEKLY_BRIEF|720",
+            "MANAGEMENT.MONTHLY_FINANCIAL_BRIEF|720", "MANAGEMENT.REVENUE.TREND|720", "MANAGEMENT.PROFIT.TREND|720",
+            "MANAGEMENT.CASH.TREND|720", "MANAGEMENT.WORKING_CAPITAL|720", "MANAGEMENT.CUSTOMER.CONCENTRATION|720",
+            "MANAGEMENT.SUPPLIER.CONCENTRATION|720", "MANAGEMENT.EXPENSE.GROWTH|720", "MANAGEMENT.MARGIN.EROSION|720",
+            "AUDIT.DUPLICATE.TRANSACTION|180", "AUDIT.USER.UNUSUAL_ACTIVITY|180", "AUDIT.AFTER_HOURS.TRANSACTION|180",
+            "AUDIT.MASS.DELETION|180", "AUDIT.MASS.MODIFICATION|180", "AUDIT.BACKDATED.TRANSACTION|180",
+            "AUDIT.HIGH_VALUE.TRANSACTION|180", "AUDIT.REPEATED.CANCEL_RECREATE|180", "AUDIT.PERMISSION.ABUSE|180",
+            "AUDIT.MASTER_DATA.CHANGE|180",
+            "DATA_QUALITY.CUSTOMER.MISSING_DATA|360", "DATA_QUALITY.CUSTOMER.DUPLICATE|360", "DATA_QUALITY.SUPPLIER.DUPLICATE|360",
+            "DATA_QUALITY.PERSON.DUPLICATE|360", "DATA_QUALITY.PRODUCT.DUPLICATE|360", "DATA_QUALITY.ORPHAN.RECORD|360",
+            "DATA_QUALITY.BROKEN.REFERENCE|360", "DATA_QUALITY.ACCOUNTING.CODING_MISSING|360", "DATA_QUALITY.INVALID.FISCAL_PERIOD|360",
+            "SYSTEM.DATABASE.HEALTH|180", "SYSTEM.DATABASE.GROWTH|180", "SYSTEM.BACKUP.HEALTH|180",
+            "SYSTEM.BACKUP.MISSING|180", "SYSTEM.AGENT_SERVICE.HEALTH|60", "SYSTEM.AGENT.FAILURE|180",
+            "SYSTEM.AGENT.TIMEOUT|180", "SYSTEM.LONG_QUERY|180", "SYSTEM.QUEUE.BACKLOG|60",
+            "SYSTEM.JALNOVO.CONNECTIVITY|180", "SYSTEM.LICENSE.STATUS|180", "SYSTEM.AGENT.VERSION|180",
+            "SYSTEM.DISK.SPACE|180", "SYSTEM.SQLSERVER.HEALTH|180",
+            "AI.COPILOT|360", "AI.CFO|360", "AI.ACCOUNTING.EXPLAIN|360",
+            "AI.SALES.ANALYST|360", "AI.INVENTORY.ANALYST|360", "AI.TREASURY.ANALYST|360",
+            "AI.PRODUCTION.ANALYST|360", "AI.PAYROLL.ANALYST|360", "AI.ASSET.ANALYST|360",
+            "AI.ROOT_CAUSE|360", "AI.MANAGEMENT.REPORT_WRITER|360",
+            "ACTION.CREATE.FOLLOWUP_TASK|360", "ACTION.CREATE.PURCHASE_REQUEST|360", "ACTION.CREATE.COLLECTION_TASK|360",
+            "ACTION.CREATE.DRAFT_VOUCHER|360", "ACTION.CREATE.INVENTORY_REQUEST|360", "ACTION.CREATE.APPROVAL_REQUEST|360",
+            "ACTION.PREPARE.BANK_RECONCILIATION|360", "ACTION.PREPARE.PAYMENT_PLAN|360", "ACTION.PREPARE.CASH_PLAN|360"
+        };
+
+        public override int Version => 3;
+        public override string Name => "Seed agent catalog";
+
+        /// <summary>
+        /// AI agents analyse and need AI; action agents recommend and may execute actions; system
+        /// agents are marked as system agents; every agent runs on a schedule.
+        /// </summary>
+        public override string Sql
+        {
+            get
+            {
+                var sb = new StringBuilder();
+                for (int i = 0; i < Categories.Length; i++)
+                {
+                    string[] c = Categories[i].Split('|');
+                    sb.Append("IF NOT EXISTS (SELECT 1 FROM [Agent].[AgentCategory] WHERE [CategoryCode]='").Append(EscapeSqlString(c[0])).Append("')\r\n")
+                      .Append("    INSERT INTO [Agent].[AgentCategory] ([CategoryCode],[CategoryName],[DisplayOrder],[IsActive]) VALUES ('")
+                      .Append(EscapeSqlString(c[0])).Append("',N'").Append(EscapeSqlString(c[1])).Append("',").Append((i + 1) * 10).Append(",1);\r\n");
+                }
+                foreach (string item in Agents)
+                {
+                    string[] a = item.Split('|');
+                    string code = a[0];
+                    string category = code.Substring(0, code.IndexOf('.'));
+                    TimeSpan interval = TimeSpan.FromMinutes(int.Parse(a[1]));
+                    int level = category == "AI" ? 2 : category == "ACTION" ? 3 : 1;
+                    sb.Append("IF NOT EXISTS (SELECT 1 FROM [Agent].[AgentDefinition] WHERE [AgentCode]='").Append(EscapeSqlString(code)).Append("')\r\n")
+                      .Append("    INSERT INTO [Agent].[AgentDefinition] ([AgentCode],[AgentName],[CategoryCode],[AgentLevel],[TriggerType],[DefaultSchedule],[IsSystemAgent],[IsAIRequired],[CanExecuteAction]) VALUES ('")
+                      .Append(EscapeSqlString(code)).Append("',N'").Append(EscapeSqlString(code)).Append("','").Append(EscapeSqlString(category)).Append("',")
+                      .Append(level).Append(",1,'").Append(interval.ToString("hh\\:mm\\:ss")).Append("',")
+                      .Append(category == "SYSTEM" ? 1 : 0).Append(',').Append(category == "AI" ? 1 : 0).Append(',').Append(category == "ACTION" ? 1 : 0).Append(");\r\n");
+                }
+                return sb.ToString();
+            }
+        }
+    }
+}
