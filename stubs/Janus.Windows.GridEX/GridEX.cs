@@ -3,6 +3,7 @@
 // a record counter below them (RecordNavigator). Columns come from DesignTimeLayout (see
 // GridEXLayout.cs for the layout string) or from RetrieveStructure.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -165,7 +166,7 @@ namespace Janus.Windows.GridEX
             GridEXTable table = new GridEXTable(this);
             if (dataSource != null)
             {
-                foreach (PropertyDescriptor p in ListBindingHelper.GetListItemProperties(dataSource, dataMember, null))
+                foreach (PropertyDescriptor p in ItemProperties())
                 {
                     if (!p.IsBrowsable) continue;
                     GridEXColumn column = new GridEXColumn(p.Name, p.Name);
@@ -182,6 +183,20 @@ namespace Janus.Windows.GridEX
             }
             RootTable = table;
             Bind();
+        }
+
+        private PropertyDescriptorCollection ItemProperties()
+        {
+            object list = dataMember.Length == 0 ? dataSource : ListBindingHelper.GetList(dataSource, dataMember);
+            IListSource source = list as IListSource;
+            if (source != null) list = source.GetList();
+            ITypedList typed = list as ITypedList;
+            if (typed != null) return typed.GetItemProperties(null);
+            foreach (Type type in list.GetType().GetInterfaces())
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                    return TypeDescriptor.GetProperties(type.GetGenericArguments()[0]);
+            IList items = list as IList;
+            return items != null && items.Count > 0 ? TypeDescriptor.GetProperties(items[0]) : PropertyDescriptorCollection.Empty;
         }
 
         /// <summary>Reads the rows again from the data source.</summary>
@@ -262,6 +277,11 @@ namespace Janus.Windows.GridEX
                 grid.Columns.Insert(index, column.View);
                 return;
             }
+            Configure(view, column);
+        }
+
+        private void Configure(DataGridViewColumn view, GridEXColumn column)
+        {
             view.HeaderText = column.Caption;
             view.Width = Math.Max(column.Width, view.MinimumWidth);
             view.Visible = column.Visible;
@@ -291,11 +311,9 @@ namespace Janus.Windows.GridEX
                 combo.DataSource = column.ValueList.Items;
             }
             view.Name = column.Key;
+            view.Tag = column;
             view.DataPropertyName = column.DataMember;
-            column.View = view;
-            grid.Columns.Add(view);
-            ApplyColumn(column);
-            grid.Columns.Remove(view);
+            Configure(view, column);
             return view;
         }
 
@@ -321,7 +339,19 @@ namespace Janus.Windows.GridEX
 
         private void Grid_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
-            if (FormattingRow == null || e.RowIndex < 0 || e.RowIndex >= grid.Rows.Count) return;
+            if (e.RowIndex < 0 || e.RowIndex >= grid.Rows.Count) return;
+            GridEXColumn column = grid.Columns[e.ColumnIndex].Tag as GridEXColumn;
+            if (column != null && column.HasValueList)
+            {
+                foreach (GridEXValueListItem item in column.ValueList.Items)
+                {
+                    if (!string.Equals(Convert.ToString(item.Value), Convert.ToString(e.Value), StringComparison.Ordinal)) continue;
+                    e.Value = item.Text;
+                    e.FormattingApplied = true;
+                    break;
+                }
+            }
+            if (FormattingRow == null) return;
             DataGridViewRow row = grid.Rows[e.RowIndex];
             if (row.IsNewRow) return;
             GridEXRow gridRow = new GridEXRow(row.DataBoundItem, e.RowIndex);
@@ -340,7 +370,7 @@ namespace Janus.Windows.GridEX
                 grid.RowHeadersDefaultCellStyle.ForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
         }
 
-        /// <summary>Shows only the rows with a visible cell that meets DefaultFilterRowComparison for the filter text.</summary>
+        /// <summary>Shows only the rows with a visible text cell that meets DefaultFilterRowComparison for the filter text.</summary>
         private void ApplyFilter()
         {
             string text = filterMode == FilterMode.None ? string.Empty : filterBox.Text.Trim();
@@ -354,7 +384,7 @@ namespace Janus.Windows.GridEX
                 foreach (DataGridViewCell cell in row.Cells)
                 {
                     if (match) break;
-                    if (!cell.OwningColumn.Visible) continue;
+                    if (!cell.OwningColumn.Visible || cell is DataGridViewCheckBoxCell) continue;
                     object shown = cell.FormattedValue;
                     match = ConditionEvaluator.Evaluate(shown == null ? null : shown.ToString(), DefaultFilterRowComparison, text);
                 }
