@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using ArgessAccData;
+using ArgessAccModel;
 using JalnovoAccData;
 using JalnovoAccModel;
 using BuyAndSale.Entity;
 using DORSANEX.CommonLibrary;
+using Dorsanex.Data;
 using Inventory.Data;
 using Inventory.Entity;
 
@@ -49,7 +52,7 @@ namespace Inventory.Business
             bool isVP = true;
             List<SanadradModel> lstSanadrad = new List<SanadradModel>();
             DataSet res = CalculateCostDAL.GetTransferPrice(FromDate, ToDate, SqlCon, SqlTran, DatabaseName);
-            if (res != null || res.Tables.Count > 0)
+            if (res != null && res.Tables.Count > 0)
             {
                 DataTable tbl = res.Tables[0];
                 foreach (DataRow dr in tbl.Rows)
@@ -135,7 +138,7 @@ namespace Inventory.Business
         /// and year, 2 gives a year label, and any other type returns the date as it is. A month
         /// outside 1 to 12 gives an empty string.
         /// </summary>
-        private string GetMonthName(string item, byte SanadType)
+        internal string GetMonthName(string item, byte SanadType)
         {
             if (SanadType == 0)
             {
@@ -194,7 +197,7 @@ namespace Inventory.Business
         /// SanadType 2 gives the year end only when toDate equals YearDate, and other types give
         /// the operation days from the data layer.
         /// </summary>
-        private List<string> SpilitSanadDate(string fromDate, string toDate, int year, string YearDate, byte SanadType, bool FromSilent, SqlConnection SqlCon = null, SqlTransaction SqlTran = null, string DatabaseName = "")
+        internal List<string> SpilitSanadDate(string fromDate, string toDate, int year, string YearDate, byte SanadType, bool FromSilent, SqlConnection SqlCon = null, SqlTransaction SqlTran = null, string DatabaseName = "")
         {
             if (SanadType == 0)
             {
@@ -251,6 +254,52 @@ namespace Inventory.Business
             if (DeleteOldPricing)
                 SanadKalaData.DeletePricing(year, FromDate, ToDate, OrderSadere, SqlCon, SqlTran, DatabaseName);
 
+        }
+
+        /// <summary>
+        /// Rounds every line of the voucher to whole amounts and takes a rounding gap below 1000 out of
+        /// the first net-amount debit line that can carry it.
+        /// </summary>
+        internal static void RoundSanad(SanadModel modelSanad, SaleGlobalValue GV)
+        {
+            // Every line of the voucher is rounded in place, so the stored voucher
+            // never holds fractional amounts.
+            decimal sumCred = 0;
+            decimal sumDeb = 0;
+            foreach (SanadradModel i in modelSanad.lstSanadrad)
+            {
+                // Math.Round on a decimal with no mode uses banker's rounding: 2.5
+                // becomes 2 and 3.5 becomes 4. The totals below are built from these
+                // rounded amounts, so the balancing step sees whole numbers only.
+                i.Credit = Math.Round(i.Credit);
+                i.Debit = Math.Round(i.Debit);
+
+                sumCred += i.Credit;
+                sumDeb += i.Debit;
+            }
+            decimal sumDifference = sumDeb - sumCred;
+            // Rounding balance rule: if the rounded debits and credits differ by less
+            // than 1000 in either direction, the gap is taken out of one net-amount
+            // debit line. Example: debits 10,500 and credits 10,200 give a difference
+            // of 300, so the first net-amount line with a debit above 300 drops by 300
+            // and the voucher balances. Example: a difference of -200 raises that
+            // line's debit by 200, because any non-negative debit is greater than
+            // -200. A gap of 1000 or more is left untouched and reaches
+            // SanadData.Insert unbalanced.
+            if (Math.Abs(sumDifference) < 1000)
+            {
+                foreach (SanadradModel i in modelSanad.lstSanadrad)
+                {
+                    // Only the first matching line is changed, because of the break.
+                    // If no line has the net-amount account with a debit above the
+                    // difference, nothing is adjusted.
+                    if (i.GAccID == GV.GMNetAmountAccCodeID && i.Debit > sumDifference)
+                    {
+                        i.Debit = i.Debit - sumDifference;
+                        break;
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -976,7 +1025,7 @@ namespace Inventory.Business
 
 
                             DataSet res = CalculateCostDAL.GetSanadKalaPrice(new Guid(dr["GOperID"].ToString()), new Guid(dr["GInvID"].ToString()), SqlCon, SqlTran, DatabaseName);
-                            if (res != null || res.Tables.Count > 0)
+                            if (res != null && res.Tables.Count > 0)
                             {
                                 DataTable tbl = res.Tables[0];
                                 foreach (DataRow dr1 in tbl.Rows)
@@ -1073,7 +1122,7 @@ namespace Inventory.Business
                             bool isVP = true;
 
                             DataSet res = CalculateCostDAL.GetSanadKalaPrice(new Guid(dr["GOperID"].ToString()), new Guid(dr["GInvID"].ToString()), SqlCon, SqlTran, DatabaseName);
-                            if (res != null || res.Tables.Count > 0)
+                            if (res != null && res.Tables.Count > 0)
                             {
                                 DataTable tbl = res.Tables[0];
                                 foreach (DataRow dr1 in tbl.Rows)
@@ -1143,7 +1192,7 @@ namespace Inventory.Business
                         {
                             decimal Price = 0, Price1 = 0;
                             DataSet res = CalculateCostDAL.GetSanadKalaPrice(new Guid(dr["GOperID"].ToString()), new Guid(dr["GInvID"].ToString()), SqlCon, SqlTran, DatabaseName);
-                            if (res != null || res.Tables.Count > 0)
+                            if (res != null && res.Tables.Count > 0)
                             {
                                 DataTable tbl = res.Tables[0];
                                 foreach (DataRow dr1 in tbl.Rows)
@@ -1203,7 +1252,7 @@ namespace Inventory.Business
                         {
                             decimal Price = 0, Price1 = 0;
                             DataSet res = CalculateCostDAL.GetSanadKalaPrice(new Guid(dr["GOperID"].ToString()), new Guid(dr["GInvID"].ToString()), SqlCon, SqlTran, DatabaseName);
-                            if (res != null || res.Tables.Count > 0)
+                            if (res != null && res.Tables.Count > 0)
                             {
                                 DataTable tbl = res.Tables[0];
                                 foreach (DataRow dr1 in tbl.Rows)
@@ -1263,7 +1312,7 @@ namespace Inventory.Business
                         {
                             decimal Price, Price1 = 0;
                             DataSet res = CalculateCostDAL.GetSanadKalaPrice(new Guid(dr["GOperID"].ToString()), new Guid(dr["GInvID"].ToString()), SqlCon, SqlTran, DatabaseName);
-                            if (res != null || res.Tables.Count > 0)
+                            if (res != null && res.Tables.Count > 0)
                             {
                                 DataTable tbl = res.Tables[0];
                                 foreach (DataRow dr1 in tbl.Rows)
@@ -1378,7 +1427,7 @@ namespace Inventory.Business
                         {
 
                             DataSet res = CalculateCostDAL.GetProductionPrice(new Guid(dr["GOperID"].ToString()), SqlCon, SqlTran, DatabaseName);
-                            if (res != null || res.Tables.Count > 0)
+                            if (res != null && res.Tables.Count > 0)
                             {
                                 DataTable tbl = res.Tables[0];
                                 foreach (DataRow dr1 in tbl.Rows)
@@ -1582,7 +1631,7 @@ namespace Inventory.Business
                         else
                         {
                             DataSet res = CalculateCostDAL.GetProductionPrice(new Guid(dr["GOperID"].ToString()), SqlCon, SqlTran, DatabaseName);
-                            if (res != null || res.Tables.Count > 0)
+                            if (res != null && res.Tables.Count > 0)
                             {
                                 // Running totals of this row's lines. They feed the balancing line
                                 // posted to the row's own GAccId after the settings lines.
@@ -1834,7 +1883,7 @@ namespace Inventory.Business
                         decimal Price, Price1;
                         Price1 = 0;
                         DataSet res = CalculateCostDAL.GetProductionPrice(new Guid(dr["GOperID"].ToString()), SqlCon, SqlTran, DatabaseName);
-                        if (res != null || res.Tables.Count > 0)
+                        if (res != null && res.Tables.Count > 0)
                         {
                             DataTable tbl = res.Tables[0];
                             foreach (DataRow dr1 in tbl.Rows)
@@ -1995,44 +2044,7 @@ namespace Inventory.Business
                     // A period with no lines posts no voucher and no year-month link.
                     if (modelSanad.lstSanadrad.Count > 0)
                     {
-                        // Every line of the voucher is rounded in place, so the stored voucher
-                        // never holds fractional amounts.
-                        decimal sumCred = 0;
-                        decimal sumDeb = 0;
-                        foreach (SanadradModel i in modelSanad.lstSanadrad)
-                        {
-                            // Math.Round on a decimal with no mode uses banker's rounding: 2.5
-                            // becomes 2 and 3.5 becomes 4. The totals below are built from these
-                            // rounded amounts, so the balancing step sees whole numbers only.
-                            i.Credit = Math.Round(i.Credit);
-                            i.Debit = Math.Round(i.Debit);
-
-                            sumCred += i.Credit;
-                            sumDeb += i.Debit;
-                        }
-                        decimal sumDifference = sumDeb - sumCred;
-                        // Rounding balance rule: if the rounded debits and credits differ by less
-                        // than 1000 in either direction, the gap is taken out of one net-amount
-                        // debit line. Example: debits 10,500 and credits 10,200 give a difference
-                        // of 300, so the first net-amount line with a debit above 300 drops by 300
-                        // and the voucher balances. Example: a difference of -200 raises that
-                        // line's debit by 200, because any non-negative debit is greater than
-                        // -200. A gap of 1000 or more is left untouched and reaches
-                        // SanadData.Insert unbalanced.
-                        if (Math.Abs(sumDifference) < 1000)
-                        {
-                            foreach (SanadradModel i in modelSanad.lstSanadrad)
-                            {
-                                // Only the first matching line is changed, because of the break.
-                                // If no line has the net-amount account with a debit above the
-                                // difference, nothing is adjusted.
-                                if (i.GAccID == GV.GMNetAmountAccCodeID && i.Debit > sumDifference)
-                                {
-                                    i.Debit = i.Debit - sumDifference;
-                                    break;
-                                }
-                            }
-                        }
+                        RoundSanad(modelSanad, GV);
                         // The credit check runs only for this system type.
                         if (AHelper.SystemType == Aplus.All)
                             SanadData.CheckCredSanad(modelSanad, 1, SqlCon, SqlTran, DatabaseName);

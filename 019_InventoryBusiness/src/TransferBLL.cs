@@ -6,6 +6,7 @@ using ArgessAccModel;
 using Inventory.Data;
 using Inventory.Entity;
 using DORSANEX.CommonLibrary;
+using Dorsanex.Data;
 using System;
 using System.Data;
 using BuyAndSale.Data;
