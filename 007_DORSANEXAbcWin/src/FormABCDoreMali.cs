@@ -14,7 +14,7 @@ namespace DORSANEX.AbcWin
     /// Dialog to insert, update, delete or view one fiscal period. The FormMode passed in decides
     /// which of these it does.
     /// </summary>
-    public class FormABCDoreMali : FormBase
+    public class FormABCDoreMali : Dorsanex.Win.FormBase
     {
         FormMode m_FormMode;
         ABCDoreMaliModel m_CurrentDoreMali;

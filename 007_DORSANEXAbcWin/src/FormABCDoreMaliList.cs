@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Dorsanex.Win;
 using DORSANEX.AbcData;
 using DORSANEX.AbcModel;
 using DORSANEX.CommonLibrary;
@@ -10,7 +9,7 @@ namespace DORSANEX.AbcWin
     /// <summary>
     /// Lists the fiscal periods and opens FormABCDoreMali to add, edit, delete or view one.
     /// </summary>
-    public class FormABCDoreMaliList : FormBase
+    public class FormABCDoreMaliList : Dorsanex.Win.FormBase
     {
         private Janus.Windows.GridEX.GridEX GrdDoreMali;
         private BindingSource DoreMaliBS;

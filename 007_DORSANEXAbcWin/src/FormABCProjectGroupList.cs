@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Dorsanex.Win;
 using DORSANEX.AbcData;
 using DORSANEX.AbcModel;
 using DORSANEX.CommonLibrary;
@@ -11,7 +10,7 @@ namespace DORSANEX.AbcWin
     /// Lists the project groups of the current fiscal period and opens FormABCProjectGroup to add,
     /// edit, delete or view one.
     /// </summary>
-    public class FormABCProjectGroupList : FormBase
+    public class FormABCProjectGroupList : Dorsanex.Win.FormBase
     {
         private Janus.Windows.GridEX.GridEX GrdProjectGroup;
         private BindingSource ProjectGroupBS;

@@ -14,7 +14,7 @@ using System.Data.SqlClient;
 
 namespace DORSANEX.AbcWin
 {
-    public class FormCalculateTashimCost : FormBase
+    public class FormCalculateTashimCost : Dorsanex.Win.FormBase
     {
         private Janus.Windows.GridEX.GridEX GrdDoreMali;
         private ToolStrip toolStrip1;

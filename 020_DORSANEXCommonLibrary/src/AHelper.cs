@@ -25,10 +25,12 @@ namespace DORSANEX.CommonLibrary
         public static Aplus SystemType;
 
         /// <summary>
-        /// The Persian (solar hijri) date of d as yyyy/MM/dd.
+        /// The Persian (solar hijri) date of d as yyyy/MM/dd; a date before the calendar's first day
+        /// (such as DateTime.MinValue) gives that first day.
         /// </summary>
         public static string ToShamsi(DateTime d)
         {
+            if (d < Persian.MinSupportedDateTime) d = Persian.MinSupportedDateTime;
             return string.Format(CultureInfo.InvariantCulture, "{0:0000}/{1:00}/{2:00}",
                 Persian.GetYear(d), Persian.GetMonth(d), Persian.GetDayOfMonth(d));
         }

@@ -14,6 +14,7 @@ namespace DORSANEX.CommonLibrary.Tests
         [InlineData(2025, 3, 20, "1403/12/30")]
         [InlineData(2025, 3, 21, "1404/01/01")]
         [InlineData(2024, 2, 29, "1402/12/10")]
+        [InlineData(1, 1, 1, "0001/01/01")]
         public void ToShamsi_gives_the_persian_date_in_ten_characters(int y, int m, int d, string expected)
         {
             string shamsi = AHelper.ToShamsi(new DateTime(y, m, d, 23, 59, 0));
