@@ -41,6 +41,36 @@ namespace Torrevan.Agent.Service
             // scheduler's first poll.
             _contextSynchronizer.Start();
             var registry=new AgentRegistry();
+            RegisterAgents(registry,catalog);
+            // Recipients are resolved against both the agent catalog and the configuration
+            // database.
+            var recipientResolver=new AgentRecipientResolver(catalog,configurationFactory);
+            _scheduler=new AgentScheduler(
+                new Torrevan.Agent.Data.Runtime.AgentRuntimeRepository(catalog,recipientResolver),
+                registry,
+                new AgentExecutionGuard(),
+                TimeSpan.FromSeconds(ReadIntSetting("AgentSchedulerPollSeconds",30,10,3600)),
+                ReadIntSetting("AgentMaxConcurrency",2,1,8));
+            _scheduler.Start();
+            _messageDeliveryWorker=new TorrevanMessageDeliveryWorker(
+                new TorrevanMessageDeliveryRepository(catalog,catalog),
+                TimeSpan.FromSeconds(ReadIntSetting("NotificationDeliveryIntervalSeconds",15,5,300)),
+                ReadIntSetting("NotificationDeliveryBatchSize",50,1,200));
+            _messageDeliveryWorker.Start();
+            _heartbeatPublisher=new ServiceHeartbeatPublisher(
+                catalog,
+                TimeSpan.FromSeconds(ReadIntSetting("ServiceHeartbeatSeconds",10,5,60)));
+            _heartbeatPublisher.Start();
+            // _started is set only after every worker has started; if any step throws, Stop does
+            // nothing and already-started workers keep running.
+            _started=true;
+            ServiceDiagnostics.Info("Torrevan Agent Service host started.");
+        }
+        /// <summary>
+        /// Registers the six treasury cheque agents and every complete agent pack the service runs.
+        /// </summary>
+        internal static void RegisterAgents(AgentRegistry registry,SqlConnectionFactory catalog)
+        {
             var chequeDueRepository=new Torrevan.Agent.Data.Treasury.ChequeDueRepository(catalog);
             // Each registration supplies the default interval used when the scheduler starts an
             // instance of that agent.
@@ -77,29 +107,6 @@ namespace Torrevan.Agent.Service
             var aiProvider=new HybridAiProvider();
             Torrevan.Agent.Agents.AI.AiCompleteAgentPack.Register(registry,intelligenceRepository,aiProvider);
             Torrevan.Agent.Agents.Actions.ActionCompleteAgentPack.Register(registry,intelligenceRepository);
-            // Recipients are resolved against both the agent catalog and the configuration
-            // database.
-            var recipientResolver=new AgentRecipientResolver(catalog,configurationFactory);
-            _scheduler=new AgentScheduler(
-                new Torrevan.Agent.Data.Runtime.AgentRuntimeRepository(catalog,recipientResolver),
-                registry,
-                new AgentExecutionGuard(),
-                TimeSpan.FromSeconds(ReadIntSetting("AgentSchedulerPollSeconds",30,10,3600)),
-                ReadIntSetting("AgentMaxConcurrency",2,1,8));
-            _scheduler.Start();
-            _messageDeliveryWorker=new TorrevanMessageDeliveryWorker(
-                new TorrevanMessageDeliveryRepository(catalog,catalog),
-                TimeSpan.FromSeconds(ReadIntSetting("NotificationDeliveryIntervalSeconds",15,5,300)),
-                ReadIntSetting("NotificationDeliveryBatchSize",50,1,200));
-            _messageDeliveryWorker.Start();
-            _heartbeatPublisher=new ServiceHeartbeatPublisher(
-                catalog,
-                TimeSpan.FromSeconds(ReadIntSetting("ServiceHeartbeatSeconds",10,5,60)));
-            _heartbeatPublisher.Start();
-            // _started is set only after every worker has started; if any step throws, Stop does
-            // nothing and already-started workers keep running.
-            _started=true;
-            ServiceDiagnostics.Info("Torrevan Agent Service host started.");
         }
         public void Stop()
         {

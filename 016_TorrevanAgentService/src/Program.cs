@@ -109,7 +109,15 @@ namespace Torrevan.Agent.Service
         protected override void OnStart(string[] args)
         {
             _host=new AgentServiceHost();
-            _host.Start();
+            try
+            {
+                _host.Start();
+            }
+            catch(Exception ex)
+            {
+                Infrastructure.ServiceDiagnostics.Error("Torrevan Agent Service failed to start.",ex);
+                throw;
+            }
         }
         protected override void OnStop()
         {

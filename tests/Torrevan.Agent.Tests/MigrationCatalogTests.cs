@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Torrevan.Agent.Agents.Treasury;
 using Torrevan.Agent.Core.Runtime;
 using Torrevan.Agent.Data;
 using Torrevan.Agent.Migrations;
@@ -39,27 +38,7 @@ namespace Torrevan.Agent.Tests
         {
             var root = new SqlConnectionFactory("Data Source=localhost;Initial Catalog=TorrevanAgentDB;Integrated Security=True");
             var registry = new AgentRegistry();
-            var monitor = new Torrevan.Agent.Data.Treasury.TreasuryChequeMonitorRepository(root);
-            var intelligence = new Torrevan.Agent.Data.Intelligence.IntelligenceAgentRepository(root);
-            registry.Register(new ChequeDueAgent(new Torrevan.Agent.Data.Treasury.ChequeDueRepository(root)), TimeSpan.FromMinutes(30));
-            registry.Register(new ChequeStuckCashboxAgent(monitor), TimeSpan.FromMinutes(60));
-            registry.Register(new ChequeBankDepositPendingAgent(monitor), TimeSpan.FromMinutes(30));
-            registry.Register(new ChequeSayadAgent(monitor), TimeSpan.FromMinutes(60));
-            registry.Register(new ChequeReturnFollowupAgent(monitor), TimeSpan.FromMinutes(60));
-            registry.Register(new ChequeProtestAgent(monitor), TimeSpan.FromMinutes(60));
-            TreasuryCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.Treasury.TreasuryRepository(root));
-            Torrevan.Agent.Agents.Accounting.FinancialAccountingCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.Accounting.FinancialAccountingRepository(root));
-            Torrevan.Agent.Agents.Sales.SalesCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.Sales.SalesAgentRepository(root));
-            Torrevan.Agent.Agents.Inventory.InventoryCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.Inventory.InventoryAgentRepository(root));
-            Torrevan.Agent.Agents.Production.ProductionCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.Production.ProductionAgentRepository(root));
-            Torrevan.Agent.Agents.Payroll.PayrollCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.Payroll.PayrollAgentRepository(root));
-            Torrevan.Agent.Agents.Assets.AssetCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.Assets.AssetAgentRepository(root));
-            Torrevan.Agent.Agents.Management.ManagementCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.Management.ManagementAgentRepository(root));
-            Torrevan.Agent.Agents.Audit.AuditCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.Audit.AuditAgentRepository(root));
-            Torrevan.Agent.Agents.DataQuality.DataQualityCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.DataQuality.DataQualityAgentRepository(root));
-            Torrevan.Agent.Agents.SystemHealth.SystemHealthCompleteAgentPack.Register(registry, new Torrevan.Agent.Data.SystemHealth.SystemHealthAgentRepository(root));
-            Torrevan.Agent.Agents.AI.AiCompleteAgentPack.Register(registry, intelligence, null);
-            Torrevan.Agent.Agents.Actions.ActionCompleteAgentPack.Register(registry, intelligence);
+            Torrevan.Agent.Service.AgentServiceHost.RegisterAgents(registry, root);
 
             var seeded = Regex.Matches(new Migration003_SeedAgentCatalog().Sql, @"INSERT INTO \[Agent\]\.\[AgentDefinition\] \([^)]*\) VALUES \('([^']+)',N'[^']*','([^']+)',(\d),1,'([0-9:]+)'")
                 .Cast<Match>().ToList();
