@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Data.SqlClient;
 using BuyAndSale;
 using DORSANEX.CommonLibrary;
-using DORSANEX.CRM.Win;
 using ZalmeRia.Properties;
 
 namespace ZalmeRia

@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Data;
 using System.Data.SqlClient;
 using DORSANEX.CommonLibrary;
-using DORSANEX.FastReport;
-using DORSANEX.Personal.Win;
 using System.Drawing;
 using BuyAndSale;
 using ArgessAccWin;

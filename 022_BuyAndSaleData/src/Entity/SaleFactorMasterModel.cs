@@ -1,0 +1,9 @@
+namespace BuyAndSale.Entity
+{
+    /// <summary>
+    /// The header of a sale invoice.
+    /// </summary>
+    public class SaleFactorMasterModel
+    {
+    }
+}

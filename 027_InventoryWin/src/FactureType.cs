@@ -1,0 +1,10 @@
+namespace InventoryWin
+{
+    /// <summary>
+    /// The kind of stock document a receipt window opens for.
+    /// </summary>
+    public enum FactureType
+    {
+        Recieive
+    }
+}

@@ -1,0 +1,16 @@
+using DORSANEX.CommonLibrary;
+
+namespace InventoryWin
+{
+    /// <summary>
+    /// (201) رسيد انبار: opened from the inventory menu.
+    /// </summary>
+    public class FormRecieveStockMain : FormBase
+    {
+        public FormRecieveStockMain(bool option, Aplus aplus, FactureType factureType, bool option2)
+        {
+            Name = "FormRecieveStockMain";
+            Text = "(201) رسيد انبار";
+        }
+    }
+}

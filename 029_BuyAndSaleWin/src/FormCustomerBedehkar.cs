@@ -1,0 +1,13 @@
+namespace BuyAndSale
+{
+    /// <summary>
+    /// Opened from the sales menu.
+    /// </summary>
+    public class FormCustomerBedehkar : frmBase
+    {
+        public FormCustomerBedehkar()
+        {
+            Name = "FormCustomerBedehkar";
+        }
+    }
+}

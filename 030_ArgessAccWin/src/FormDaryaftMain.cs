@@ -1,0 +1,16 @@
+using DORSANEX.CommonLibrary;
+
+namespace ArgessAccWin
+{
+    /// <summary>
+    /// (201) برگه دریافت وجه معمولی: opened from the treasury menu.
+    /// </summary>
+    public class FormDaryaftMain : frmBase
+    {
+        public FormDaryaftMain(SoftwareType softwareType)
+        {
+            Name = "FormDaryaftMain";
+            Text = "(201) برگه دریافت وجه معمولی";
+        }
+    }
+}
