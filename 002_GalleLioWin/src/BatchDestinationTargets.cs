@@ -36,10 +36,10 @@ namespace GalleLio.Win
             var inventory = value as InventoryMasterItem;
             if (inventory != null)
             {
-                // Any kind other than Group or Product falls through to tblInv.
-                if (inventory.Kind == InventoryMasterKind.Group) return T("KalaGroup", "GGroupID", inventory.GlobalId,
+                // Any kind other than KalaGroup or Kala falls through to tblInv.
+                if (inventory.Kind == InventoryMasterKind.KalaGroup) return T("KalaGroup", "GGroupID", inventory.GlobalId,
                     Guid.Empty, inventory.Code);
-                if (inventory.Kind == InventoryMasterKind.Product) return T("tblKala", "GKalaID", inventory.GlobalId,
+                if (inventory.Kind == InventoryMasterKind.Kala) return T("tblKala", "GKalaID", inventory.GlobalId,
                     Guid.Empty, inventory.Code);
                 return T("tblInv", "GInvID", inventory.GlobalId, Guid.Empty, inventory.Code);
             }
@@ -55,10 +55,10 @@ namespace GalleLio.Win
             var operation = value as InventoryOperationItem;
             if (operation != null)
             {
-                // Any kind other than Transfer or Inventory falls through to KalaAssembly.
-                if (operation.Kind == InventoryOperationKind.Transfer) return T("tblTransfer", "GTransferID",
+                // Any kind other than WarehouseTransfer or StockAdjustment falls through to KalaAssembly.
+                if (operation.Kind == InventoryOperationKind.WarehouseTransfer) return T("tblTransfer", "GTransferID",
                     operation.OperationId, Guid.Empty, operation.OperationNo);
-                if (operation.Kind == InventoryOperationKind.Inventory) return T("StockInventoryBalancing",
+                if (operation.Kind == InventoryOperationKind.StockAdjustment) return T("StockInventoryBalancing",
                     "GStockInventoryBalancingID", operation.OperationId, Guid.Empty, operation.OperationNo);
                 return T("KalaAssembly", "GKalaAssemblyID", operation.OperationId, Guid.Empty, operation.OperationNo);
             }
@@ -66,10 +66,10 @@ namespace GalleLio.Win
             var salesMaster = value as SalesMasterItem;
             if (salesMaster != null)
             {
-                // Any kind other than Service or SalePlace falls through to Branches.
+                // Any kind other than Service or SaleElement falls through to Branches.
                 if (salesMaster.Kind == SalesMasterKind.Service) return T("ServiceInfo", "GServiceID",
                     salesMaster.GlobalId, Guid.Empty, salesMaster.Code);
-                if (salesMaster.Kind == SalesMasterKind.SalePlace) return T("SaleElement", "GSaleElementsID",
+                if (salesMaster.Kind == SalesMasterKind.SaleElement) return T("SaleElement", "GSaleElementsID",
                     salesMaster.GlobalId, Guid.Empty, salesMaster.Code);
                 return T("Branches", "GBranchId", salesMaster.GlobalId, Guid.Empty, salesMaster.Code);
             }
@@ -77,8 +77,8 @@ namespace GalleLio.Win
             var salesOperation = value as SalesOperationItem;
             if (salesOperation != null)
             {
-                // Every kind other than Sale is treated as a sale return.
-                return salesOperation.Kind == SalesOperationKind.Sale
+                // Every kind other than SaleFactor is treated as a sale return.
+                return salesOperation.Kind == SalesOperationKind.SaleFactor
                     ? T("SaleFactorMaster", "GSaleFactorMasterID", salesOperation.OperationId, Guid.Empty,
                         salesOperation.OperationNo)
                     : T("SaleReturnFactorMaster", "GSaleReturnFactorMasterID", salesOperation.OperationId,
@@ -95,11 +95,11 @@ namespace GalleLio.Win
             var treasury = value as TreasuryOperationItem;
             if (treasury != null)
             {
-                if (treasury.Kind == TreasuryOperationKind.CheckBook
+                if (treasury.Kind == TreasuryOperationKind.FundsTransfer
                     && (string.IsNullOrWhiteSpace(treasury.MasterTable)
                         || string.IsNullOrWhiteSpace(treasury.MasterIdColumn)))
                 {
-                    // A check-book operation with no master table or id column still has its
+                    // A funds-transfer operation with no master table or id column still has its
                     // voucher removed on its own; without a voucher id there is nothing to delete,
                     // so it yields null.
                     return treasury.AccountingDocumentId == Guid.Empty
@@ -124,17 +124,17 @@ namespace GalleLio.Win
                     target.ProtectedTables.Add("tblCheckDetail");
                     target.ProtectedTables.Add("tblChkd");
                 }
-                if (treasury.Kind == TreasuryOperationKind.ReceivedCheckAction
-                    || treasury.Kind == TreasuryOperationKind.PaidCheckAction) target.ProtectedTables.Add("tblCheckDetail");
-                if (treasury.Kind == TreasuryOperationKind.CashDeposit) target.ProtectedTables.Add("DefineKartKhan");
-                if (treasury.Kind == TreasuryOperationKind.PosIncome
-                    || treasury.Kind == TreasuryOperationKind.PosExpense
-                    || treasury.Kind == TreasuryOperationKind.CoinReceipt
-                    || treasury.Kind == TreasuryOperationKind.CoinPayment
-                    || treasury.Kind == TreasuryOperationKind.FundReceipt
-                    || treasury.Kind == TreasuryOperationKind.FundPayment
-                    || treasury.Kind == TreasuryOperationKind.BranchTransfer
-                    || treasury.Kind == TreasuryOperationKind.FundTransfer) target.ProtectedTables.Add("tblChkd");
+                if (treasury.Kind == TreasuryOperationKind.PaidCheckPass
+                    || treasury.Kind == TreasuryOperationKind.PaidCheckCancel) target.ProtectedTables.Add("tblCheckDetail");
+                if (treasury.Kind == TreasuryOperationKind.CardReaderSettlement) target.ProtectedTables.Add("DefineKartKhan");
+                if (treasury.Kind == TreasuryOperationKind.ReceivedCheckMove
+                    || treasury.Kind == TreasuryOperationKind.ReceivedCheckCash
+                    || treasury.Kind == TreasuryOperationKind.ReceivedCheckToBank
+                    || treasury.Kind == TreasuryOperationKind.ReceivedCheckPass
+                    || treasury.Kind == TreasuryOperationKind.ReceivedCheckProtestBank
+                    || treasury.Kind == TreasuryOperationKind.ReceivedCheckReturnSpent
+                    || treasury.Kind == TreasuryOperationKind.ReceivedCheckProtestSpent
+                    || treasury.Kind == TreasuryOperationKind.ReceivedCheckReturnCustomer) target.ProtectedTables.Add("tblChkd");
                 return target;
             }
 
@@ -192,19 +192,19 @@ namespace GalleLio.Win
                 // set but no root table is named, so only the bundle tables are deleted.
                 var target = new DestinationCleanupTarget { DeleteWholeTableBundle = true,
                     DisplayText = foreignMaster.Name, RootId = foreignMaster.GlobalId };
-                if (foreignMaster.Kind == ForeignPurchaseMasterKind.Formula)
+                if (foreignMaster.Kind == ForeignPurchaseMasterKind.Cost)
                 {
                     target.BundleTables.Add("FOCostKind");
                     target.BundleTables.Add("FOCostInfo");
                 }
-                else if (foreignMaster.Kind == ForeignPurchaseMasterKind.Pricing)
+                else if (foreignMaster.Kind == ForeignPurchaseMasterKind.PaymentMethod)
                 {
                     target.BundleTables.Add("NahvehPardakhtForProferma");
                     target.BundleTables.Add("BuyTypeForProferma");
                 }
                 else
                 {
-                    // Any kind other than Formula or Pricing uses this pair.
+                    // Any kind other than Cost or PaymentMethod uses this pair.
                     target.BundleTables.Add("EnterAndExitKala");
                     target.BundleTables.Add("HamlType");
                 }

@@ -167,10 +167,10 @@ namespace GalleLio.Win
         }
         private void UpdatePayrollOperationSummary()
         {
-            // New counts as transferable and AlreadyExists counts as previously moved. Items with
+            // ReadyToTransfer counts as transferable and ExistsInDestination counts as previously moved. Items with
             // any other status appear only in the total source count.
-            int newCount = sourcePayrollOperationItems.Count(x => x.ComparisonStatus == PayrollOperationComparisonStatus.New);
-            int existingCount = sourcePayrollOperationItems.Count(x => x.ComparisonStatus == PayrollOperationComparisonStatus.AlreadyExists);
+            int newCount = sourcePayrollOperationItems.Count(x => x.ComparisonStatus == PayrollOperationComparisonStatus.ReadyToTransfer);
+            int existingCount = sourcePayrollOperationItems.Count(x => x.ComparisonStatus == PayrollOperationComparisonStatus.ExistsInDestination);
             lblCodingSummary.Text = string.Format(
                 "{0}: مبدأ {1:N0} | قابل انتقال {2:N0} | قبلاً منتقل شده {3:N0} | انتخاب‌شده {4:N0}",
                 GetPayrollOperationTitle(currentPayrollOperationKind),
@@ -367,39 +367,39 @@ namespace GalleLio.Win
                 string.Equals(item.Key, "PROD.PRE", StringComparison.OrdinalIgnoreCase);
         }
         /// <summary>
-        /// Any key not matched here, including a null item, maps to WorkstationAndService. Callers
+        /// Any key not matched here, including a null item, maps to WorkStation. Callers
         /// must check IsProductionMasterItem first, or an unrelated key is treated as workstations.
         /// </summary>
         private static ProductionMasterKind GetProductionMasterKind(TransferSelectionItemDefinition item)
         {
-            if (item != null && string.Equals(item.Key, "PROD.FORMULA", StringComparison.OrdinalIgnoreCase)) return ProductionMasterKind.ProductionFormula;
-            if (item != null && string.Equals(item.Key, "PROD.QC", StringComparison.OrdinalIgnoreCase)) return ProductionMasterKind.QualityControlInfo;
+            if (item != null && string.Equals(item.Key, "PROD.FORMULA", StringComparison.OrdinalIgnoreCase)) return ProductionMasterKind.Formula;
+            if (item != null && string.Equals(item.Key, "PROD.QC", StringComparison.OrdinalIgnoreCase)) return ProductionMasterKind.QualityControl;
             if (item != null && string.Equals(item.Key, "PROD.LINE", StringComparison.OrdinalIgnoreCase)) return ProductionMasterKind.ProductionLine;
-            if (item != null && string.Equals(item.Key, "PROD.ABSORPTION", StringComparison.OrdinalIgnoreCase)) return ProductionMasterKind.ProductionAbsorptionRate;
-            return ProductionMasterKind.WorkstationAndService;
+            if (item != null && string.Equals(item.Key, "PROD.ABSORPTION", StringComparison.OrdinalIgnoreCase)) return ProductionMasterKind.AbsorptionRate;
+            return ProductionMasterKind.WorkStation;
         }
         /// <summary>
-        /// Same fallback rule: unmatched keys and null become Order.
+        /// Same fallback rule: unmatched keys and null become OrderPlanning.
         /// </summary>
         private static ProductionOperationKind GetProductionOperationKind(TransferSelectionItemDefinition item)
         {
             if (item != null && string.Equals(item.Key, "PROD.PRODUCTION", StringComparison.OrdinalIgnoreCase)) return ProductionOperationKind.Production;
             if (item != null && string.Equals(item.Key, "PROD.AGGREGATE", StringComparison.OrdinalIgnoreCase)) return ProductionOperationKind.AggregateProduction;
-            if (item != null && string.Equals(item.Key, "PROD.PINP", StringComparison.OrdinalIgnoreCase)) return ProductionOperationKind.ProductCompletion;
-            if (item != null && string.Equals(item.Key, "PROD.PRE", StringComparison.OrdinalIgnoreCase)) return ProductionOperationKind.Preproduction;
-            return ProductionOperationKind.Order;
+            if (item != null && string.Equals(item.Key, "PROD.PINP", StringComparison.OrdinalIgnoreCase)) return ProductionOperationKind.PinpProduct;
+            if (item != null && string.Equals(item.Key, "PROD.PRE", StringComparison.OrdinalIgnoreCase)) return ProductionOperationKind.PreProduction;
+            return ProductionOperationKind.OrderPlanning;
         }
         /// <summary>
-        /// The default title covers WorkstationAndService and any unlisted kind.
+        /// The default title covers WorkStation and any unlisted kind.
         /// </summary>
         private static string GetProductionMasterTitle(ProductionMasterKind kind)
         {
             switch (kind)
             {
-                case ProductionMasterKind.ProductionFormula: return "فرمول تولید";
-                case ProductionMasterKind.QualityControlInfo: return "اطلاعات کنترل کیفیت";
+                case ProductionMasterKind.Formula: return "فرمول تولید";
+                case ProductionMasterKind.QualityControl: return "اطلاعات کنترل کیفیت";
                 case ProductionMasterKind.ProductionLine: return "خط تولید";
-                case ProductionMasterKind.ProductionAbsorptionRate: return "نرخ جذب";
+                case ProductionMasterKind.AbsorptionRate: return "نرخ جذب";
                 default: return "ایستگاه کاری و خدمات استاندارد";
             }
         }
@@ -409,8 +409,8 @@ namespace GalleLio.Win
             {
                 case ProductionOperationKind.Production: return "ثبت تولید";
                 case ProductionOperationKind.AggregateProduction: return "تولید تجمیعی";
-                case ProductionOperationKind.ProductCompletion: return "تکمیل محصول";
-                case ProductionOperationKind.Preproduction: return "پیش‌تولید";
+                case ProductionOperationKind.PinpProduct: return "تکمیل محصول";
+                case ProductionOperationKind.PreProduction: return "پیش‌تولید";
                 default: return "سفارش، اولویت و برنامه‌ریزی تولید";
             }
         }

@@ -85,16 +85,16 @@ namespace GalleLio.Win
         }
 
         /// <summary>
-        /// Counts are taken over the whole source list, not the filtered rows. Both Missing and
-        /// DifferentNeedsSync count as transferable. For example, 10 Missing and 3
-        /// DifferentNeedsSync show 13. The selected count comes from the id set, so it includes
+        /// Counts are taken over the whole source list, not the filtered rows. Both ReadyToTransfer and
+        /// ExistsDifferent count as transferable. For example, 10 ReadyToTransfer and 3
+        /// ExistsDifferent show 13. The selected count comes from the id set, so it includes
         /// hidden rows.
         /// </summary>
         private void UpdateProductionMasterSummary()
         {
-            int transferable = sourceProductionMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.Missing || x.ComparisonStatus == MasterDataComparisonStatus.DifferentNeedsSync);
+            int transferable = sourceProductionMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer || x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent);
             int existing = sourceProductionMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame);
-            int conflict = sourceProductionMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ConflictCode);
+            int conflict = sourceProductionMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict);
             lblCodingSummary.Text = string.Format("{0}: مبدأ {1:N0} | قابل انتقال/همگام‌سازی {2:N0} | یکسان {3:N0} | تعارض {4:N0} | انتخاب‌شده {5:N0}",
                 GetProductionMasterTitle(currentProductionMasterKind), sourceProductionMasterItems.Count, transferable, existing, conflict, selectedProductionMasterIds.Count);
         }
@@ -257,13 +257,13 @@ namespace GalleLio.Win
         }
 
         /// <summary>
-        /// Only Missing operations count as transferable. ExistsSame is shown as already
+        /// Only ReadyToTransfer operations count as transferable. ExistsInDestination is shown as already
         /// transferred. Other statuses are counted only in the total.
         /// </summary>
         private void UpdateProductionOperationSummary()
         {
-            int transferable = sourceProductionOperationItems.Count(x => x.ComparisonStatus == ProductionOperationComparisonStatus.Missing);
-            int same = sourceProductionOperationItems.Count(x => x.ComparisonStatus == ProductionOperationComparisonStatus.ExistsSame);
+            int transferable = sourceProductionOperationItems.Count(x => x.ComparisonStatus == ProductionOperationComparisonStatus.ReadyToTransfer);
+            int same = sourceProductionOperationItems.Count(x => x.ComparisonStatus == ProductionOperationComparisonStatus.ExistsInDestination);
             lblCodingSummary.Text = string.Format("{0}: مبدأ {1:N0} | قابل انتقال {2:N0} | قبلاً منتقل شده {3:N0} | انتخاب‌شده {4:N0}",
                 GetProductionOperationTitle(currentProductionOperationKind), sourceProductionOperationItems.Count, transferable, same, selectedProductionOperationIds.Count);
         }
@@ -479,15 +479,15 @@ namespace GalleLio.Win
 
         /// <summary>
         /// Any key other than the two checked here, including a null item, falls back to
-        /// ForeignCost. Callers should check IsForeignPurchaseMasterItem first.
+        /// Cost. Callers should check IsForeignPurchaseMasterItem first.
         /// </summary>
         private static ForeignPurchaseMasterKind GetForeignPurchaseMasterKind(TransferSelectionItemDefinition item)
         {
             if (item != null && string.Equals(item.Key, "FOREIGN.PAYMENTMETHOD", StringComparison.OrdinalIgnoreCase))
-                return ForeignPurchaseMasterKind.ProformaPayment;
+                return ForeignPurchaseMasterKind.PaymentMethod;
             if (item != null && string.Equals(item.Key, "FOREIGN.TRANSPORT", StringComparison.OrdinalIgnoreCase))
                 return ForeignPurchaseMasterKind.Transport;
-            return ForeignPurchaseMasterKind.ForeignCost;
+            return ForeignPurchaseMasterKind.Cost;
         }
 
         /// <summary>
@@ -507,7 +507,7 @@ namespace GalleLio.Win
         {
             switch (kind)
             {
-                case ForeignPurchaseMasterKind.ProformaPayment: return "نحوه و نوع پرداخت پروفرما";
+                case ForeignPurchaseMasterKind.PaymentMethod: return "نحوه و نوع پرداخت پروفرما";
                 case ForeignPurchaseMasterKind.Transport: return "اطلاعات حمل و مبدأ/مقصد";
                 default: return "انواع و اطلاعات هزینه‌های خرید خارجی";
             }

@@ -156,34 +156,34 @@ namespace GalleLio.Win
             var sanad = value as ManualAccountingDocumentItem; if (sanad != null) return T("tblSanad", "GSanadID", sanad.GSanadId, sanad.GSanadId, sanad.SanadNo + " - " + sanad.SanadDate);
             var inv = value as InventoryMasterItem; if (inv != null)
             {
-                // Inventory master items split three ways: Group, Product, and every other kind
+                // Inventory master items split three ways: KalaGroup, Kala, and every other kind
                 // maps to tblInv.
-                return inv.Kind == InventoryMasterKind.Group ? T("KalaGroup", "GGroupID", inv.GlobalId, Guid.Empty, inv.Code)
-                    : inv.Kind == InventoryMasterKind.Product ? T("tblKala", "GKalaID", inv.GlobalId, Guid.Empty, inv.Code)
+                return inv.Kind == InventoryMasterKind.KalaGroup ? T("KalaGroup", "GGroupID", inv.GlobalId, Guid.Empty, inv.Code)
+                    : inv.Kind == InventoryMasterKind.Kala ? T("tblKala", "GKalaID", inv.GlobalId, Guid.Empty, inv.Code)
                     : T("tblInv", "GInvID", inv.GlobalId, Guid.Empty, inv.Code);
             }
             var receipt = value as InventoryReceiptItem; if (receipt != null) return T("tblReceiptStock", "GReceiptStockID", receipt.GReceiptStockId, Guid.Empty, receipt.ReceiptStockNo);
             var issue = value as InventoryIssueItem; if (issue != null) return T("tblOrderStock", "GOrderStockID", issue.GOrderStockId, Guid.Empty, issue.OrderStockNo);
             var invOperation = value as InventoryOperationItem; if (invOperation != null)
             {
-                // Any inventory operation kind other than StockTransfer or StockBalance maps to
+                // Any inventory operation kind other than WarehouseTransfer or StockAdjustment maps to
                 // KalaAssembly.
-                return invOperation.Kind == InventoryOperationKind.StockTransfer ? T("tblTransfer", "GTransferID", invOperation.OperationId, Guid.Empty, invOperation.OperationNo)
-                    : invOperation.Kind == InventoryOperationKind.StockBalance ? T("StockInventoryBalancing", "GStockInventoryBalancingID", invOperation.OperationId, Guid.Empty, invOperation.OperationNo)
+                return invOperation.Kind == InventoryOperationKind.WarehouseTransfer ? T("tblTransfer", "GTransferID", invOperation.OperationId, Guid.Empty, invOperation.OperationNo)
+                    : invOperation.Kind == InventoryOperationKind.StockAdjustment ? T("StockInventoryBalancing", "GStockInventoryBalancingID", invOperation.OperationId, Guid.Empty, invOperation.OperationNo)
                     : T("KalaAssembly", "GKalaAssemblyID", invOperation.OperationId, Guid.Empty, invOperation.OperationNo);
             }
             var sales = value as SalesMasterItem; if (sales != null)
             {
-                // Any sales master kind other than Service or AdditionalDiscount maps to Branches.
+                // Any sales master kind other than Service or SaleElement maps to Branches.
                 return sales.Kind == SalesMasterKind.Service ? T("ServiceInfo", "GServiceID", sales.GlobalId, Guid.Empty, sales.Code)
-                    : sales.Kind == SalesMasterKind.AdditionalDiscount ? T("SaleElement", "GSaleElementsID", sales.GlobalId, Guid.Empty, sales.Code)
+                    : sales.Kind == SalesMasterKind.SaleElement ? T("SaleElement", "GSaleElementsID", sales.GlobalId, Guid.Empty, sales.Code)
                     : T("Branches", "GBranchId", sales.GlobalId, Guid.Empty, sales.Code);
             }
             var salesOperation = value as SalesOperationItem; if (salesOperation != null)
             {
-                // Only Invoice maps to the sale invoice table; every other sales operation kind is
+                // Only SaleFactor maps to the sale invoice table; every other sales operation kind is
                 // treated as a return.
-                return salesOperation.Kind == SalesOperationKind.Invoice ? T("SaleFactorMaster", "GSaleFactorMasterID", salesOperation.OperationId, Guid.Empty, salesOperation.OperationNo)
+                return salesOperation.Kind == SalesOperationKind.SaleFactor ? T("SaleFactorMaster", "GSaleFactorMasterID", salesOperation.OperationId, Guid.Empty, salesOperation.OperationNo)
                     : T("SaleReturnFactorMaster", "GSaleReturnFactorMasterID", salesOperation.OperationId, Guid.Empty, salesOperation.OperationNo);
             }
             // Treasury, fixed-asset, payroll and production masters name their own table and id
@@ -194,8 +194,8 @@ namespace GalleLio.Win
             {
                 // A standalone cash-desk row without its own master table is cleaned
                 // up through its accounting document alone.
-                bool direct = treasuryOperation.Kind == TreasuryOperationKind.CashDeskDaily;
-                // Only a CashDeskDaily row with no master table or id column is removed through
+                bool direct = treasuryOperation.Kind == TreasuryOperationKind.FundsTransfer;
+                // Only a FundsTransfer row with no master table or id column is removed through
                 // its accounting document alone; with no document id it yields null, so nothing is
                 // queued for removal.
                 if (direct && (string.IsNullOrWhiteSpace(treasuryOperation.MasterTable)
@@ -208,25 +208,25 @@ namespace GalleLio.Win
                 if (target == null) return null;
                 // Protected tables are added per operation kind after the target is built; a kind
                 // not listed below keeps an empty protected set.
-                if (treasuryOperation.Kind == TreasuryOperationKind.ManualChequeReceive) target.ProtectedTables.Add("tblChkd");
+                if (treasuryOperation.Kind == TreasuryOperationKind.Receipt) target.ProtectedTables.Add("tblChkd");
                 // A manual cheque payment touches both the cheque detail rows and the tblChkd
                 // rows, so both tables are protected.
-                if (treasuryOperation.Kind == TreasuryOperationKind.ManualChequePay)
+                if (treasuryOperation.Kind == TreasuryOperationKind.Payment)
                 {
                     target.ProtectedTables.Add("tblCheckDetail");
                     target.ProtectedTables.Add("tblChkd");
                 }
-                if (treasuryOperation.Kind == TreasuryOperationKind.ChequeIssue || treasuryOperation.Kind == TreasuryOperationKind.ChequeIssueTransfer)
+                if (treasuryOperation.Kind == TreasuryOperationKind.PaidCheckPass || treasuryOperation.Kind == TreasuryOperationKind.PaidCheckCancel)
                     target.ProtectedTables.Add("tblCheckDetail");
-                if (treasuryOperation.Kind == TreasuryOperationKind.CardReaderReceive) target.ProtectedTables.Add("DefineKartKhan");
+                if (treasuryOperation.Kind == TreasuryOperationKind.CardReaderSettlement) target.ProtectedTables.Add("DefineKartKhan");
                 // Every cheque pass, receive, transfer, return, reject and cancel kind listed here
                 // protects tblChkd; a new cheque-state kind needs adding to this list to be
                 // protected too.
-                if (treasuryOperation.Kind == TreasuryOperationKind.ReciveCheckPass || treasuryOperation.Kind == TreasuryOperationKind.PayCheckPass
-                    || treasuryOperation.Kind == TreasuryOperationKind.MoneyCheckReceive || treasuryOperation.Kind == TreasuryOperationKind.MoneyCheckTransfer
-                    || treasuryOperation.Kind == TreasuryOperationKind.MoneyCheckPassExecute || treasuryOperation.Kind == TreasuryOperationKind.MoneyCheckReturn
-                    || treasuryOperation.Kind == TreasuryOperationKind.MoneyCheckReject
-                    || treasuryOperation.Kind == TreasuryOperationKind.MoneyCheckCancel) target.ProtectedTables.Add("tblChkd");
+                if (treasuryOperation.Kind == TreasuryOperationKind.ReceivedCheckMove || treasuryOperation.Kind == TreasuryOperationKind.ReceivedCheckCash
+                    || treasuryOperation.Kind == TreasuryOperationKind.ReceivedCheckToBank || treasuryOperation.Kind == TreasuryOperationKind.ReceivedCheckPass
+                    || treasuryOperation.Kind == TreasuryOperationKind.ReceivedCheckProtestBank || treasuryOperation.Kind == TreasuryOperationKind.ReceivedCheckReturnSpent
+                    || treasuryOperation.Kind == TreasuryOperationKind.ReceivedCheckProtestSpent
+                    || treasuryOperation.Kind == TreasuryOperationKind.ReceivedCheckReturnCustomer) target.ProtectedTables.Add("tblChkd");
                 return target;
             }
             var fixedAsset = value as FixedAssetMasterItem; if (fixedAsset != null) return T(fixedAsset.TableName, fixedAsset.IdColumn, fixedAsset.GlobalId, Guid.Empty, fixedAsset.Code);
@@ -254,14 +254,14 @@ namespace GalleLio.Win
                 // The bundle carries the master's GlobalId as RootId but no RootTable; the listed
                 // BundleTables name what is removed together.
                 var bundle = new DestinationCleanupTarget { DeleteWholeTableBundle = true, DisplayText = foreignPurchaseMaster.Name, RootId = foreignPurchaseMaster.GlobalId };
-                // Each kind owns exactly two tables: CostKind, Proforma, and every other kind
+                // Each kind owns exactly two tables: Cost, PaymentMethod, and every other kind
                 // falls through to the last pair.
-                if (foreignPurchaseMaster.Kind == ForeignPurchaseMasterKind.CostKind)
+                if (foreignPurchaseMaster.Kind == ForeignPurchaseMasterKind.Cost)
                 {
                     bundle.BundleTables.Add("FOCostKind");
                     bundle.BundleTables.Add("FOCostInfo");
                 }
-                else if (foreignPurchaseMaster.Kind == ForeignPurchaseMasterKind.Proforma)
+                else if (foreignPurchaseMaster.Kind == ForeignPurchaseMasterKind.PaymentMethod)
                 {
                     bundle.BundleTables.Add("NahvehPardakhtForProferma");
                     bundle.BundleTables.Add("BuyTypeForProferma");

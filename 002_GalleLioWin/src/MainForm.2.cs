@@ -232,8 +232,8 @@ namespace GalleLio.Win
                 ServerName = server.Text,
                 DatabaseName = string.Empty,
                 AuthenticationMode = authentication.SelectedIndex == 1
-                    ? SqlAuthenticationMode.SqlServerAuthentication
-                    : SqlAuthenticationMode.WindowsAuthentication,
+                    ? SqlAuthenticationMode.SqlServer
+                    : SqlAuthenticationMode.Windows,
                 UserName = user.Text,
                 Password = password.Text
             };

@@ -540,12 +540,12 @@ namespace GalleLio.Win
         private static InventoryMasterKind GetInventoryKind(TransferSelectionItemDefinition item)
         {
             if (item != null && string.Equals(item.Key, "INV.KALA", StringComparison.OrdinalIgnoreCase))
-                return InventoryMasterKind.Product;
+                return InventoryMasterKind.Kala;
 
             if (item != null && string.Equals(item.Key, "INV.WAREHOUSE", StringComparison.OrdinalIgnoreCase))
                 return InventoryMasterKind.Warehouse;
 
-            return InventoryMasterKind.Group;
+            return InventoryMasterKind.KalaGroup;
         }
 
         /// <summary>
@@ -553,7 +553,7 @@ namespace GalleLio.Win
         /// </summary>
         private static string GetInventoryTitle(InventoryMasterKind kind)
         {
-            if (kind == InventoryMasterKind.Product)
+            if (kind == InventoryMasterKind.Kala)
                 return "کالاها";
 
             if (kind == InventoryMasterKind.Warehouse)
@@ -568,7 +568,7 @@ namespace GalleLio.Win
         /// </summary>
         private static string GetInventoryTableTitle(InventoryMasterKind kind)
         {
-            if (kind == InventoryMasterKind.Product)
+            if (kind == InventoryMasterKind.Kala)
                 return "tblKala";
 
             if (kind == InventoryMasterKind.Warehouse)

@@ -93,8 +93,8 @@ namespace GalleLio.Win
             colSourceStatus.HeaderText = "وضعیت";
             // The code and name headers depend on the kind: item, warehouse, or item group
             // otherwise.
-            colSourceCode.HeaderText = kind == InventoryMasterKind.Item ? "کد کالا" : kind == InventoryMasterKind.Warehouse ? "کد انبار" : "کد گروه";
-            colSourceName.HeaderText = kind == InventoryMasterKind.Item ? "نام کالا" : kind == InventoryMasterKind.Warehouse ? "نام انبار" : "نام گروه کالا";
+            colSourceCode.HeaderText = kind == InventoryMasterKind.Kala ? "کد کالا" : kind == InventoryMasterKind.Warehouse ? "کد انبار" : "کد گروه";
+            colSourceName.HeaderText = kind == InventoryMasterKind.Kala ? "نام کالا" : kind == InventoryMasterKind.Warehouse ? "نام انبار" : "نام گروه کالا";
             colSourceLevel.HeaderText = kind == InventoryMasterKind.Warehouse ? "گروه انبار" : "گروه/والد";
             colSourceParentCode.HeaderText = "اطلاعات وابسته";
             // In inventory mode the last column holds the GlobalId text, so its header is set to
@@ -194,14 +194,12 @@ namespace GalleLio.Win
         private void UpdateInventorySummary()
         {
             string title = GetInventoryTitle(currentInventoryKind);
-            // Unresolved-parent and circular-reference rows are counted together as a single
-            // blocked figure.
             UpdateMasterDataSummary(
                 title,
-                sourceInventoryItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.NewCanTransfer),
-                sourceInventoryItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistingIdentical),
-                sourceInventoryItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistingConflict),
-                sourceInventoryItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.UnresolvedParent || x.ComparisonStatus == MasterDataComparisonStatus.CircularParentReference),
+                sourceInventoryItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer),
+                sourceInventoryItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame),
+                sourceInventoryItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict),
+                sourceInventoryItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ParentMissingInDestination),
                 selectedInventoryIds.Count);
         }
 
@@ -385,8 +383,8 @@ namespace GalleLio.Win
             lblCodingSummary.Text = string.Format(
                 "رسیدهای مبدأ: {0:N0} | قابل انتقال: {1:N0} | قبلاً منتقل شده: {2:N0} | انتخاب‌شده: {3:N0}",
                 sourceInventoryReceiptItems.Count,
-                sourceInventoryReceiptItems.Count(x => x.ComparisonStatus == InventoryReceiptComparisonStatus.NewCanTransfer),
-                sourceInventoryReceiptItems.Count(x => x.ComparisonStatus == InventoryReceiptComparisonStatus.AlreadyExists),
+                sourceInventoryReceiptItems.Count(x => x.ComparisonStatus == InventoryReceiptComparisonStatus.ReadyToTransfer),
+                sourceInventoryReceiptItems.Count(x => x.ComparisonStatus == InventoryReceiptComparisonStatus.ExistsInDestination),
                 selectedInventoryReceiptIds.Count);
         }
 

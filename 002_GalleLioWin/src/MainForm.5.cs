@@ -60,10 +60,10 @@ namespace GalleLio.Win
 
         private void UpdateInventoryIssueSummary()
         {
-            // Eligible plus AlreadyTransferred can be less than the total, because items with any
+            // ReadyToTransfer plus ExistsInDestination can be less than the total, because items with any
             // other comparison status are counted only in the total.
-            int eligible = sourceInventoryIssueItems.Count(x => x.ComparisonStatus == InventoryIssueComparisonStatus.Eligible);
-            int alreadyTransferred = sourceInventoryIssueItems.Count(x => x.ComparisonStatus == InventoryIssueComparisonStatus.AlreadyTransferred);
+            int eligible = sourceInventoryIssueItems.Count(x => x.ComparisonStatus == InventoryIssueComparisonStatus.ReadyToTransfer);
+            int alreadyTransferred = sourceInventoryIssueItems.Count(x => x.ComparisonStatus == InventoryIssueComparisonStatus.ExistsInDestination);
             lblCodingSummary.Text = string.Format("حواله\u200Cهای غیر فروش مبدأ: {0:N0} | قابل انتقال: {1:N0} | قبلاً منتقل شده: {2:N0} | انتخاب\u200Cشده: {3:N0}",
                 sourceInventoryIssueItems.Count, eligible, alreadyTransferred, selectedInventoryIssueIds.Count);
         }
@@ -168,7 +168,7 @@ namespace GalleLio.Win
             colSourceName.HeaderText = "تاریخ";
             // The warehouse header depends on the kind: only stock transfers show a source and
             // destination warehouse, and every other kind shows a single warehouse.
-            colSourceLevel.HeaderText = currentInventoryOperationKind == InventoryOperationKind.StockTransfer ? "انبار مبدأ → مقصد" : "انبار";
+            colSourceLevel.HeaderText = currentInventoryOperationKind == InventoryOperationKind.WarehouseTransfer ? "انبار مبدأ → مقصد" : "انبار";
             colSourceParentCode.HeaderText = currentInventoryOperationKind == InventoryOperationKind.AssemblyCut ? "نوع / عطف" : "نوع / کالا";
             colSourceParentName.HeaderText = "اقلام / مقدار / وابستگی";
             // FillWeight values are relative shares of the width among fill-sized columns, not
@@ -183,7 +183,7 @@ namespace GalleLio.Win
 
             colDestinationCode.HeaderText = "شماره";
             colDestinationName.HeaderText = "تاریخ";
-            colDestinationLevel.HeaderText = currentInventoryOperationKind == InventoryOperationKind.StockTransfer ? "انبار مبدأ → مقصد" : "انبار";
+            colDestinationLevel.HeaderText = currentInventoryOperationKind == InventoryOperationKind.WarehouseTransfer ? "انبار مبدأ → مقصد" : "انبار";
             colDestinationParentCode.HeaderText = currentInventoryOperationKind == InventoryOperationKind.AssemblyCut ? "نوع / عطف" : "نوع / کالا";
             colDestinationParentName.HeaderText = "اقلام / مقدار / وابستگی";
             colDestinationCode.FillWeight = 65;
@@ -267,8 +267,8 @@ namespace GalleLio.Win
 
         private void UpdateInventoryOperationSummary()
         {
-            int eligible = sourceInventoryOperationItems.Count(x => x.ComparisonStatus == InventoryOperationComparisonStatus.Eligible);
-            int alreadyTransferred = sourceInventoryOperationItems.Count(x => x.ComparisonStatus == InventoryOperationComparisonStatus.AlreadyTransferred);
+            int eligible = sourceInventoryOperationItems.Count(x => x.ComparisonStatus == InventoryOperationComparisonStatus.ReadyToTransfer);
+            int alreadyTransferred = sourceInventoryOperationItems.Count(x => x.ComparisonStatus == InventoryOperationComparisonStatus.ExistsInDestination);
             lblCodingSummary.Text = string.Format("{0} مبدأ: {1:N0} | قابل انتقال: {2:N0} | قبلاً منتقل شده: {3:N0} | انتخاب\u200Cشده: {4:N0}",
                 GetInventoryOperationTitle(currentInventoryOperationKind), sourceInventoryOperationItems.Count,
                 eligible, alreadyTransferred, selectedInventoryOperationIds.Count);
@@ -288,13 +288,13 @@ namespace GalleLio.Win
 
         /// <summary>
         /// Any key other than INV.ADJUST or INV.ASSEMBLYCUT, including null, falls back to
-        /// StockTransfer.
+        /// WarehouseTransfer.
         /// </summary>
         private static InventoryOperationKind GetInventoryOperationKind(TransferSelectionItemDefinition item)
         {
             if (item != null && string.Equals(item.Key, "INV.ADJUST", StringComparison.OrdinalIgnoreCase)) return InventoryOperationKind.StockAdjustment;
             if (item != null && string.Equals(item.Key, "INV.ASSEMBLYCUT", StringComparison.OrdinalIgnoreCase)) return InventoryOperationKind.AssemblyCut;
-            return InventoryOperationKind.StockTransfer;
+            return InventoryOperationKind.WarehouseTransfer;
         }
 
         /// <summary>

@@ -20,26 +20,26 @@ namespace GalleLio.Win
         }
 
         /// <summary>
-        /// Ready counts NotInDestination items. The problem count takes only DuplicateCodeConflict,
+        /// Ready counts ReadyToTransfer items. The problem count takes only Conflict,
         /// because detail groups have no parent group to be missing.
         /// </summary>
         private void UpdateDetailGroupSummary()
         {
             UpdateMasterDataSummary("گروه تفصیلی",
-                sourceDetailGroupItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.NotInDestination),
-                sourceDetailGroupItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.IdenticalInDestination),
-                sourceDetailGroupItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsButDifferent),
-                sourceDetailGroupItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.DuplicateCodeConflict),
+                sourceDetailGroupItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer),
+                sourceDetailGroupItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame),
+                sourceDetailGroupItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent),
+                sourceDetailGroupItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict),
                 selectedDetailGroupIds.Count);
         }
 
         private void UpdateSubDetailSummary()
         {
             UpdateMasterDataSummary("تفصیلی",
-                sourceSubDetailItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.NotInDestination),
-                sourceSubDetailItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.IdenticalInDestination),
-                sourceSubDetailItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsButDifferent),
-                sourceSubDetailItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.DuplicateCodeConflict || x.ComparisonStatus == MasterDataComparisonStatus.DetailGroupMissing),
+                sourceSubDetailItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer),
+                sourceSubDetailItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame),
+                sourceSubDetailItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent),
+                sourceSubDetailItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict || x.ComparisonStatus == MasterDataComparisonStatus.ParentMissingInDestination),
                 selectedSubDetailIds.Count);
         }
         private void FillSourceCodingGrid()
@@ -422,15 +422,15 @@ namespace GalleLio.Win
         }
         /// <summary>
         /// The counts cover the whole source list, not just rows shown by the search filter. For
-        /// example, with 120 source accounts of which 80 are ReadyToCopy, 30 ExistsAndSame, 6
-        /// ExistsButDifferent and 4 Conflict, the label reads 120, 80, 30, 6, 4 whatever is typed
+        /// example, with 120 source accounts of which 80 are ReadyToTransfer, 30 ExistsSame, 6
+        /// ExistsDifferent and 4 Conflict, the label reads 120, 80, 30, 6, 4 whatever is typed
         /// in the search box.
         /// </summary>
         private void UpdateCodingSummary()
         {
-            int ready = sourceCodingItems.Count(x => x.ComparisonStatus == CodingComparisonStatus.ReadyToCopy);
-            int same = sourceCodingItems.Count(x => x.ComparisonStatus == CodingComparisonStatus.ExistsAndSame);
-            int different = sourceCodingItems.Count(x => x.ComparisonStatus == CodingComparisonStatus.ExistsButDifferent);
+            int ready = sourceCodingItems.Count(x => x.ComparisonStatus == CodingComparisonStatus.ReadyToTransfer);
+            int same = sourceCodingItems.Count(x => x.ComparisonStatus == CodingComparisonStatus.ExistsSame);
+            int different = sourceCodingItems.Count(x => x.ComparisonStatus == CodingComparisonStatus.ExistsDifferent);
             int conflict = sourceCodingItems.Count(x => x.ComparisonStatus == CodingComparisonStatus.Conflict);
             // The selected count is the size of the id set, which may include ids that are hidden
             // by the current search.

@@ -24,12 +24,12 @@ namespace GalleLio.Win
             currentSalesMasterKind = GetSalesMasterKind(item);
             var title = GetSalesMasterTitle(currentSalesMasterKind);
             // The insert and update counts in the confirmation come only from the loaded
-            // comparison status. Selected records marked as anything other than SourceOnly or
-            // Different count toward the selected total but toward neither of these. For example,
-            // 10 selected records with 4 SourceOnly and 3 Different show 10 / 4 / 3.
-            var inserted = sourceSalesMasterItems.Count(x => selectedSalesMasterIds.Contains(x.GlobalId) && x.ComparisonStatus == MasterDataComparisonStatus.SourceOnly);
-            var updated = sourceSalesMasterItems.Count(x => selectedSalesMasterIds.Contains(x.GlobalId) && x.ComparisonStatus == MasterDataComparisonStatus.Different);
-            var dependencies = currentSalesMasterKind == SalesMasterKind.ItemGroup ? "گروه خدمت و زنجیره والد آن، حساب‌ها و تفصیل‌های وابسته نیز کنترل می‌شوند." : currentSalesMasterKind == SalesMasterKind.SalesPerson ? "حساب و تفصیل‌های عامل فروش نیز کنترل می‌شوند." : "تفصیل متصل به شعبه نیز کنترل می‌شود.";
+            // comparison status. Selected records marked as anything other than ReadyToTransfer or
+            // ExistsDifferent count toward the selected total but toward neither of these. For example,
+            // 10 selected records with 4 ReadyToTransfer and 3 ExistsDifferent show 10 / 4 / 3.
+            var inserted = sourceSalesMasterItems.Count(x => selectedSalesMasterIds.Contains(x.GlobalId) && x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer);
+            var updated = sourceSalesMasterItems.Count(x => selectedSalesMasterIds.Contains(x.GlobalId) && x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent);
+            var dependencies = currentSalesMasterKind == SalesMasterKind.Service ? "گروه خدمت و زنجیره والد آن، حساب‌ها و تفصیل‌های وابسته نیز کنترل می‌شوند." : currentSalesMasterKind == SalesMasterKind.SaleElement ? "حساب و تفصیل‌های عامل فروش نیز کنترل می‌شوند." : "تفصیل متصل به شعبه نیز کنترل می‌شود.";
             // The default button is No (Button2), so pressing Enter does not start a transfer. Any
             // answer other than Yes leaves the method before the controls are disabled, so nothing
             // needs restoring.
@@ -81,7 +81,7 @@ namespace GalleLio.Win
             // Factor operations mention the warehouse issue and every other kind mentions the
             // receipt. In both cases the message states that the source kardex and the source
             // accounting document are not copied.
-            var warehouseImpact = currentSalesOperationKind == SalesOperationKind.Factor ? "حواله انبار، کاردکس و سند حسابداری مبدأ منتقل نمی‌شوند." : "رسید انبار، کاردکس و سند حسابداری مبدأ منتقل نمی‌شوند.";
+            var warehouseImpact = currentSalesOperationKind == SalesOperationKind.SaleFactor ? "حواله انبار، کاردکس و سند حسابداری مبدأ منتقل نمی‌شوند." : "رسید انبار، کاردکس و سند حسابداری مبدأ منتقل نمی‌شوند.";
             var message = $"انتقال {title}\r\n\r\nانتخاب‌شده: {selected.Count:N0}\r\nردیف کالا/خدمت: {selected.Sum(x => x.ItemCount):N0}\r\n\r\nGUID عملیات و ردیف‌ها حفظ می‌شود و شماره جدید مقصد تولید می‌شود.\r\n{warehouseImpact}\r\nرکورد در مقصد با وضعیت «یادداشت» ثبت می‌شود تا در خود باتیز مقصد باز، اصلاح و Save شود؛ خروجی‌های عملیاتی با تنظیمات مقصد ساخته می‌شوند.\r\nSaleSerial و وابستگی KalaSerial{(hasSaleSerial ? "" : " در صورت وجود")} و اطلاعات پایه لازم (مشتری، کالا/خدمت، انبار، شعبه، عوامل، ویزیتور، نحوه فروش/دریافت/تحویل و...) کنترل می‌شوند.\r\n\r\nادامه می‌دهید؟";
             if (MessageBox.Show(message, "تأیید انتقال " + title, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes) return;
             var oldCursor = Cursor.Current; Cursor.Current = Cursors.WaitCursor; SetTransferControlsEnabled(false); lblWorkStatus.Text = "در حال کنترل وابستگی‌ها و انتقال " + title + "..."; Application.DoEvents();
@@ -235,7 +235,7 @@ namespace GalleLio.Win
 
         private static TreasuryMasterKind GetTreasuryMasterKind(TransferSelectionItemDefinition item)
         {
-            if (item != null && string.Equals(item.Key, "TR.ACCOUNT", StringComparison.OrdinalIgnoreCase)) return TreasuryMasterKind.Account;
+            if (item != null && string.Equals(item.Key, "TR.ACCOUNT", StringComparison.OrdinalIgnoreCase)) return TreasuryMasterKind.CurrentAccount;
             if (item != null && string.Equals(item.Key, "TR.CHECKBOOK", StringComparison.OrdinalIgnoreCase)) return TreasuryMasterKind.CheckBook;
             if (item != null && string.Equals(item.Key, "TR.TANKHAH", StringComparison.OrdinalIgnoreCase)) return TreasuryMasterKind.Tankhah;
             if (item != null && string.Equals(item.Key, "TR.CARDREADER", StringComparison.OrdinalIgnoreCase)) return TreasuryMasterKind.CardReader;
@@ -245,7 +245,7 @@ namespace GalleLio.Win
 
         private static string GetTreasuryMasterTitle(TreasuryMasterKind kind)
         {
-            if (kind == TreasuryMasterKind.Account) return "حسابهای جاری"; if (kind == TreasuryMasterKind.CheckBook) return "دسته چک"; if (kind == TreasuryMasterKind.Tankhah) return "تنخواه دار"; if (kind == TreasuryMasterKind.CardReader) return "کارتخوان"; return "صندوق";
+            if (kind == TreasuryMasterKind.CurrentAccount) return "حسابهای جاری"; if (kind == TreasuryMasterKind.CheckBook) return "دسته چک"; if (kind == TreasuryMasterKind.Tankhah) return "تنخواه دار"; if (kind == TreasuryMasterKind.CardReader) return "کارتخوان"; return "صندوق";
         }
 
         private static bool IsTreasuryOperationItem(TransferSelectionItemDefinition item)
@@ -261,20 +261,20 @@ namespace GalleLio.Win
             var key = item != null ? item.Key ?? string.Empty : string.Empty;
             if (key.Equals("TR.PAYMENT", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.Payment;
             if (key.Equals("TR.TANKHAHCOST", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.TankhahCost;
-            if (key.Equals("TR.CARDSETTLEMENT", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.CardSettlement;
-            if (key.Equals("TR.PAIDCHECKPASS", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.PayableCheckPass;
-            if (key.Equals("TR.PAIDCHECKCANCEL", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.PayableCheckCancel;
+            if (key.Equals("TR.CARDSETTLEMENT", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.CardReaderSettlement;
+            if (key.Equals("TR.PAIDCHECKPASS", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.PaidCheckPass;
+            if (key.Equals("TR.PAIDCHECKCANCEL", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.PaidCheckCancel;
             if (key.Equals("TR.BANKTOCASH", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.BankToCash;
             if (key.Equals("TR.FUNDSTRANSFER", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.FundsTransfer;
-            if (key.Equals("TR.RC.MOVE", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivableMove;
-            if (key.Equals("TR.RC.CASH", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivableCash;
-            if (key.Equals("TR.RC.TOBANK", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivableBankHandover;
-            if (key.Equals("TR.RC.PASS", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivableCollect;
-            if (key.Equals("TR.RC.PROTESTBANK", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivableProtestInProcess;
-            if (key.Equals("TR.RC.RETURNSPENT", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.SpentCheckReturn;
-            if (key.Equals("TR.RC.PROTESTSPENT", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.SpentCheckProtest;
-            if (key.Equals("TR.RC.RETURNCUSTOMER", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivableReturnToCustomer;
-            if (key.Equals("TR.RC.OPENING", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivableOpening;
+            if (key.Equals("TR.RC.MOVE", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivedCheckMove;
+            if (key.Equals("TR.RC.CASH", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivedCheckCash;
+            if (key.Equals("TR.RC.TOBANK", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivedCheckToBank;
+            if (key.Equals("TR.RC.PASS", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivedCheckPass;
+            if (key.Equals("TR.RC.PROTESTBANK", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivedCheckProtestBank;
+            if (key.Equals("TR.RC.RETURNSPENT", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivedCheckReturnSpent;
+            if (key.Equals("TR.RC.PROTESTSPENT", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivedCheckProtestSpent;
+            if (key.Equals("TR.RC.RETURNCUSTOMER", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.ReceivedCheckReturnCustomer;
+            if (key.Equals("TR.RC.OPENING", StringComparison.OrdinalIgnoreCase)) return TreasuryOperationKind.OpeningReceivedCheck;
             // Receipt is the fallback for every unmatched key, including a null item or a null
             // key.
             return TreasuryOperationKind.Receipt;
@@ -286,20 +286,20 @@ namespace GalleLio.Win
             {
                 case TreasuryOperationKind.Payment: return "برگ پرداخت وجه";
                 case TreasuryOperationKind.TankhahCost: return "ثبت سند هزینه های تنخواه";
-                case TreasuryOperationKind.CardSettlement: return "تسویه کارتخوان";
-                case TreasuryOperationKind.PayableCheckPass: return "وصول چکهای پرداختنی";
-                case TreasuryOperationKind.PayableCheckCancel: return "ابطال چکهای پرداختنی";
+                case TreasuryOperationKind.CardReaderSettlement: return "تسویه کارتخوان";
+                case TreasuryOperationKind.PaidCheckPass: return "وصول چکهای پرداختنی";
+                case TreasuryOperationKind.PaidCheckCancel: return "ابطال چکهای پرداختنی";
                 case TreasuryOperationKind.BankToCash: return "انتقال وجه از بانک به صندوق";
                 case TreasuryOperationKind.FundsTransfer: return "انتقال وجوه";
-                case TreasuryOperationKind.ReceivableMove: return "جابجایی اسناد دریافتی";
-                case TreasuryOperationKind.ReceivableCash: return "نقد کردن چک دریافتی";
-                case TreasuryOperationKind.ReceivableBankHandover: return "واگذاری چک به بانک";
-                case TreasuryOperationKind.ReceivableCollect: return "وصول چک در جریان";
-                case TreasuryOperationKind.ReceivableProtestInProcess: return "واخواست چک در جریان";
-                case TreasuryOperationKind.SpentCheckReturn: return "عودت چک خرج شده";
-                case TreasuryOperationKind.SpentCheckProtest: return "واخواست چک خرج شده";
-                case TreasuryOperationKind.ReceivableReturnToCustomer: return "برگشت چک به مشتری";
-                case TreasuryOperationKind.ReceivableOpening: return "چکهای دریافتی اول دوره";
+                case TreasuryOperationKind.ReceivedCheckMove: return "جابجایی اسناد دریافتی";
+                case TreasuryOperationKind.ReceivedCheckCash: return "نقد کردن چک دریافتی";
+                case TreasuryOperationKind.ReceivedCheckToBank: return "واگذاری چک به بانک";
+                case TreasuryOperationKind.ReceivedCheckPass: return "وصول چک در جریان";
+                case TreasuryOperationKind.ReceivedCheckProtestBank: return "واخواست چک در جریان";
+                case TreasuryOperationKind.ReceivedCheckReturnSpent: return "عودت چک خرج شده";
+                case TreasuryOperationKind.ReceivedCheckProtestSpent: return "واخواست چک خرج شده";
+                case TreasuryOperationKind.ReceivedCheckReturnCustomer: return "برگشت چک به مشتری";
+                case TreasuryOperationKind.OpeningReceivedCheck: return "چکهای دریافتی اول دوره";
                 default: return "دریافت وجه";
             }
         }

@@ -127,12 +127,10 @@ namespace GalleLio.Win
         {
             // Counts are always taken over the full source list, not just the rows visible under
             // the current search.
-            Int32 insertCount = sourceTreasuryMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.OnlyInSource);
-            Int32 sameCount = sourceTreasuryMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.SameInBoth);
-            Int32 updateCount = sourceTreasuryMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.DifferentInBoth);
-            // SchemaUnavailable is counted together with Conflict, since neither can be
-            // transferred.
-            Int32 conflictCount = sourceTreasuryMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict || x.ComparisonStatus == MasterDataComparisonStatus.SchemaUnavailable);
+            Int32 insertCount = sourceTreasuryMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer);
+            Int32 sameCount = sourceTreasuryMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame);
+            Int32 updateCount = sourceTreasuryMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent);
+            Int32 conflictCount = sourceTreasuryMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.Conflict);
             lblCodingSummary.Text = String.Format("{0}: قابل انتقال {1:N0} | یکسان {2:N0} | با اختلاف {3:N0} | تعارض {4:N0} | انتخاب‌شده {5:N0}", GetTreasuryMasterTitle(currentTreasuryMasterKind), insertCount, sameCount, updateCount, conflictCount, selectedTreasuryMasterIds.Count);
         }
 
@@ -242,12 +240,12 @@ namespace GalleLio.Win
 
         private void UpdateTreasuryOperationSummary()
         {
-            // Insertable counts only selectable OnlyInSource rows, and blocked counts the
-            // non-selectable ones. Together they equal all OnlyInSource rows. For example, 10
-            // OnlyInSource rows with 2 blocked gives 8 and 2.
-            Int32 insertCount = sourceTreasuryOperationItems.Count(x => x.ComparisonStatus == TreasuryOperationComparisonStatus.OnlyInSource && x.CanSelectForTransfer);
-            Int32 sameCount = sourceTreasuryOperationItems.Count(x => x.ComparisonStatus == TreasuryOperationComparisonStatus.SameInBoth);
-            Int32 blockedCount = sourceTreasuryOperationItems.Count(x => !x.CanSelectForTransfer && x.ComparisonStatus == TreasuryOperationComparisonStatus.OnlyInSource);
+            // Insertable counts only selectable ReadyToTransfer rows, and blocked counts the
+            // non-selectable ones. Together they equal all ReadyToTransfer rows. For example, 10
+            // ReadyToTransfer rows with 2 blocked gives 8 and 2.
+            Int32 insertCount = sourceTreasuryOperationItems.Count(x => x.ComparisonStatus == TreasuryOperationComparisonStatus.ReadyToTransfer && x.CanSelectForTransfer);
+            Int32 sameCount = sourceTreasuryOperationItems.Count(x => x.ComparisonStatus == TreasuryOperationComparisonStatus.ExistsInDestination);
+            Int32 blockedCount = sourceTreasuryOperationItems.Count(x => !x.CanSelectForTransfer && x.ComparisonStatus == TreasuryOperationComparisonStatus.ReadyToTransfer);
             lblCodingSummary.Text = String.Format("{0}: مبدأ {1:N0} | قابل انتقال {2:N0} | قبلاً منتقل شده {3:N0} | نیازمند بررسی {4:N0} | انتخاب‌شده {5:N0}", GetTreasuryOperationTitle(currentTreasuryOperationKind), sourceTreasuryOperationItems.Count, insertCount, sameCount, blockedCount, selectedTreasuryOperationIds.Count);
         }
 
@@ -310,11 +308,11 @@ namespace GalleLio.Win
             // kind of the item passed in.
             currentTreasuryMasterKind = GetTreasuryMasterKind(item);
             String title = GetTreasuryMasterTitle(currentTreasuryMasterKind);
-            // Only OnlyInSource and DifferentInBoth rows are counted, so selected rows with other
+            // Only ReadyToTransfer and ExistsDifferent rows are counted, so selected rows with other
             // statuses appear in the total but in neither count. For example, 5 selected, of which
-            // 3 are OnlyInSource, 1 is DifferentInBoth and 1 is SameInBoth, shows 5 / 3 / 1.
-            Int32 insertableCount = sourceTreasuryMasterItems.Count(x => selectedTreasuryMasterIds.Contains(x.GlobalId) && x.ComparisonStatus == MasterDataComparisonStatus.OnlyInSource);
-            Int32 updateCount = sourceTreasuryMasterItems.Count(x => selectedTreasuryMasterIds.Contains(x.GlobalId) && x.ComparisonStatus == MasterDataComparisonStatus.DifferentInBoth);
+            // 3 are ReadyToTransfer, 1 is ExistsDifferent and 1 is ExistsSame, shows 5 / 3 / 1.
+            Int32 insertableCount = sourceTreasuryMasterItems.Count(x => selectedTreasuryMasterIds.Contains(x.GlobalId) && x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer);
+            Int32 updateCount = sourceTreasuryMasterItems.Count(x => selectedTreasuryMasterIds.Contains(x.GlobalId) && x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent);
             // Button2 (No) is the default, so pressing Enter does not start a transfer.
             DialogResult result = MessageBox.Show(String.Format("انتقال / همگام‌سازی {0}\r\n\r\nانتخاب‌شده: {1:N0}\r\nدرج: {2:N0}\r\nبه‌روزرسانی: {3:N0}\r\n\r\nGUID اصلی حفظ می‌شود و وابستگی‌های حساب/تفصیل/بانک کنترل می‌شوند. هیچ DELETE انجام نمی‌شود. ادامه می‌دهید؟", title, selectedTreasuryMasterIds.Count, insertableCount, updateCount), "تأیید انتقال " + title, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
             if (result != DialogResult.Yes) return;
@@ -327,7 +325,7 @@ namespace GalleLio.Win
                 MessageBox.Show("انتقال " + title + " با موفقیت انجام شد.", "انتقال موفق", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 // Reloading after success clears the selection and search and recomputes every
                 // status from both databases. Rows just sent then show as same or different rather
-                // than OnlyInSource. The reload restores the wait cursor it captured, and the
+                // than ReadyToTransfer. The reload restores the wait cursor it captured, and the
                 // outer finally then restores the original cursor.
                 LoadTreasuryMasterData(item);
             }

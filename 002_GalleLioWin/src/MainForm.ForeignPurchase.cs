@@ -30,8 +30,8 @@ namespace GalleLio.Win
 
             // The kind is stored in a field because the summary label and the later transfer both
             // read it to pick the title and the service call.
-            this.currentForeignPurchaseMasterKind = this.GetForeignPurchaseMasterKind(item);
-            string title = this.GetForeignPurchaseMasterTitle(this.currentForeignPurchaseMasterKind);
+            this.currentForeignPurchaseMasterKind = GetForeignPurchaseMasterKind(item);
+            string title = GetForeignPurchaseMasterTitle(this.currentForeignPurchaseMasterKind);
             Cursor oldCursor = Cursor.Current;
             Cursor.Current = Cursors.WaitCursor;
             this.btnLoadData.Enabled = false;
@@ -113,15 +113,15 @@ namespace GalleLio.Win
                 string search = (this.txtSourceSearch.Text ?? string.Empty).Trim();
                 IEnumerable<ForeignPurchaseMasterItem> items = this.sourceForeignPurchaseMasterItems;
                 if (search.Length > 0)
-                    items = items.Where(x => this.ContainsText(x.Code, search) || this.ContainsText(x.Name, search)
-                        || this.ContainsText(x.RelatedInfo, search) || this.ContainsText(x.GlobalId.ToString(), search));
+                    items = items.Where(x => ContainsText(x.Code, search) || ContainsText(x.Name, search)
+                        || ContainsText(x.RelatedInfo, search) || ContainsText(x.GlobalId.ToString(), search));
                 foreach (ForeignPurchaseMasterItem item in items)
                 {
                     int rowIndex = this.grdSourceCoding.Rows.Add(new object[]
                     {
                         this.selectedForeignPurchaseMasterIds.Contains(item.GlobalId),
                         item.StatusText, item.Code, item.Name,
-                        this.GetForeignPurchaseMasterTitle(item.Kind), item.RelatedInfo,
+                        GetForeignPurchaseMasterTitle(item.Kind), item.RelatedInfo,
                         item.GlobalId.ToString()
                     });
                     DataGridViewRow row = this.grdSourceCoding.Rows[rowIndex];
@@ -147,13 +147,13 @@ namespace GalleLio.Win
             string search = (this.txtDestinationSearch.Text ?? string.Empty).Trim();
             IEnumerable<ForeignPurchaseMasterItem> items = this.destinationForeignPurchaseMasterItems;
             if (search.Length > 0)
-                items = items.Where(x => this.ContainsText(x.Code, search) || this.ContainsText(x.Name, search)
-                    || this.ContainsText(x.RelatedInfo, search) || this.ContainsText(x.GlobalId.ToString(), search));
+                items = items.Where(x => ContainsText(x.Code, search) || ContainsText(x.Name, search)
+                    || ContainsText(x.RelatedInfo, search) || ContainsText(x.GlobalId.ToString(), search));
             foreach (ForeignPurchaseMasterItem item in items)
             {
                 int rowIndex = this.grdDestinationCoding.Rows.Add(new object[]
                 {
-                    item.Code, item.Name, this.GetForeignPurchaseMasterTitle(item.Kind), item.RelatedInfo,
+                    item.Code, item.Name, GetForeignPurchaseMasterTitle(item.Kind), item.RelatedInfo,
                     item.GlobalId.ToString()
                 });
                 this.grdDestinationCoding.Rows[rowIndex].Tag = item;
@@ -164,11 +164,11 @@ namespace GalleLio.Win
         {
             // The counts use the full source list, not the filtered grid, so the summary does not
             // change when the user searches.
-            int missing = this.sourceForeignPurchaseMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.MissingInDestination);
-            int same = this.sourceForeignPurchaseMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistingSame);
-            int changed = this.sourceForeignPurchaseMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistingWithAdditionalData);
+            int missing = this.sourceForeignPurchaseMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ReadyToTransfer);
+            int same = this.sourceForeignPurchaseMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsSame);
+            int changed = this.sourceForeignPurchaseMasterItems.Count(x => x.ComparisonStatus == MasterDataComparisonStatus.ExistsDifferent);
             this.lblCodingSummary.Text = string.Format("{0}: قابل انتقال {1:N0} | یکسان {2:N0} | دارای اختلاف {3:N0} | انتخاب‌شده {4:N0}",
-                this.GetForeignPurchaseMasterTitle(this.currentForeignPurchaseMasterKind), missing, same, changed, this.selectedForeignPurchaseMasterIds.Count);
+                GetForeignPurchaseMasterTitle(this.currentForeignPurchaseMasterKind), missing, same, changed, this.selectedForeignPurchaseMasterIds.Count);
         }
 
         /// <summary>
@@ -193,8 +193,8 @@ namespace GalleLio.Win
                 return;
             }
 
-            this.currentForeignPurchaseOperationKind = this.GetForeignPurchaseOperationKind(item);
-            string title = this.GetForeignPurchaseOperationTitle(this.currentForeignPurchaseOperationKind);
+            this.currentForeignPurchaseOperationKind = GetForeignPurchaseOperationKind(item);
+            string title = GetForeignPurchaseOperationTitle(this.currentForeignPurchaseOperationKind);
             Cursor oldCursor = Cursor.Current;
             Cursor.Current = Cursors.WaitCursor;
             this.btnLoadData.Enabled = false;
@@ -262,9 +262,9 @@ namespace GalleLio.Win
                 string search = (this.txtSourceSearch.Text ?? string.Empty).Trim();
                 IEnumerable<ForeignPurchaseOperationItem> items = this.sourceForeignPurchaseOperationItems;
                 if (search.Length > 0)
-                    items = items.Where(x => this.ContainsText(x.OperationNo, search) || this.ContainsText(x.OperationDate, search)
-                        || this.ContainsText(x.Description, search) || this.ContainsText(x.RelatedInfo, search)
-                        || this.ContainsText(x.MasterTable, search) || this.ContainsText(x.OperationId.ToString(), search));
+                    items = items.Where(x => ContainsText(x.OperationNo, search) || ContainsText(x.OperationDate, search)
+                        || ContainsText(x.Description, search) || ContainsText(x.RelatedInfo, search)
+                        || ContainsText(x.MasterTable, search) || ContainsText(x.OperationId.ToString(), search));
                 foreach (ForeignPurchaseOperationItem item in items)
                 {
                     // Example: 12 details, 3 shipments and an accounting document give "12 جزئیات
@@ -293,9 +293,9 @@ namespace GalleLio.Win
             string search = (this.txtDestinationSearch.Text ?? string.Empty).Trim();
             IEnumerable<ForeignPurchaseOperationItem> items = this.destinationForeignPurchaseOperationItems;
             if (search.Length > 0)
-                items = items.Where(x => this.ContainsText(x.OperationNo, search) || this.ContainsText(x.OperationDate, search)
-                    || this.ContainsText(x.Description, search) || this.ContainsText(x.RelatedInfo, search)
-                    || this.ContainsText(x.MasterTable, search) || this.ContainsText(x.OperationId.ToString(), search));
+                items = items.Where(x => ContainsText(x.OperationNo, search) || ContainsText(x.OperationDate, search)
+                    || ContainsText(x.Description, search) || ContainsText(x.RelatedInfo, search)
+                    || ContainsText(x.MasterTable, search) || ContainsText(x.OperationId.ToString(), search));
             foreach (ForeignPurchaseOperationItem item in items)
             {
                 string detail = string.Format("{0:N0} جزئیات | {1:N0} محموله{2}", item.DetailCount, item.ShipmentCount,
@@ -315,11 +315,11 @@ namespace GalleLio.Win
             // Items with any other comparison status are counted in the source total but in
             // neither of these two groups.
             int transferable = this.sourceForeignPurchaseOperationItems.Count(x =>
-                x.ComparisonStatus == ForeignPurchaseOperationComparisonStatus.MissingInDestination);
+                x.ComparisonStatus == ForeignPurchaseOperationComparisonStatus.ReadyToTransfer);
             int existing = this.sourceForeignPurchaseOperationItems.Count(x =>
-                x.ComparisonStatus == ForeignPurchaseOperationComparisonStatus.ExistingInDestination);
+                x.ComparisonStatus == ForeignPurchaseOperationComparisonStatus.ExistsInDestination);
             this.lblCodingSummary.Text = string.Format("{0}: مبدأ {1:N0} | قابل انتقال {2:N0} | قبلاً منتقل شده {3:N0} | انتخاب‌شده {4:N0}",
-                this.GetForeignPurchaseOperationTitle(this.currentForeignPurchaseOperationKind),
+                GetForeignPurchaseOperationTitle(this.currentForeignPurchaseOperationKind),
                 this.sourceForeignPurchaseOperationItems.Count, transferable, existing, this.selectedForeignPurchaseOperationIds.Count);
         }
 
@@ -408,8 +408,8 @@ namespace GalleLio.Win
             }
             // The kind is taken again from the item so the transfer uses the kind the caller
             // passed, not whatever was loaded last.
-            this.currentForeignPurchaseMasterKind = this.GetForeignPurchaseMasterKind(item);
-            string title = this.GetForeignPurchaseMasterTitle(this.currentForeignPurchaseMasterKind);
+            this.currentForeignPurchaseMasterKind = GetForeignPurchaseMasterKind(item);
+            string title = GetForeignPurchaseMasterTitle(this.currentForeignPurchaseMasterKind);
             DialogResult answer = MessageBox.Show(string.Format(
                 "انتقال / همگام‌سازی {0}\r\n\r\nبسته انتخاب‌شده: {1:N0}\r\n\r\n" +
                 "جداول واقعی این بخش با حفظ GUID و کلیدهای ثابت همگام می‌شوند. حساب‌ها/تفصیل‌ها و وابستگی‌های واقعی قبل از درج کنترل می‌شوند و DELETE انجام نمی‌شود.\r\n\r\nادامه می‌دهید؟",

@@ -38,7 +38,6 @@ namespace GalleLio.Win
         private TorrevanCatalogDiscoveryResult destinationCatalog;
         private Button btnSourceSettings;
         private Button btnDestinationSettings;
-        private Button btnCleanupDestination;
         private GroupBox grpSource;
         private GroupBox grpDestination;
         private Label lblSourceServer;
@@ -135,22 +134,22 @@ namespace GalleLio.Win
         private List<InventoryOperationItem> sourceInventoryOperationItems = new List<InventoryOperationItem>();
         private List<InventoryOperationItem> destinationInventoryOperationItems = new List<InventoryOperationItem>();
         private readonly HashSet<Guid> selectedInventoryOperationIds = new HashSet<Guid>();
-        private InventoryOperationKind currentInventoryOperationKind = InventoryOperationKind.InventoryOpening;
-        private InventoryMasterKind currentInventoryKind = InventoryMasterKind.Commodity;
+        private InventoryOperationKind currentInventoryOperationKind = InventoryOperationKind.WarehouseTransfer;
+        private InventoryMasterKind currentInventoryKind = InventoryMasterKind.KalaGroup;
         private List<SalesMasterItem> sourceSalesMasterItems = new List<SalesMasterItem>();
         private List<SalesMasterItem> destinationSalesMasterItems = new List<SalesMasterItem>();
         private readonly HashSet<Guid> selectedSalesMasterIds = new HashSet<Guid>();
-        private SalesMasterKind currentSalesMasterKind = SalesMasterKind.CustomerGroup;
+        private SalesMasterKind currentSalesMasterKind = SalesMasterKind.Service;
         private List<SalesOperationItem> sourceSalesOperationItems = new List<SalesOperationItem>();
         private List<SalesOperationItem> destinationSalesOperationItems = new List<SalesOperationItem>();
         private readonly HashSet<Guid> selectedSalesOperationIds = new HashSet<Guid>();
-        private SalesOperationKind currentSalesOperationKind = SalesOperationKind.CommodityChange;
+        private SalesOperationKind currentSalesOperationKind = SalesOperationKind.SaleFactor;
         private readonly TreasuryMasterDataService treasuryMasterDataService = new TreasuryMasterDataService();
         private readonly TreasuryOperationTransferService treasuryOperationTransferService = new TreasuryOperationTransferService();
         private List<TreasuryMasterItem> sourceTreasuryMasterItems = new List<TreasuryMasterItem>();
         private List<TreasuryMasterItem> destinationTreasuryMasterItems = new List<TreasuryMasterItem>();
         private readonly HashSet<Guid> selectedTreasuryMasterIds = new HashSet<Guid>();
-        private TreasuryMasterKind currentTreasuryMasterKind = TreasuryMasterKind.BankAccount;
+        private TreasuryMasterKind currentTreasuryMasterKind = TreasuryMasterKind.CurrentAccount;
         private List<TreasuryOperationItem> sourceTreasuryOperationItems = new List<TreasuryOperationItem>();
         private List<TreasuryOperationItem> destinationTreasuryOperationItems = new List<TreasuryOperationItem>();
         private readonly HashSet<Guid> selectedTreasuryOperationIds = new HashSet<Guid>();
@@ -159,39 +158,39 @@ namespace GalleLio.Win
         private List<FixedAssetMasterItem> sourceFixedAssetMasterItems = new List<FixedAssetMasterItem>();
         private List<FixedAssetMasterItem> destinationFixedAssetMasterItems = new List<FixedAssetMasterItem>();
         private readonly HashSet<Guid> selectedFixedAssetMasterIds = new HashSet<Guid>();
-        private FixedAssetMasterKind currentFixedAssetMasterKind = FixedAssetMasterKind.Asset;
+        private FixedAssetMasterKind currentFixedAssetMasterKind = FixedAssetMasterKind.ChattelsInfo;
         private List<FixedAssetOperationItem> sourceFixedAssetOperationItems = new List<FixedAssetOperationItem>();
         private List<FixedAssetOperationItem> destinationFixedAssetOperationItems = new List<FixedAssetOperationItem>();
         private readonly HashSet<Guid> selectedFixedAssetOperationIds = new HashSet<Guid>();
-        private FixedAssetOperationKind currentFixedAssetOperationKind = FixedAssetOperationKind.Setup;
+        private FixedAssetOperationKind currentFixedAssetOperationKind = FixedAssetOperationKind.Receipt;
         private readonly PayrollTransferService payrollTransferService = new PayrollTransferService();
         private List<PayrollMasterItem> sourcePayrollMasterItems = new List<PayrollMasterItem>();
         private List<PayrollMasterItem> destinationPayrollMasterItems = new List<PayrollMasterItem>();
         private readonly HashSet<Guid> selectedPayrollMasterIds = new HashSet<Guid>();
-        private PayrollMasterKind currentPayrollMasterKind = PayrollMasterKind.WorkShop;
+        private PayrollMasterKind currentPayrollMasterKind = PayrollMasterKind.Employee;
         private List<PayrollOperationItem> sourcePayrollOperationItems = new List<PayrollOperationItem>();
         private List<PayrollOperationItem> destinationPayrollOperationItems = new List<PayrollOperationItem>();
         private readonly HashSet<Guid> selectedPayrollOperationIds = new HashSet<Guid>();
-        private PayrollOperationKind currentPayrollOperationKind = PayrollOperationKind.Employee;
+        private PayrollOperationKind currentPayrollOperationKind = PayrollOperationKind.MonthlyFunction;
         private readonly ProductionTransferService productionTransferService = new ProductionTransferService();
         private List<ProductionMasterItem> sourceProductionMasterItems = new List<ProductionMasterItem>();
         private List<ProductionMasterItem> destinationProductionMasterItems = new List<ProductionMasterItem>();
         private readonly HashSet<Guid> selectedProductionMasterIds = new HashSet<Guid>();
-        private ProductionMasterKind currentProductionMasterKind = ProductionMasterKind.WorkUnit;
+        private ProductionMasterKind currentProductionMasterKind = ProductionMasterKind.WorkStation;
         private List<ProductionOperationItem> sourceProductionOperationItems = new List<ProductionOperationItem>();
         private List<ProductionOperationItem> destinationProductionOperationItems = new List<ProductionOperationItem>();
         private readonly HashSet<Guid> selectedProductionOperationIds = new HashSet<Guid>();
-        private ProductionOperationKind currentProductionOperationKind = ProductionOperationKind.WorkRoom;
+        private ProductionOperationKind currentProductionOperationKind = ProductionOperationKind.OrderPlanning;
         private readonly ForeignPurchaseTransferService foreignPurchaseTransferService =
             new ForeignPurchaseTransferService();
         private List<ForeignPurchaseMasterItem> sourceForeignPurchaseMasterItems = new List<ForeignPurchaseMasterItem>();
         private List<ForeignPurchaseMasterItem> destinationForeignPurchaseMasterItems = new List<ForeignPurchaseMasterItem>();
         private readonly HashSet<Guid> selectedForeignPurchaseMasterIds = new HashSet<Guid>();
-        private ForeignPurchaseMasterKind currentForeignPurchaseMasterKind = ForeignPurchaseMasterKind.Transaction;
+        private ForeignPurchaseMasterKind currentForeignPurchaseMasterKind = ForeignPurchaseMasterKind.Cost;
         private List<ForeignPurchaseOperationItem> sourceForeignPurchaseOperationItems = new List<ForeignPurchaseOperationItem>();
         private List<ForeignPurchaseOperationItem> destinationForeignPurchaseOperationItems = new List<ForeignPurchaseOperationItem>();
         private readonly HashSet<Guid> selectedForeignPurchaseOperationIds = new HashSet<Guid>();
-        private ForeignPurchaseOperationKind currentForeignPurchaseOperationKind = ForeignPurchaseOperationKind.Invoice;
+        private ForeignPurchaseOperationKind currentForeignPurchaseOperationKind = ForeignPurchaseOperationKind.Proforma;
         private readonly DestinationCleanupService destinationCleanupService = new DestinationCleanupService();
         private IContainer components = null;
 
@@ -224,7 +223,7 @@ namespace GalleLio.Win
         /// without a user ID throws ArgumentException, so a bad host string stops the form from
         /// being built.
         /// </summary>
-        private static ConnectionProfile ParseHostConnectionString(string connectionString)
+        internal static ConnectionProfile ParseHostConnectionString(string connectionString)
         {
             if (string.IsNullOrWhiteSpace(connectionString)) return null;
             SqlConnectionStringBuilder builder;
@@ -244,7 +243,7 @@ namespace GalleLio.Win
             {
                 ServerName = builder.DataSource,
                 DatabaseName = builder.InitialCatalog,
-                AuthenticationMode = builder.IntegratedSecurity ? SqlAuthenticationMode.WindowsAuthentication : SqlAuthenticationMode.SqlServerAuthentication,
+                AuthenticationMode = builder.IntegratedSecurity ? SqlAuthenticationMode.Windows : SqlAuthenticationMode.SqlServer,
                 UserName = builder.IntegratedSecurity ? string.Empty : builder.UserID,
                 Password = builder.IntegratedSecurity ? string.Empty : builder.Password
             };

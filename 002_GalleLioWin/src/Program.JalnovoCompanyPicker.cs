@@ -384,8 +384,8 @@ namespace GalleLio.Win
                 Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right,
                 TextAlign = ContentAlignment.MiddleRight,
                 Text = string.Format("کد حسابداری: {0:N0}   |   تفصیلی: {1:N0}",
-                    source.Count(x => x.DependencyType == Core.ManualDocumentDependencyType.Account),
-                    source.Count(x => x.DependencyType == Core.ManualDocumentDependencyType.Detail))
+                    source.Count(x => x.DependencyType == Core.ManualDocumentDependencyType.Coding),
+                    source.Count(x => x.DependencyType == Core.ManualDocumentDependencyType.SubDetail))
             };
             Controls.Add(summary);
 

@@ -49,7 +49,7 @@ namespace GalleLio.Win
                         "، در محدوده قابل انتقال " + Selected.Count + "، مقصد (کل) " +
                         Destination.Count +
                         (IsDateRangeCleanup &&
-                            Definition.Section == TransferSection.TransactionalDocument
+                            Definition.Section == TransferSection.Operations
                                 ? "، مقصد در بازه " + DestinationInRange.Count
                                 : IsDateRangeCleanup ? "، اطلاعات پایه: بدون حذف تاریخ‌دار" : "");
                 }
@@ -129,7 +129,16 @@ namespace GalleLio.Win
                 plan.Source.AddRange(ReadList(loaded, "SourceItems"));
                 plan.Destination.AddRange(ReadList(loaded, "DestinationItems"));
             }
+            return SelectInRange(plan);
+        }
 
+        /// <summary>
+        /// Picks the loaded source records inside the date range and, when destination cleanup is
+        /// on, the destination rows of the range to delete first.
+        /// </summary>
+        internal ItemPlan SelectInRange(ItemPlan plan)
+        {
+            TransferSelectionItemDefinition item = plan.Definition;
             foreach (object record in plan.Source)
             {
                 if (!IsInRange(item, record)) continue;
@@ -148,7 +157,7 @@ namespace GalleLio.Win
 
             // Only transactional documents are cleaned by date. Master data has no date (IsInRange
             // treats it all as in range), so it is never deleted here.
-            if (deleteDestination && item.Section == TransferSection.TransactionalDocument)
+            if (deleteDestination && item.Section == TransferSection.Operations)
             {
                 foreach (object record in plan.Destination)
                 {
@@ -191,7 +200,7 @@ namespace GalleLio.Win
         {
             // This returns zero without touching the database when cleanup is off, when the item
             // is master data, or when nothing in the range needed deleting.
-            if (!deleteDestination || plan.Definition.Section != TransferSection.TransactionalDocument ||
+            if (!deleteDestination || plan.Definition.Section != TransferSection.Operations ||
                 plan.Cleanup.Count == 0) return 0;
             if (plan.Cleanup.Any(x => x.DeleteWholeTableBundle))
                 throw new InvalidOperationException("پاک‌سازی کل جدول در انتقال بازه‌ای ممنوع است.");
@@ -222,7 +231,7 @@ namespace GalleLio.Win
         private bool IsInRange(TransferSelectionItemDefinition def, object record)
         {
             // Master data has no operation date, so it always counts as inside the range.
-            if (def.Section == TransferSection.MasterData) return true;
+            if (def.Section == TransferSection.BaseInformation) return true;
             // Date properties are tried in this order, and the first one that is not blank is
             // used. Different record types carry their date under different property names.
             string date = ReadString(record, "OperationDate");
@@ -264,13 +273,13 @@ namespace GalleLio.Win
             return string.CompareOrdinal(norm, from) >= 0 && string.CompareOrdinal(norm, to) <= 0;
         }
 
-        private void SetupService(ItemPlan p)
+        internal void SetupService(ItemPlan p)
         {
             string key = p.Definition.Key;
             // The text before the first dot picks the subsystem service. For example, "TR.RC.MOVE"
             // gives "TR".
             string prefix = key.Split('.')[0];
-            bool master = p.Definition.Section == TransferSection.MasterData;
+            bool master = p.Definition.Section == TransferSection.BaseInformation;
             Type t; string load = "LoadComparison", transfer = "TransferSelected";
             switch (prefix)
             {
@@ -325,7 +334,7 @@ namespace GalleLio.Win
             p.TransferMethod = transfer;
         }
 
-        private object[] LoadArguments(ItemPlan p)
+        internal object[] LoadArguments(ItemPlan p)
         {
             // Keys with no Kind entry call a service that takes no kind argument. Only these three
             // of them also take the fiscal years.
@@ -335,15 +344,15 @@ namespace GalleLio.Win
                     || p.Definition.Key == "INV.ISSUE"
                         ? new object[] { source, destination, sourceYear, destinationYear }
                         : new object[] { source, destination };
-            // Master data needs the fiscal years only for coding, treasury and sales.
+            // Master data needs the fiscal years only for payroll, production and foreign purchase.
             // Transactional documents always need them.
-            bool yearRequired = p.Definition.Section == TransferSection.MasterData &&
-                (p.Definition.Subsystem == TransferSubsystem.Coding ||
-                 p.Definition.Subsystem == TransferSubsystem.Treasury ||
-                 p.Definition.Subsystem == TransferSubsystem.Sales);
+            bool yearRequired = p.Definition.Section == TransferSection.BaseInformation &&
+                (p.Definition.Subsystem == TransferSubsystem.Payroll ||
+                 p.Definition.Subsystem == TransferSubsystem.ProductionIndustrial ||
+                 p.Definition.Subsystem == TransferSubsystem.ForeignPurchase);
             // The order of arguments must match the service method's parameter order exactly,
             // because the method is looked up by reflection.
-            return p.Definition.Section == TransferSection.TransactionalDocument || yearRequired
+            return p.Definition.Section == TransferSection.Operations || yearRequired
                 ? new object[] { source, destination, p.Kind, sourceYear, destinationYear }
                 : new object[] { source, destination, p.Kind };
         }
@@ -351,7 +360,7 @@ namespace GalleLio.Win
         /// This must keep the same rules as LoadArguments, with the selected ids and the company
         /// added.
         /// </summary>
-        private object[] TransferArguments(ItemPlan p)
+        internal object[] TransferArguments(ItemPlan p)
         {
             Guid[] ids = GetIds(p.Selected);
             if (p.Kind == null)
@@ -361,11 +370,11 @@ namespace GalleLio.Win
                         ? new object[] { source, destination, ids, sourceYear,
                             destinationYear, companyId, companyGuid }
                         : new object[] { source, destination, ids, companyId, companyGuid };
-            bool yearRequired = p.Definition.Section == TransferSection.MasterData &&
-                (p.Definition.Subsystem == TransferSubsystem.Coding ||
-                 p.Definition.Subsystem == TransferSubsystem.Treasury ||
-                 p.Definition.Subsystem == TransferSubsystem.Sales);
-            return p.Definition.Section == TransferSection.TransactionalDocument || yearRequired
+            bool yearRequired = p.Definition.Section == TransferSection.BaseInformation &&
+                (p.Definition.Subsystem == TransferSubsystem.Payroll ||
+                 p.Definition.Subsystem == TransferSubsystem.ProductionIndustrial ||
+                 p.Definition.Subsystem == TransferSubsystem.ForeignPurchase);
+            return p.Definition.Section == TransferSection.Operations || yearRequired
                 ? new object[] { source, destination, p.Kind, ids, sourceYear,
                     destinationYear, companyId, companyGuid }
                 : new object[] { source, destination, p.Kind, ids, companyId, companyGuid };

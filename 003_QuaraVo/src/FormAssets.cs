@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
-using ArgessAccWin;
 using DORSANEX.CommonLibrary;
 using QuaraVo.Properties;
 
@@ -72,7 +71,7 @@ WHERE TUA_GroupUser.uID = @uID";
             da.Fill(ds);
             // "Table" is the name Fill gives the first result set, so this view follows only the
             // first SELECT.
-            dv = (DataView)BindingContext[ds, "Table"].List;
+            dv = (DataView)((CurrencyManager)BindingContext[ds, "Table"]).List;
         }
 
         private bool hasAccess(string p)

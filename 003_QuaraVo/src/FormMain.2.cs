@@ -5,30 +5,16 @@ using System.Windows.Forms;
 
 using Telerik.WinControls.UI;
 
-using UserAccess;
-using UserAccessDAL;
 using AsterNET.Manager;
 using QuaraVo;
 
-using SalMali;
 
-using DORSANEX.IndustrialAcc;
-using BuyAndSale.Win;
 using DORSANEX.CommonLibrary;
-using DORSANEX.MunitionWin;
 
 using Janus.Windows.UI.Dock;
 using System.Windows.Forms.DataVisualization.Charting;
-using Inventory.View;
 using SecretariatWin;
 using Dorsanex.Data;
-using ArgessAccWin;
-using ArgessPayroll;
-using AssetsWin;
-using StoreSync.Sync;
-using IndustrialSubsidiaryWin;
-using DORSANEXBackupRestore;
-using DORSANEX.CRMWin;
 
 namespace QuaraVo
 {

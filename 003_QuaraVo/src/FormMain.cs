@@ -9,28 +9,9 @@ using System.Reflection;
 using System.Threading;
 using System.Timers;
 using Janus.Windows.GridEX;
-using DorsanexReportGenerator;
-using InventoryWin;
-using JalnovoPayroll;
 using JalnovoAccWin;
-using DORSANEX.IndustrialAcc;
-using BuyAndSale;
 using SecretariatWin;
-using SalaryPaper.Win;
-using JalnovoAccModel;
-using SalMali;
-using DORSANEX.CRM.Win;
-using TicketWin;
 using AsterNET.Manager;
-using Jalnovo_Software.Report.Win;
-using _Dorsanex.Internet;
-using UserAccess;
-using DORSANEXBackupRestore;
-using _DbButton;
-using DatabaseButon;
-using DORSANEXLock.Entity;
-using DORSANEX.SendingSMS.LogicUnit;
-using ChatZamanWin;
 using System.Net.NetworkInformation;
 using DORSANEX.CommonLibrary;
 
@@ -151,6 +132,8 @@ namespace QuaraVo
                 this.lblSalMali.Visible = false;
             }
 
+            InitializeTorrevanAgentIntegration(systemType);
+
             #region MainPage
             // Reloaded after all edition changes, and this is the list the form keeps.
             m_MainPageList = SecretariatDAL.MainPageDAL.SelectAll(Secretariat.CGlobalValue.User.GUserID,
@@ -207,7 +190,7 @@ namespace QuaraVo
 
 
         /// <summary>
-        /// Adds the smart-assistant and agent-center groups at most once per form, and only when
+        /// Adds the smart-assistant, notification and agent-center groups at most once per form, and only when
         /// the edition is "torrevan". string.Equals also accepts a null systemType and simply returns.
         /// </summary>
         private void InitializeTorrevanAgentIntegration(string systemType)
@@ -234,6 +217,16 @@ namespace QuaraVo
                 }),
                 out _btnTorrevanAi);
 
+            _torrevanNotificationGroup = CreateAgentRibbonGroup(
+                "هشدارهای هوشمند",
+                "btnTorrevanNotifications",
+                QuaraVo.Properties.Resources.AlarmBorder,
+                new EventHandler(delegate(object s, EventArgs e)
+                {
+                    OpenTorrevanAgentNotifications();
+                }),
+                out _btnTorrevanNotifications);
+
             _torrevanAgentCenterGroup = CreateAgentRibbonGroup(
                 "مرکز ایجنت‌ها",
                 "btnTorrevanAgentCenter",
@@ -248,6 +241,7 @@ namespace QuaraVo
             ribbonTab6.Items.AddRange(new Telerik.WinControls.RadItem[]
             {
                 _torrevanAiGroup,
+                _torrevanNotificationGroup,
                 _torrevanAgentCenterGroup
             });
 

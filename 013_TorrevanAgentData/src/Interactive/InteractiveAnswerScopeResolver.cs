@@ -182,7 +182,7 @@ WHERE au.[GuCode]=@GuCode
         /// Builds one OR clause per keyword over title and program code; null columns count as
         /// empty text. An empty list yields 1=0, which matches nothing.
         /// </summary>
-        private static string BuildKeywordPredicate(IReadOnlyList<string> keywords)
+        internal static string BuildKeywordPredicate(IReadOnlyList<string> keywords)
         {
             if (keywords == null || keywords.Count == 0)
                 return "1=0";
@@ -200,7 +200,7 @@ WHERE au.[GuCode]=@GuCode
             return string.Join(" OR ", predicates.ToArray());
         }
 
-        private static IReadOnlyList<string> GetKeywords(string categoryCode)
+        internal static IReadOnlyList<string> GetKeywords(string categoryCode)
         {
             // Category matching ignores case and surrounding spaces.
             string code = (categoryCode ?? string.Empty).Trim().ToUpperInvariant();

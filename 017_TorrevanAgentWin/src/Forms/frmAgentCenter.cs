@@ -159,7 +159,7 @@ namespace Torrevan.Agent.Win.Forms
                 RowHeaders = InheritableBoolean.False
             };
             grdAgents.VisualStyle = VisualStyle.Office2010;
-            grdAgents.SelectionMode = SelectionMode.SingleSelection;
+            grdAgents.SelectionMode = Janus.Windows.GridEX.SelectionMode.SingleSelection;
             grdAgents.HideSelection = HideSelection.Highlight;
             grdAgents.AlternatingColors = true;
             grdAgents.DoubleClick += (s, e) => OpenSettings();

@@ -70,7 +70,7 @@ public sealed class frmAgentNotificationCenter : frmAgentBase
             GroupByBoxVisible = false,
             RowHeaders = InheritableBoolean.False,
             VisualStyle = VisualStyle.Office2007,
-            SelectionMode = SelectionMode.MultipleSelection,
+            SelectionMode = Janus.Windows.GridEX.SelectionMode.MultipleSelection,
             HideSelection = HideSelection.Highlight,
             AlternatingColors = true,
             FilterMode = FilterMode.Automatic

@@ -84,7 +84,7 @@ namespace Torrevan.Agent.Win.Forms
 
             grdQuestions = new GridEX { Dock = DockStyle.Fill, AllowEdit = InheritableBoolean.False, GroupByBoxVisible = false, RowHeaders = InheritableBoolean.False };
             grdQuestions.VisualStyle = VisualStyle.Office2010;
-            grdQuestions.SelectionMode = SelectionMode.SingleSelection;
+            grdQuestions.SelectionMode = Janus.Windows.GridEX.SelectionMode.SingleSelection;
             grdQuestions.HideSelection = HideSelection.Highlight;
             grdQuestions.AlternatingColors = true;
             grdQuestions.FilterMode = FilterMode.Automatic;
@@ -136,7 +136,7 @@ namespace Torrevan.Agent.Win.Forms
                     LevelCode = x.LevelCode,
                     QuestionText = x.QuestionText,
                     IntentCode = x.IntentCode,
-                    Status = InteractiveQueryStatus.Pending
+                    Status = InteractiveQueryStatus.NotRun
                 }).ToList());
                 // SetDataBinding followed by RetrieveStructure creates the columns from the result
                 // type's properties. ConfigureGrid depends on those column keys existing and skips
@@ -281,8 +281,8 @@ namespace Torrevan.Agent.Win.Forms
                 RefreshGridBinding();
                 int success = results.Count(x => x.Status == InteractiveQueryStatus.Success);
                 int partial = results.Count(x => x.Status == InteractiveQueryStatus.Partial);
-                int gaps = results.Count(x => x.Status == InteractiveQueryStatus.Gap);
-                int denied = results.Count(x => x.Status == InteractiveQueryStatus.Denied);
+                int gaps = results.Count(x => x.Status == InteractiveQueryStatus.CapabilityGap);
+                int denied = results.Count(x => x.Status == InteractiveQueryStatus.Unauthorized);
                 SetStatus(string.Format("100 سؤال: Success={0} | Partial={1} | Gap={2} | Unauthorized={3}", success, partial, gaps, denied));
             }
             catch (Exception ex)

@@ -187,7 +187,7 @@ public sealed class frmTorrevanAiAssistant : frmAgentBase
 
             if (result.Status == InteractiveQueryStatus.Success)
                 SetStatus($"پاسخ بر اساس {result.Evidence?.Count ?? 0} Evidence معتبر | {result.DurationMs} ms");
-            else if (result.Status == InteractiveQueryStatus.PartialMissingCapabilities)
+            else if (result.Status == InteractiveQueryStatus.Partial)
                 SetStatus("پاسخ جزئی است؛ بخشی از داده‌های موردنیاز هنوز در این نسخه متصل نشده است.");
             else
                 SetStatus("وضعیت پاسخ: " + GetStatusTitle(result.Status));
@@ -210,12 +210,12 @@ public sealed class frmTorrevanAiAssistant : frmAgentBase
     /// non-blank external narrative wins over evidence; otherwise up to 12 evidence items are
     /// listed, then a note about gaps, then a fallback line.
     /// </summary>
-    private string BuildCustomerAnswer(InteractiveQueryResult result)
+    internal string BuildCustomerAnswer(InteractiveQueryResult result)
     {
         if (result == null) return "پاسخی دریافت نشد.";
-        if (result.Status == InteractiveQueryStatus.AccessDenied)
+        if (result.Status == InteractiveQueryStatus.Unauthorized)
             return "شما برای مشاهده اطلاعات این حوزه در شرکت و سال مالی جاری دسترسی لازم را ندارید.";
-        if (result.Status == InteractiveQueryStatus.NeedsClarification)
+        if (result.Status == InteractiveQueryStatus.Unrecognized)
             return "منظور سؤال را با اطمینان کافی تشخیص ندادم. لطفاً سؤال را کمی دقیق‌تر بیان کنید.";
         if (result.Status == InteractiveQueryStatus.Failed)
             return "در پردازش سؤال خطایی رخ داد. لطفاً دوباره تلاش کنید.";
@@ -328,7 +328,7 @@ public sealed class frmTorrevanAiAssistant : frmAgentBase
     /// True when the text contains any listed internal term, case-insensitively; such lines are
     /// hidden from the user.
     /// </summary>
-    private static bool LooksTechnical(string text)
+    internal static bool LooksTechnical(string text)
     {
         if (string.IsNullOrWhiteSpace(text)) return false;
         return text.IndexOf("Provider", StringComparison.OrdinalIgnoreCase) >= 0
@@ -364,15 +364,15 @@ public sealed class frmTorrevanAiAssistant : frmAgentBase
         txtConversation.ScrollToCaret();
     }
 
-    private static string GetStatusTitle(InteractiveQueryStatus status)
+    internal static string GetStatusTitle(InteractiveQueryStatus status)
     {
         switch (status)
         {
             case InteractiveQueryStatus.Success: return "موفق";
-            case InteractiveQueryStatus.PartialMissingCapabilities: return "پاسخ جزئی";
-            case InteractiveQueryStatus.MissingCapability: return "اطلاعات لازم هنوز متصل نشده";
-            case InteractiveQueryStatus.AccessDenied: return "عدم دسترسی";
-            case InteractiveQueryStatus.NeedsClarification: return "سؤال تشخیص داده نشد";
+            case InteractiveQueryStatus.Partial: return "پاسخ جزئی";
+            case InteractiveQueryStatus.CapabilityGap: return "اطلاعات لازم هنوز متصل نشده";
+            case InteractiveQueryStatus.Unauthorized: return "عدم دسترسی";
+            case InteractiveQueryStatus.Unrecognized: return "سؤال تشخیص داده نشد";
             case InteractiveQueryStatus.Failed: return "خطا";
             // Unknown statuses fall back to the enum name.
             default: return status.ToString();

@@ -135,7 +135,7 @@ namespace Torrevan.Agent.Win.Infrastructure
         }
 
 
-        private static string ResolveAgentConnectionString()
+        internal static string ResolveAgentConnectionString()
         {
             if (!string.IsNullOrWhiteSpace(_agentDatabaseConnectionString))
                 return _agentDatabaseConnectionString;
@@ -155,7 +155,7 @@ namespace Torrevan.Agent.Win.Infrastructure
             return settings.ConnectionString;
         }
 
-        private static string ResolveConfigDatabaseName()
+        internal static string ResolveConfigDatabaseName()
         {
             if (!string.IsNullOrWhiteSpace(_configDatabaseName))
                 return _configDatabaseName;

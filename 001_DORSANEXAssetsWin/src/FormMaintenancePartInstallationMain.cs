@@ -1,0 +1,34 @@
+using DORSANEX.CommonLibrary;
+
+namespace DORSANEX.AssetsWin
+{
+    /// <summary>
+    /// نصب قطعه روی دارایی
+    /// </summary>
+    public class FormMaintenancePartInstallationMain : FormBase
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        public FormMaintenancePartInstallationMain() { InitializeComponent(); }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null) components.Dispose();
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 14F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(1144, 568);
+            this.Font = new System.Drawing.Font("Tahoma", 9F);
+            this.Name = "FormMaintenancePartInstallationMain";
+            this.RightToLeftLayout = true;
+            this.Tag = "0937";
+            this.Text = "نصب قطعه روی دارایی";
+            this.ResumeLayout(false);
+        }
+    }
+}
