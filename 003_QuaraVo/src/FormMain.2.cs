@@ -10,11 +10,13 @@ using QuaraVo;
 
 
 using DORSANEX.CommonLibrary;
+using DORSANEX.MunitionWin;
 
 using Janus.Windows.UI.Dock;
 using System.Windows.Forms.DataVisualization.Charting;
 using SecretariatWin;
 using Dorsanex.Data;
+using ArgessAccWin;
 
 namespace QuaraVo
 {

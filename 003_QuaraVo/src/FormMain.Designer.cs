@@ -45,6 +45,7 @@ namespace QuaraVo
             this.btnTasshim = new Telerik.WinControls.UI.GridGroupHeaderItemButtonElement();
             this.radRibbonBarGroup49 = new Telerik.WinControls.UI.RadRibbonBarGroup();
             this.BtnABC = new Telerik.WinControls.UI.GridGroupHeaderItemButtonElement();
+            this.btnABCProjectGroup = new Telerik.WinControls.UI.RadButtonElement();
             this.ribbonTab11 = new Telerik.WinControls.UI.RibbonTab();
             this.ribbonTab3 = new Telerik.WinControls.UI.RibbonTab();
             this.ribbonTab12 = new Telerik.WinControls.UI.RibbonTab();
@@ -151,6 +152,7 @@ namespace QuaraVo
             this.btnTreasury.Name = "btnTreasury";
             this.btnTreasury.Tag = "0003";
             this.btnTreasury.Text = "خزانه داری";
+            this.btnTreasury.Click += new System.EventHandler(this.btnTreasury_Click);
             // 
             // radRibbonBarGroup3
             // 
@@ -177,6 +179,7 @@ namespace QuaraVo
             this.btnSale.Name = "btnSale";
             this.btnSale.Tag = "0004";
             this.btnSale.Text = "فروش";
+            this.btnSale.Click += new System.EventHandler(this.btnSale_Click);
             // 
             // radRibbonBarGroup7
             // 
@@ -190,6 +193,7 @@ namespace QuaraVo
             this.btnBuy.Name = "btnBuy";
             this.btnBuy.Tag = "0008";
             this.btnBuy.Text = "خرید";
+            this.btnBuy.Click += new System.EventHandler(this.btnSale_Click);
             // 
             // ribbonTab1
             // 
@@ -210,6 +214,7 @@ namespace QuaraVo
             this.btnInvAccounting.Name = "btnInvAccounting";
             this.btnInvAccounting.Tag = "0107";
             this.btnInvAccounting.Text = "حسابداری انبار";
+            this.btnInvAccounting.Click += new System.EventHandler(this.btnInvAccounting_Click);
             // 
             // ribbonTab2
             // 
@@ -252,11 +257,13 @@ namespace QuaraVo
             this.btnTasshim.Name = "btnTasshim";
             this.btnTasshim.Tag = "0921";
             this.btnTasshim.Text = "محاسبه هزینه تسهیم";
+            this.btnTasshim.Click += new System.EventHandler(this.btnTasshim_Click);
             // 
             // radRibbonBarGroup49
             // 
             this.radRibbonBarGroup49.Items.AddRange(new Telerik.WinControls.RadItem[] {
-            this.BtnABC});
+            this.BtnABC,
+            this.btnABCProjectGroup});
             this.radRibbonBarGroup49.Name = "radRibbonBarGroup49";
             this.radRibbonBarGroup49.Text = "بر مبنای ABC";
             // 
@@ -265,6 +272,14 @@ namespace QuaraVo
             this.BtnABC.Name = "BtnABC";
             this.BtnABC.Tag = "0730";
             this.BtnABC.Text = "اطلاعات پایه تسهیم هزینه ها";
+            this.BtnABC.Click += new System.EventHandler(this.BtnABC_Click);
+            // 
+            // btnABCProjectGroup
+            // 
+            this.btnABCProjectGroup.Name = "btnABCProjectGroup";
+            this.btnABCProjectGroup.Tag = "0734";
+            this.btnABCProjectGroup.Text = "گروه بندی مراکز هزینه";
+            this.btnABCProjectGroup.Click += new System.EventHandler(this.btnABCProjectGroup_Click);
             // 
             // ribbonTab11
             // 
@@ -350,5 +365,7 @@ namespace QuaraVo
         }
 
         #endregion
+
+        private Telerik.WinControls.UI.RadButtonElement btnABCProjectGroup;
     }
 }

@@ -9,8 +9,11 @@ using System.Reflection;
 using System.Threading;
 using System.Timers;
 using Janus.Windows.GridEX;
+using InventoryWin;
 using JalnovoAccWin;
+using BuyAndSale;
 using SecretariatWin;
+using JalnovoAccModel;
 using AsterNET.Manager;
 using System.Net.NetworkInformation;
 using DORSANEX.CommonLibrary;
@@ -425,6 +428,39 @@ namespace QuaraVo
             // else means "demo".
             FormAssets frm = new FormAssets(CGolobalValue.ToolsID.Substring(0, 1) == "1" ? "real" : "demo");
             this.ShowForm(frm);
+        }
+
+        private void btnSale_Click(object sender, EventArgs e)
+        {
+            ZalmeRia.FormBuyAndSale frm = new ZalmeRia.FormBuyAndSale(CGolobalValue.ToolsID.Substring(0, 1) == "1" ? "real" : "demo");
+            this.ShowForm(frm);
+        }
+
+        private void btnInvAccounting_Click(object sender, EventArgs e)
+        {
+            ZalmeRia.FormInvAccounting frm = new ZalmeRia.FormInvAccounting(CGolobalValue.ToolsID.Substring(0, 1) == "1" ? "real" : "demo");
+            this.ShowForm(frm);
+        }
+
+        private void btnTreasury_Click(object sender, EventArgs e)
+        {
+            ZalmeRia.FormTreasury frm = new ZalmeRia.FormTreasury(CGolobalValue.ToolsID.Substring(0, 1) == "1" ? "real" : "demo");
+            this.ShowForm(frm);
+        }
+
+        private void btnTasshim_Click(object sender, EventArgs e)
+        {
+            this.ShowForm(new DORSANEX.AbcWin.FormCalculateTashimCost());
+        }
+
+        private void BtnABC_Click(object sender, EventArgs e)
+        {
+            this.ShowForm(new DORSANEX.AbcWin.FormABCDoreMaliList());
+        }
+
+        private void btnABCProjectGroup_Click(object sender, EventArgs e)
+        {
+            this.ShowForm(new DORSANEX.AbcWin.FormABCProjectGroupList());
         }
 
         /// <summary>
