@@ -28,7 +28,7 @@ namespace GalleLio.Tests
             Assert.True(a.PointsToSameDatabase(new ConnectionProfile { ServerName = "LOCALHOST", DatabaseName = "acc1403" }));
             Assert.True(a.PointsToSameDatabase(new ConnectionProfile { ServerName = "(local)", DatabaseName = "Acc1403" }));
             Assert.False(a.PointsToSameDatabase(new ConnectionProfile { ServerName = ".", DatabaseName = "Acc1404" }));
-            Assert.False(a.PointsToSameDatabase(new ConnectionProfile { ServerName = "10.0.0.5", DatabaseName = "Acc1403" }));
+            Assert.False(a.PointsToSameDatabase(new ConnectionProfile { ServerName = "dbhost", DatabaseName = "Acc1403" }));
             Assert.False(a.PointsToSameDatabase(null));
             var other = a.ForDatabase("Acc1404");
             Assert.Equal("Acc1403 ", a.DatabaseName);
