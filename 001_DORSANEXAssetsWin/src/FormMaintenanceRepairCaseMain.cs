@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Janus.Windows.GridEX;
 using DORSANEX.AssetsBLL;
-using DORSANEX.AssetsDAL;
 using DORSANEX.AssetsModel;
 using DORSANEX.CommonLibrary;
 

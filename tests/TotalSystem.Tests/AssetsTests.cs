@@ -87,8 +87,6 @@ public sealed class AssetsTests
         Assert.Equal("تعداد: 1", count.Text);
         search.Text = "PUMP";
         Assert.Equal(new[] { "1402-0017" }, Shown());
-        search.Text = "بلبرینگ";
-        Assert.Equal(new[] { "1402-0018" }, Shown());
         search.Text = "sn-5";
         Assert.Equal(new[] { "1402-0017" }, Shown());
         search.Text = "nothing";

@@ -26,9 +26,9 @@ FROM            MaintenanceRepairOrder AS o INNER JOIN
                          MaintenanceRepairOrderItem AS i ON i.GMaintenanceRepairOrderID = o.GMaintenanceRepairOrderID LEFT OUTER JOIN
                          MaintenancePriority AS p ON p.PriorityCode = o.PriorityCode LEFT OUTER JOIN
                          MaintenanceSubjectType AS st ON st.MaintenanceSubjectTypeCode = o.MaintenanceSubjectTypeCode LEFT OUTER JOIN
-                         Kala AS k ON k.GKalaID = i.GKalaID LEFT OUTER JOIN
-                         Chattels AS sc ON sc.GChattelsID = i.GSourceChattelsID LEFT OUTER JOIN
-                         Chattels AS c ON c.GChattelsID = i.GChattelsID LEFT OUTER JOIN
+                         tblKala AS k ON k.GKalaID = i.GKalaID LEFT OUTER JOIN
+                         ChattelsInfo AS sc ON sc.GChattelsID = i.GSourceChattelsID LEFT OUTER JOIN
+                         ChattelsInfo AS c ON c.GChattelsID = i.GChattelsID LEFT OUTER JOIN
                          MaintenanceFailureType AS ft ON ft.GMaintenanceFailureTypeID = i.GMaintenanceFailureTypeID LEFT OUTER JOIN
                          MaintenanceRepairType AS rt ON rt.GMaintenanceRepairTypeID = i.GMaintenanceRepairTypeID LEFT OUTER JOIN
                          MaintenanceRepairStatus AS s ON s.StatusCode = i.CurrentStatusCode OUTER APPLY

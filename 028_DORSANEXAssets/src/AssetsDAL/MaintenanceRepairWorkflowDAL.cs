@@ -26,14 +26,14 @@ FROM            MaintenanceRepairOrder AS o INNER JOIN
                          MaintenanceRepairOrderItem AS i ON i.GMaintenanceRepairOrderID = o.GMaintenanceRepairOrderID LEFT OUTER JOIN
                          MaintenancePriority AS p ON p.PriorityCode = o.PriorityCode LEFT OUTER JOIN
                          MaintenanceSubjectType AS st ON st.MaintenanceSubjectTypeCode = o.MaintenanceSubjectTypeCode LEFT OUTER JOIN
-                         Kala AS k ON k.GKalaID = i.GKalaID LEFT OUTER JOIN
-                         Chattels AS c ON c.GChattelsID = i.GChattelsID LEFT OUTER JOIN
+                         tblKala AS k ON k.GKalaID = i.GKalaID LEFT OUTER JOIN
+                         ChattelsInfo AS c ON c.GChattelsID = i.GChattelsID LEFT OUTER JOIN
                          MaintenanceFailureType AS ft ON ft.GMaintenanceFailureTypeID = i.GMaintenanceFailureTypeID LEFT OUTER JOIN
                          MaintenanceRepairType AS rt ON rt.GMaintenanceRepairTypeID = i.GMaintenanceRepairTypeID LEFT OUTER JOIN
                          MaintenanceRepairStatus AS s ON s.StatusCode = i.CurrentStatusCode LEFT OUTER JOIN
-                         Inventory AS inv ON inv.GInvID = i.GSourceInvID LEFT OUTER JOIN
+                         tblInv AS inv ON inv.GInvID = i.GSourceInvID LEFT OUTER JOIN
                          MaintenanceSetting AS ms ON ms.GCompanyID = o.GCompanyID LEFT OUTER JOIN
-                         InvOrderKind AS ok ON ok.OrderKindCode = ms.ScrapOrderKindCode OUTER APPLY
+                         StockOrderKind AS ok ON ok.OrderKindCode = ms.ScrapOrderKindCode OUTER APPLY
                          (SELECT SUM(ActualCost) AS ActualCost FROM MaintenanceRepairAttempt
                           WHERE GMaintenanceRepairOrderItemID = i.GMaintenanceRepairOrderItemID) AS a OUTER APPLY
                          (SELECT TOP 1 GMaintenanceRepairAttemptID FROM MaintenanceRepairAttempt
