@@ -135,7 +135,7 @@ namespace GalleLio.Win
         private List<InventoryOperationItem> destinationInventoryOperationItems = new List<InventoryOperationItem>();
         private readonly HashSet<Guid> selectedInventoryOperationIds = new HashSet<Guid>();
         private InventoryOperationKind currentInventoryOperationKind = InventoryOperationKind.WarehouseTransfer;
-        private InventoryMasterKind currentInventoryKind = InventoryMasterKind.KalaGroup;
+        private InventoryMasterKind currentInventoryKind = InventoryMasterKind.Kala;
         private List<SalesMasterItem> sourceSalesMasterItems = new List<SalesMasterItem>();
         private List<SalesMasterItem> destinationSalesMasterItems = new List<SalesMasterItem>();
         private readonly HashSet<Guid> selectedSalesMasterIds = new HashSet<Guid>();

@@ -100,7 +100,7 @@ namespace GalleLio.Data
                         DataRow row = TreasurySqlGraph.ReadSingle(source, null, item.TableName, item.IdColumn, item.GlobalId);
                         if (row == null) throw new InvalidOperationException("رکورد " + item.TableName + " با GUID=" + item.GlobalId + " در مبدأ پیدا نشد.");
                         Dictionary<string, object> overrides = BuildMasterOverrides(kind, row, sourceYear, destinationYear);
-                        // allowCurrentYearUpdate is true here, so an existing master row may be
+                        // allowUpdate is true here, so an existing master row may be
                         // updated. Operation rows below pass false. A return of 1 means inserted
                         // and 2 means updated. Any other value is counted nowhere.
                         int r = TreasurySqlGraph.UpsertRow(source, destination, tx, item.TableName, row, destinationCompanyId, destinationGlobalCompanyId, overrides, guard, allowUpdate: true);
