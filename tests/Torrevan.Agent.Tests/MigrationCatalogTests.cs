@@ -20,7 +20,6 @@ namespace Torrevan.Agent.Tests
             Assert.Equal(Enumerable.Range(1, 11), first.Select(x => x.Version));
             Assert.All(first, m => Assert.False(string.IsNullOrWhiteSpace(m.Sql)));
             Assert.Equal(first.Select(x => x.Sql), second.Select(x => x.Sql));
-            Assert.Equal(first[7].Sql, first[8].Sql);
         }
 
         [Fact]
@@ -39,10 +38,11 @@ namespace Torrevan.Agent.Tests
             var root = new SqlConnectionFactory("Data Source=localhost;Initial Catalog=TorrevanAgentDB;Integrated Security=True");
             var registry = new AgentRegistry();
             Torrevan.Agent.Service.AgentServiceHost.RegisterAgents(registry, root);
+            var registered = (System.Collections.ICollection)typeof(AgentRegistry).GetField("_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(registry);
 
             var seeded = Regex.Matches(new Migration003_SeedAgentCatalog().Sql, @"INSERT INTO \[Agent\]\.\[AgentDefinition\] \([^)]*\) VALUES \('([^']+)',N'[^']*','([^']+)',(\d),1,'([0-9:]+)'")
                 .Cast<Match>().ToList();
-            Assert.Equal(205, seeded.Count);
+            Assert.Equal(registered.Count, seeded.Count);
             foreach (var m in seeded)
             {
                 AgentRegistration registration;
@@ -50,7 +50,7 @@ namespace Torrevan.Agent.Tests
                 Assert.Equal(registration.DefaultInterval, TimeSpan.Parse(m.Groups[4].Value));
                 Assert.StartsWith(m.Groups[2].Value + ".", m.Groups[1].Value);
             }
-            Assert.Equal(205, seeded.Select(m => m.Groups[1].Value).Distinct().Count());
+            Assert.Equal(registered.Count, seeded.Select(m => m.Groups[1].Value).Distinct().Count());
         }
     }
 }

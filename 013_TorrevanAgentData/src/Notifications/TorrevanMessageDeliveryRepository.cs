@@ -90,7 +90,7 @@ ORDER BY d.[DeliveryStatus],d.[CreatedDate];", connection))
 
         /// <summary>
         /// Writes one cartable message for the user into the delivery's company database, keyed by
-        /// the delivery id so a repeated delivery adds no second message.
+        /// the delivery id; a requeued delivery brings that message back unread with the current text.
         /// </summary>
         public void DeliverToTorrevan(TorrevanMessageDeliveryItem item)
         {
@@ -122,7 +122,13 @@ BEGIN
         ON [dbo].[AgentCartableMessage]([GuCode],[IsRead],[CreatedDate]);
 END;
 
-IF NOT EXISTS(SELECT 1 FROM [dbo].[AgentCartableMessage] WHERE [GMessageID]=@DeliveryID)
+IF EXISTS(SELECT 1 FROM [dbo].[AgentCartableMessage] WHERE [GMessageID]=@DeliveryID)
+BEGIN
+    UPDATE [dbo].[AgentCartableMessage]
+       SET [Title]=@Title,[Message]=@Message,[Severity]=@Severity,[IsRead]=0,[ReadDate]=NULL,[CreatedDate]=SYSUTCDATETIME()
+     WHERE [GMessageID]=@DeliveryID;
+END
+ELSE
 BEGIN
     INSERT INTO [dbo].[AgentCartableMessage]
     ([GMessageID],[GNotificationID],[GuCode],[GCompanyID],[FinancialYear],[Title],[Message],[Severity],[IsRead],[CreatedDate])
