@@ -640,7 +640,7 @@ HAVING SUM(CASE WHEN s.Sadere > 0 THEN s.TotalPrice ELSE -s.TotalPrice END) <> 0
             return Fill(@"SELECT GProductionId AS GOperID, ISNULL(IsKala, 1) AS IsKala, ISNULL(GInvID, " + EmptyGuid + @") AS PGInvID,
        ISNULL(GAccId, " + EmptyGuid + @") AS GAccId, ISNULL(GSubDetailId, " + EmptyGuid + @") AS GSubDetailId,
        ISNULL(GSubDetailId5, " + EmptyGuid + @") AS GSubDetailId5, ISNULL(GSubDetailId6, " + EmptyGuid + @") AS GSubDetailId6
-  FROM Production WHERE ProductionDate BETWEEN @FromDate AND @ToDate", cmd =>
+  FROM Production WHERE dbo.DateMDToSHD2(ProductionDate) BETWEEN @FromDate AND @ToDate", cmd =>
             {
                 cmd.Parameters.AddWithValue("@FromDate", FromDate);
                 cmd.Parameters.AddWithValue("@ToDate", ToDate);

@@ -19,10 +19,10 @@ namespace Inventory.Data
             {
                 if (!done.Add(mmdl.GKalaID + "|" + mmdl.GInvID)) continue;
                 System.Data.SqlClient.SqlCommand cmd = DorsanexConnectionManager.ConfigureCommand(sqlcon, sqlTran, DatabaseName);
-                cmd.CommandText = @"UPDATE KalaOrderPoint
-   SET Mojodi = (SELECT ISNULL(SUM(Varede - Sadere), 0) FROM SanadKala
+                cmd.CommandText = @"UPDATE tblInvKala
+   SET Amount = (SELECT ISNULL(SUM(Varede - Sadere), 0) FROM SanadKala
                   WHERE GKalaID = @GKalaID AND GInvID = @GInvID AND FinancialYear = @FinancialYear)
- WHERE GKalaID = @GKalaID AND GInvID = @GInvID";
+ WHERE GKalaID = @GKalaID AND GInvID = @GInvID AND FinancialYear = @FinancialYear";
                 cmd.Parameters.AddWithValue("@GKalaID", mmdl.GKalaID);
                 cmd.Parameters.AddWithValue("@GInvID", mmdl.GInvID);
                 cmd.Parameters.AddWithValue("@FinancialYear", mmdl.FinancialYear);

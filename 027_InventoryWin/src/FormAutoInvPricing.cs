@@ -177,7 +177,7 @@ namespace InventoryWin
                 chkDeleteOldPricing, chkOrderSadere, chkSimplePricing, chkSefRad, chkOrderOK, btnCalculate, lblResult, lstErrors });
             Name = "FormAutoInvPricing";
             Tag = "0200";
-            Text = "قيمت گذاري کاردکس";
+            Text = "(305) قيمت گذاري کاردکس";
             ((System.ComponentModel.ISupportInitialize)nudYear).EndInit();
             ResumeLayout(false);
         }

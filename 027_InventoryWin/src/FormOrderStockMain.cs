@@ -10,7 +10,7 @@ namespace InventoryWin
         public FormOrderStockMain(bool option, Aplus aplus, int kind)
         {
             Name = "FormOrderStockMain";
-            Text = "(202) حواله انبار";
+            Text = kind == 2 ? "(302) عامل گذاري حواله انبار" : kind == 4 ? "(303) برگشت از خرید" : "(202) حواله انبار";
         }
     }
 }

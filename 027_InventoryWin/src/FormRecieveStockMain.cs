@@ -10,7 +10,7 @@ namespace InventoryWin
         public FormRecieveStockMain(bool option, Aplus aplus, FactureType factureType, bool option2)
         {
             Name = "FormRecieveStockMain";
-            Text = "(201) رسيد انبار";
+            Text = option ? "(301) قيمت گذاري رسيد انبار" : "(201) رسيد انبار";
         }
     }
 }

@@ -10,7 +10,7 @@ namespace BuyAndSale
         public FormSaleFactorMain(Aplus aplus, FactureType factureType, string menuCode, bool option)
         {
             Name = "FormSaleFactorMain";
-            Text = "(204) فاكتور فروش معمولی";
+            Text = factureType == FactureType.پیش_فاکتوردر_فروشگاه ? "(203) فاكتور فروش فروشگاهی" : "(204) فاكتور فروش معمولی";
         }
     }
 }

@@ -10,7 +10,7 @@ namespace BuyAndSale
         public FormSaleFullReport(Aplus aplus, bool option)
         {
             Name = "FormSaleFullReport";
-            Text = "گزارش جامع فروش";
+            Text = option ? "(309) گزارش جامع انبار" : "گزارش جامع فروش";
         }
     }
 }

@@ -10,7 +10,7 @@ namespace ArgessAccWin
         public FormDaryaftMain(SoftwareType softwareType)
         {
             Name = "FormDaryaftMain";
-            Text = "(201) برگه دریافت وجه معمولی";
+            Text = softwareType == SoftwareType.Bargh ? "(202) برگه دریافت وجه سریع" : "(201) برگه دریافت وجه معمولی";
         }
     }
 }

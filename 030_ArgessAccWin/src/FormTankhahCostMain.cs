@@ -10,7 +10,7 @@ namespace ArgessAccWin
         public FormTankhahCostMain(SoftwareType softwareType, UserLevel userLevel, bool option)
         {
             Name = "FormTankhahCostMain";
-            Text = "(204) ثبت هزینه های تنخواه";
+            Text = userLevel == UserLevel.Accounter ? "(204) ثبت سندهای تنخواه" : "(204) ثبت هزینه های تنخواه";
         }
     }
 }

@@ -5,8 +5,8 @@ using Xunit;
 namespace Inventory.Business.Tests
 {
     /// <summary>
-    /// The two inventory windows run their job up to its first database call; this machine has none,
-    /// so the user sees the connection failure where the outcome would be.
+    /// The two inventory windows run their job up to its first database call; with no server to reach,
+    /// the user sees the connection failure where the outcome would be.
     /// </summary>
     public class InventoryWindowsTests
     {
