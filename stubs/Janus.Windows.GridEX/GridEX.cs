@@ -149,7 +149,7 @@ namespace Janus.Windows.GridEX
             {
                 DataGridViewRow row = grid.CurrentRow;
                 if (row == null || row.Index < 0 || row.IsNewRow) return null;
-                return new GridEXRow(row.DataBoundItem, row.Index);
+                return new GridEXRow(row.DataBoundItem);
             }
         }
 
@@ -226,7 +226,7 @@ namespace Janus.Windows.GridEX
         {
             List<GridEXRow> rows = new List<GridEXRow>();
             foreach (DataGridViewRow row in grid.Rows)
-                if (!row.IsNewRow && row.Visible) rows.Add(new GridEXRow(row.DataBoundItem, row.Index));
+                if (!row.IsNewRow && row.Visible) rows.Add(new GridEXRow(row.DataBoundItem));
             return rows.ToArray();
         }
 
@@ -354,7 +354,7 @@ namespace Janus.Windows.GridEX
             if (FormattingRow == null) return;
             DataGridViewRow row = grid.Rows[e.RowIndex];
             if (row.IsNewRow) return;
-            GridEXRow gridRow = new GridEXRow(row.DataBoundItem, e.RowIndex);
+            GridEXRow gridRow = new GridEXRow(row.DataBoundItem);
             FormattingRow(this, new RowLoadEventArgs(gridRow));
             if (!gridRow.RowStyle.BackColor.IsEmpty) e.CellStyle.BackColor = gridRow.RowStyle.BackColor;
         }

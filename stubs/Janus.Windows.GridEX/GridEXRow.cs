@@ -7,13 +7,10 @@ namespace Janus.Windows.GridEX
 {
     public class GridEXRow
     {
-        internal GridEXRow(object dataRow, int position)
+        internal GridEXRow(object dataRow)
         {
             DataRow = dataRow;
-            Position = position;
         }
-
-        internal int Position { get; }
 
         public RowType RowType { get { return RowType.Record; } }
 

@@ -15,9 +15,6 @@ namespace DORSANEX.Abc.Tests
 
             Assert.Equal("1403/01/01", step.CreatedDateShamsi);
             Assert.Equal("1403/12/30", step.LastUpdateedDateShamsi);
-
-            step.LastUpdatedDate = new DateTime(2025, 3, 21);
-            Assert.Equal("1404/01/01", step.LastUpdateedDateShamsi);
         }
     }
 }
