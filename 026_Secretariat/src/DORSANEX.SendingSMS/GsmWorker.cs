@@ -1,3 +1,5 @@
+// Stand-in for the program's GSM modem worker: the modem is a device these machines lack, and the main window
+// only declares a field of this type.
 namespace DORSANEX.SendingSMS
 {
     /// <summary>
