@@ -413,7 +413,7 @@ namespace GalleLio.Win
                 selectedPayrollMasterIds.Clear();
                 txtSourceSearch.Text = string.Empty;
                 txtDestinationSearch.Text = string.Empty;
-                ConfigurePayrollMasterGridColumns();
+                ConfigureProductionMasterGridColumns();
                 FillSourcePayrollMasterGrid();
                 FillDestinationPayrollMasterGrid();
                 UpdatePayrollMasterSummary();
@@ -435,22 +435,6 @@ namespace GalleLio.Win
                 UpdateWorkSelectionState();
                 UpdateTransferButton();
             }
-        }
-
-        private void ConfigurePayrollMasterGridColumns()
-        {
-            colSourceSelect.HeaderText = "انتخاب";
-            colSourceStatus.HeaderText = "وضعیت";
-            colSourceCode.HeaderText = "کد / شماره";
-            colSourceName.HeaderText = "نام";
-            colSourceLevel.HeaderText = "جدول";
-            colSourceParentCode.HeaderText = "اطلاعات مرتبط";
-            colSourceParentName.HeaderText = "GUID";
-            colDestinationCode.HeaderText = "کد / شماره";
-            colDestinationName.HeaderText = "نام";
-            colDestinationLevel.HeaderText = "جدول";
-            colDestinationParentCode.HeaderText = "اطلاعات مرتبط";
-            colDestinationParentName.HeaderText = "GUID";
         }
 
         private void FillSourcePayrollMasterGrid()

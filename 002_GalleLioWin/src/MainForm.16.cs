@@ -109,7 +109,7 @@ namespace GalleLio.Win
                 selectedFixedAssetMasterIds.Clear();
                 txtSourceSearch.Text = string.Empty;
                 txtDestinationSearch.Text = string.Empty;
-                ConfigureFixedAssetMasterGridColumns();
+                ConfigureProductionMasterGridColumns();
                 FillSourceFixedAssetMasterGrid();
                 FillDestinationFixedAssetMasterGrid();
                 UpdateFixedAssetMasterSummary();
@@ -131,22 +131,6 @@ namespace GalleLio.Win
                 UpdateWorkSelectionState();
                 UpdateTransferButton();
             }
-        }
-
-        private void ConfigureFixedAssetMasterGridColumns()
-        {
-            colSourceSelect.HeaderText = "انتخاب";
-            colSourceStatus.HeaderText = "وضعیت";
-            colSourceCode.HeaderText = "کد / شماره";
-            colSourceName.HeaderText = "نام";
-            colSourceLevel.HeaderText = "جدول";
-            colSourceParentCode.HeaderText = "اطلاعات مرتبط";
-            colSourceParentName.HeaderText = "GUID";
-            colDestinationCode.HeaderText = "کد / شماره";
-            colDestinationName.HeaderText = "نام";
-            colDestinationLevel.HeaderText = "جدول";
-            colDestinationParentCode.HeaderText = "اطلاعات مرتبط";
-            colDestinationParentName.HeaderText = "GUID";
         }
 
         private void FillSourceFixedAssetMasterGrid()
