@@ -2,7 +2,7 @@
 // RadRibbonBarGroup, RadButtonElement, GridGroupHeaderItemButtonElement and the shapes that
 // TotalSystem's main window declares). The ribbon is drawn as a tab control: one page per visible
 // tab, one group box per visible group, one button per visible button element, and a click on a
-// button raises the element's Click.
+// button raises the element's Click. A group takes the width of the buttons it holds.
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -75,8 +75,9 @@ namespace Telerik.WinControls.UI
                 box.Text = group.Text;
                 box.AutoSize = true;
                 box.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+                box.MinimumSize = new Size(TextRenderer.MeasureText(box.Text, box.Font).Width + 16, 0);
                 FlowLayoutPanel panel = new FlowLayoutPanel();
-                panel.Dock = DockStyle.Fill;
+                panel.Location = box.DisplayRectangle.Location;
                 panel.AutoSize = true;
                 panel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
                 panel.WrapContents = false;
