@@ -97,6 +97,7 @@ namespace SqlServer
             catch (IOException) { }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
+            catch (Exception e) { Console.WriteLine("-- connection closed: " + e.Message); }
         }
 
         static int Headers(byte[] body) => BitConverter.ToInt32(body, 0);

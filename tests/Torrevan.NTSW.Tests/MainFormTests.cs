@@ -40,4 +40,20 @@ public sealed class MainFormTests
         }
         finally { if (Directory.Exists(output)) Directory.Delete(output, true); }
     }
+
+    [Fact]
+    public void LoadOverTheHostsConnectionReadsNoLinesFromEmptyTables()
+    {
+        var server = new SqlServer.TdsServer(0);
+        server.Start();
+        try
+        {
+            using var form = new MainForm("Data Source=127.0.0.1," + server.Port + ";Initial Catalog=Sales1403;User ID=sa;Password=",
+                new Guid("00000000-0000-0000-0000-000000000001"), 1403);
+            var options = (ConnectionOptions)typeof(MainForm).GetMethod("Options", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+            foreach (ExportKind kind in Enum.GetValues(typeof(ExportKind)))
+                Assert.Empty(SqlSource.Load(options, kind));
+        }
+        finally { server.Stop(); }
+    }
 }
