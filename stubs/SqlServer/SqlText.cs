@@ -35,7 +35,7 @@ namespace SqlServer
 
     enum ColumnType { NVarChar, Int, BigInt, Numeric }
 
-    sealed class ResultColumn
+    class ResultColumn
     {
         public string Name;
         public ColumnType Type;
@@ -431,21 +431,17 @@ namespace SqlServer
 
             var columns = items.Select(it => Column(t, it[0], it[1])).ToList();
             bool oneRow = !from || (!groupBy && columns.Any(c => c.Aggregate) && columns.All(c => c.Aggregate || c.Literal));
-            var answer = new StatementAnswer { Columns = new List<ResultColumn>(), HasRow = oneRow, RowCount = oneRow ? 1 : 0, CurCmd = CmdSelect };
             foreach (var c in columns)
             {
-                var col = new ResultColumn { Name = c.Name ?? "", Type = c.Type };
-                if (oneRow) col.Value = c.Value;
-                answer.Columns.Add(col);
+                c.Name = c.Name ?? "";
+                if (!oneRow) c.Value = null;
             }
-            return answer;
+            return new StatementAnswer { Columns = new List<ResultColumn>(columns), HasRow = oneRow, RowCount = oneRow ? 1 : 0, CurCmd = CmdSelect };
         }
 
-        sealed class ItemInfo
+        /// <summary>A select-list item's column, and what decides whether the list gives its one row.</summary>
+        sealed class ItemInfo : ResultColumn
         {
-            public string Name;
-            public ColumnType Type = ColumnType.NVarChar;
-            public object Value;
             public bool Aggregate, Literal;
         }
 

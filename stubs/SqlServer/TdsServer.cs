@@ -84,7 +84,7 @@ namespace SqlServer
                         {
                             case PreLogin: Send(PreLoginAnswer()); continue;
                             case Login7: Login(body, w); break;
-                            case SqlBatch: Statements(Encoding.Unicode.GetString(body, Headers(body), body.Length - Headers(body)), w, Done); break;
+                            case SqlBatch: int headers = Headers(body); Statements(Encoding.Unicode.GetString(body, headers, body.Length - headers), w, Done); break;
                             case Rpc: CallProcedure(body, w); break;
                             case TransactionManager: Transaction(body, w); break;
                             case Attention: w.Done(Done, DoneAttn, 0, 0); break;
