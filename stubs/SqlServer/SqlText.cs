@@ -430,7 +430,7 @@ namespace SqlServer
             if (into) return new StatementAnswer { RowCount = 0 };
 
             var columns = items.Select(it => Column(t, it[0], it[1])).ToList();
-            bool oneRow = !from || (!groupBy && columns.Any(c => c.Aggregate) && columns.All(c => c.Aggregate || c.Literal));
+            bool oneRow = !from || (!groupBy && columns.Any(c => c.Aggregate) && columns.All(c => c.Aggregate || c.Known));
             foreach (var c in columns)
             {
                 c.Name = c.Name ?? "";
@@ -442,7 +442,7 @@ namespace SqlServer
         /// <summary>A select-list item's column, and what decides whether the list gives its one row.</summary>
         sealed class ItemInfo : ResultColumn
         {
-            public bool Aggregate, Literal;
+            public bool Aggregate, Known;
         }
 
         static ItemInfo Column(List<SqlToken> t, int a, int b)
@@ -503,44 +503,287 @@ namespace SqlServer
             return false;
         }
 
-        /// <summary>The item's value in the one row an empty server gives: a literal is its value, COUNT is 0, anything else NULL.</summary>
+        /// <summary>The item's value in the one row an empty server gives, as SQL Server computes it over tables with
+        /// no rows. What the stand-in cannot know (a variable, a column, any other function) leaves the item NULL.</summary>
         static void Evaluate(List<SqlToken> t, int a, int b, ItemInfo info)
         {
-            bool negative = false;
-            if (b - a == 2 && (t[a].IsSymbol("-") || t[a].IsSymbol("+")) && t[a + 1].Kind == SqlTokenKind.Number)
+            var reader = new ValueReader(t, a, b);
+            try
             {
-                negative = t[a].IsSymbol("-");
-                a++;
+                SqlValue value = reader.Expression();
+                if (!reader.AtEnd) return;
+                info.Known = true;
+                info.Value = value.Value;
+                info.Type = value.Type ?? ColumnType.NVarChar;
             }
-            if (b - a == 1 && t[a].Kind == SqlTokenKind.String)
+            catch (Exception) { }   // not known here, or an error on SQL Server (overflow, division by zero, a bad conversion)
+        }
+
+        sealed class NotKnown : Exception { }
+
+        /// <summary>A value of the one row; its type is null where it would turn on a table column's type.</summary>
+        sealed class SqlValue
+        {
+            public readonly object Value;
+            public readonly ColumnType? Type;
+
+            public SqlValue(object value, ColumnType? type) { Value = value; Type = type; }
+        }
+
+        /// <summary>Reads an expression of the one row and computes it: literals, + - * /, ISNULL, COALESCE, CAST,
+        /// CONVERT, CASE WHEN, aggregates (COUNT 0, the others NULL), OBJECT_ID and COL_LENGTH (NULL: no catalog rows).</summary>
+        sealed class ValueReader
+        {
+            readonly List<SqlToken> t;
+            readonly int end;
+            int i;
+
+            public ValueReader(List<SqlToken> tokens, int start, int end) { t = tokens; i = start; this.end = end; }
+
+            public bool AtEnd => i == end;
+
+            bool Take(string word) => Advance(i < end && t[i].Is(word));
+
+            bool TakeSymbol(string symbol) => Advance(i < end && t[i].IsSymbol(symbol));
+
+            bool Advance(bool at)
             {
-                info.Literal = true;
-                info.Value = t[a].Value;
+                if (at) i++;
+                return at;
             }
-            else if (b - a == 1 && t[a].Is("NULL"))
+
+            static void Expect(bool taken)
             {
-                info.Literal = true;
-                info.Type = ColumnType.Int;
+                if (!taken) throw new NotKnown();
             }
-            else if (b - a == 1 && t[a].Kind == SqlTokenKind.Number && decimal.TryParse(t[a].Text, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal value))
+
+            public SqlValue Expression() => Operations(Term, "+", "-");
+
+            SqlValue Term() => Operations(Unary, "*", "/");
+
+            /// <summary>Operands joined by either operator, from left to right.</summary>
+            SqlValue Operations(Func<SqlValue> operand, string first, string second)
             {
-                info.Literal = true;
-                if (negative) value = -value;
-                if (t[a].Text.IndexOfAny(new[] { '.', 'e', 'E' }) < 0 && value >= int.MinValue && value <= int.MaxValue)
+                SqlValue value = operand();
+                while (i < end && (t[i].IsSymbol(first) || t[i].IsSymbol(second)))
                 {
-                    info.Type = ColumnType.Int;
-                    info.Value = (int)value;
+                    string op = t[i++].Text;
+                    value = Arithmetic(op, value, operand());
                 }
-                else
+                return value;
+            }
+
+            SqlValue Unary()
+            {
+                if (TakeSymbol("+")) return Unary();
+                if (!TakeSymbol("-")) return Primary();
+                SqlValue value = Unary();
+                Expect(value.Type != ColumnType.NVarChar);
+                return value.Value == null ? value : Number(-ToDecimal(value), value.Type.Value);
+            }
+
+            SqlValue Primary()
+            {
+                Expect(i < end);
+                SqlToken k = t[i++];
+                if (k.Kind == SqlTokenKind.String) return new SqlValue(k.Value, ColumnType.NVarChar);
+                if (k.Kind == SqlTokenKind.Number)
                 {
-                    info.Type = ColumnType.Numeric;
-                    info.Value = value;
+                    decimal value = decimal.Parse(k.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
+                    bool whole = k.Text.IndexOfAny(new[] { '.', 'e', 'E' }) < 0 && value <= int.MaxValue;
+                    return whole ? new SqlValue((int)value, ColumnType.Int) : new SqlValue(value, ColumnType.Numeric);
+                }
+                if (k.IsSymbol("("))
+                {
+                    SqlValue inner = Expression();
+                    Expect(TakeSymbol(")"));
+                    return inner;
+                }
+                if (k.Is("NULL")) return new SqlValue(null, ColumnType.Int);
+                if (k.Is("CASE")) return Case();
+                Expect(k.Kind == SqlTokenKind.Word && TakeSymbol("("));
+                return Function(k.Upper);
+            }
+
+            SqlValue Function(string name)
+            {
+                if (Aggregates.Contains(name) || name == "OBJECT_ID" || name == "COL_LENGTH")
+                {
+                    i = Close(t, i - 1, end) + 1;
+                    Expect(!(i < end && t[i].Is("OVER")));
+                    if (name == "COUNT") return new SqlValue(0, ColumnType.Int);
+                    if (name == "COUNT_BIG") return new SqlValue(0L, ColumnType.BigInt);
+                    return new SqlValue(null, Aggregates.Contains(name) ? (ColumnType?)null : ColumnType.Int);
+                }
+                switch (name)
+                {
+                    case "ISNULL":
+                    case "COALESCE":
+                        var args = new List<SqlValue> { Expression() };
+                        while (TakeSymbol(",")) args.Add(Expression());
+                        Expect(TakeSymbol(")"));
+                        return args.FirstOrDefault(v => v.Value != null) ?? new SqlValue(null, args.Select(v => v.Type).FirstOrDefault(type => type != null));
+                    case "CAST":
+                        SqlValue value = Expression();
+                        Expect(Take("AS"));
+                        SqlValue cast = CastTo(value, DataType());
+                        Expect(TakeSymbol(")"));
+                        return cast;
+                    case "CONVERT":
+                        var target = DataType();
+                        Expect(TakeSymbol(","));
+                        SqlValue converted = CastTo(Expression(), target);
+                        if (TakeSymbol(",")) Expression();   // the style shapes dates and floats, not these types
+                        Expect(TakeSymbol(")"));
+                        return converted;
+                }
+                throw new NotKnown();
+            }
+
+            /// <summary>CASE WHEN ... THEN ... [ELSE ...] END: only the branch taken is computed.</summary>
+            SqlValue Case()
+            {
+                while (Take("WHEN"))
+                {
+                    bool holds = Condition();
+                    Expect(Take("THEN"));
+                    if (holds)
+                    {
+                        SqlValue value = Expression();
+                        for (SkipBranch(); !Take("END"); SkipBranch()) i++;
+                        return value;
+                    }
+                    SkipBranch();
+                }
+                SqlValue other = Take("ELSE") ? Expression() : new SqlValue(null, null);
+                Expect(Take("END"));
+                return other;
+            }
+
+            void SkipBranch()
+            {
+                for (int depth = 0, cases = 0; i < end; i++)
+                {
+                    if (t[i].IsSymbol("(")) depth++;
+                    else if (t[i].IsSymbol(")")) depth--;
+                    else if (depth > 0) continue;
+                    else if (t[i].Is("CASE")) cases++;
+                    else if (cases > 0) { if (t[i].Is("END")) cases--; }
+                    else if (t[i].Is("WHEN") || t[i].Is("ELSE") || t[i].Is("END")) return;
+                }
+                throw new NotKnown();
+            }
+
+            /// <summary>EXISTS is false (no rows), x IS [NOT] NULL, or a comparison of two values (false with a NULL).</summary>
+            bool Condition()
+            {
+                if (Take("NOT")) return !Condition();
+                if (Take("EXISTS"))
+                {
+                    Expect(i < end && t[i].IsSymbol("("));
+                    i = Close(t, i, end) + 1;
+                    return false;
+                }
+                SqlValue x = Expression();
+                if (Take("IS"))
+                {
+                    bool not = Take("NOT");
+                    Expect(Take("NULL"));
+                    return (x.Value == null) != not;
+                }
+                Expect(i < end && t[i].Kind == SqlTokenKind.Symbol);
+                string op = t[i++].Text;
+                SqlValue y = Expression();
+                if (x.Value == null || y.Value == null) return false;
+                int order = x.Value is string a && y.Value is string b
+                    ? string.Compare(a.TrimEnd(), b.TrimEnd(), StringComparison.InvariantCultureIgnoreCase)
+                    : ToDecimal(x).CompareTo(ToDecimal(y));
+                switch (op)
+                {
+                    case "=": return order == 0;
+                    case "<>": case "!=": return order != 0;
+                    case "<": return order < 0;
+                    case ">": return order > 0;
+                    case "<=": case "!>": return order <= 0;
+                    case ">=": case "!<": return order >= 0;
+                }
+                throw new NotKnown();
+            }
+
+            /// <summary>A CAST or CONVERT target: a whole, decimal or character type, with its scale or length.</summary>
+            (ColumnType Type, int Size, bool Padded) DataType()
+            {
+                Expect(i < end && t[i].Kind == SqlTokenKind.Word);
+                string name = t[i++].Upper;
+                var sizes = new List<int>();
+                if (TakeSymbol("("))
+                {
+                    do
+                    {
+                        if (Take("MAX")) sizes.Add(-1);
+                        else sizes.Add(int.Parse(t[i++].Text, CultureInfo.InvariantCulture));
+                    }
+                    while (TakeSymbol(","));
+                    Expect(TakeSymbol(")"));
+                }
+                switch (name)
+                {
+                    case "INT": case "SMALLINT": case "TINYINT": return (ColumnType.Int, 0, false);
+                    case "BIGINT": return (ColumnType.BigInt, 0, false);
+                    case "MONEY": case "SMALLMONEY": return (ColumnType.Numeric, 4, false);
+                    case "DECIMAL": case "NUMERIC": return (ColumnType.Numeric, sizes.Count > 1 ? sizes[1] : 0, false);
+                    case "CHAR": case "NCHAR": case "VARCHAR": case "NVARCHAR":
+                        return (ColumnType.NVarChar, sizes.Count > 0 ? sizes[0] : 30, !name.Contains("VAR"));
+                }
+                throw new NotKnown();
+            }
+
+            static SqlValue CastTo(SqlValue value, (ColumnType Type, int Size, bool Padded) target)
+            {
+                if (value.Value == null) return new SqlValue(null, target.Type);
+                if (target.Type == ColumnType.NVarChar)
+                {
+                    string s = value.Value as string ?? ((IFormattable)value.Value).ToString(null, CultureInfo.InvariantCulture);
+                    if (target.Size >= 0 && s.Length > target.Size) s = s.Substring(0, target.Size);
+                    return new SqlValue(target.Padded ? s.PadRight(target.Size) : s, ColumnType.NVarChar);
+                }
+                if (target.Type != ColumnType.Numeric)
+                    return Number(value.Value is string text ? long.Parse(text.Trim(), CultureInfo.InvariantCulture) : decimal.Truncate(ToDecimal(value)), target.Type);
+                decimal rounded = Math.Round(ToDecimal(value), target.Size, MidpointRounding.AwayFromZero);
+                return new SqlValue(decimal.Parse(rounded.ToString("F" + target.Size, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture), ColumnType.Numeric);
+            }
+
+            /// <summary>+ - * / over numbers (the wider type; whole division truncates), + over strings; NULL with a NULL.</summary>
+            static SqlValue Arithmetic(string op, SqlValue x, SqlValue y)
+            {
+                if (x.Type == ColumnType.NVarChar && y.Type == ColumnType.NVarChar)
+                {
+                    Expect(op == "+");
+                    return new SqlValue(x.Value == null || y.Value == null ? null : (string)x.Value + (string)y.Value, ColumnType.NVarChar);
+                }
+                ColumnType? type = x.Type == null ? y.Type : y.Type == null ? x.Type : (ColumnType)Math.Max((int)x.Type, (int)y.Type);
+                if (x.Value == null || y.Value == null) return new SqlValue(null, type);
+                decimal a = ToDecimal(x), b = ToDecimal(y);
+                switch (op)
+                {
+                    case "+": return Number(a + b, type.Value);
+                    case "-": return Number(a - b, type.Value);
+                    case "*": return Number(a * b, type.Value);
+                    default: return Number(type == ColumnType.Numeric ? a / b : decimal.Truncate(a / b), type.Value);
                 }
             }
-            else if (b - a >= 3 && (t[a].Is("COUNT") || t[a].Is("COUNT_BIG")) && t[a + 1].IsSymbol("(") && Close(t, a + 1, b) == b - 1)
+
+            static decimal ToDecimal(SqlValue value) =>
+                value.Value is string text ? decimal.Parse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture) : Convert.ToDecimal(value.Value, CultureInfo.InvariantCulture);
+
+            static SqlValue Number(decimal value, ColumnType type)
             {
-                info.Type = t[a].Is("COUNT") ? ColumnType.Int : ColumnType.BigInt;
-                info.Value = t[a].Is("COUNT") ? (object)0 : 0L;
+                switch (type)
+                {
+                    case ColumnType.Int: return new SqlValue(decimal.ToInt32(value), type);
+                    case ColumnType.BigInt: return new SqlValue(decimal.ToInt64(value), type);
+                    default: return new SqlValue(value, ColumnType.Numeric);
+                }
             }
         }
     }
