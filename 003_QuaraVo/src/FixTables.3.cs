@@ -58,9 +58,11 @@ namespace QuaraVo
         public bool SetVersionIdToLower()
         {
             int VersionId = GetVersionId();
+            if (VersionId == 0)
+                return false;
             VersionId -= 1;
             // The batch is rebuilt from the lowered version. For example, version 331 becomes 330,
-            // which gives batch 33001. If the read failed and returned 0, this writes -1 and -99.
+            // which gives batch 33001. A failed read returns 0, and then nothing is written.
             int mnBatchID = (VersionId * 100) + 1;
 
             bool Result = true;
