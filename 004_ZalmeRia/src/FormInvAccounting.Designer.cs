@@ -455,8 +455,13 @@ namespace ZalmeRia
 
         private void toolStripButton10_Click(object sender, System.EventArgs e)
         {
-            InventoryWin.FormTransferKalaReport frm = new InventoryWin.FormTransferKalaReport(InventoryWin.FormMode.All);
-            ShowForm(frm);
+            if (hasAccess(((System.Windows.Forms.ToolStripButton)sender).Tag.ToString()))
+            {
+                InventoryWin.FormTransferKalaReport frm = new InventoryWin.FormTransferKalaReport(InventoryWin.FormMode.All);
+                ShowForm(frm);
+            }
+            else
+                DORSANEX.CommonLibrary.FMessageBox.Show("دسترسي به اين قسمت براي شما محدود شده است", "اخطار", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
         }
 
         private void toolStripButton11_Click(object sender, System.EventArgs e)
