@@ -358,12 +358,12 @@ namespace ZalmeRia
             {
                 case "101": btnCash_Click(btnCash, null); break;
                 case "102": btnAccountNo_Click(btnAccountNo, null); break;
-                case "103": btnDastehChkpKind_Click(null, null); break;
-                case "104": btnDastehChkp_Click(btnDastehChkp, null); break;
+                case "103": btnDastehChkp_Click(btnDastehChkp, null); break;
+                case "104": toolStripButton5_Click(toolStripButton5, null); break;
 
                 case "201": btnDaryaft_Click(btnDaryaft, null); break;
-                case "202": btnPardakht_Click(btnPardakht, null); break;
-                case "203": btnReportSandogh_Click(btnReportSandogh, null); break;
+                case "202": toolStripButton6_Click(toolStripButton6, null); break;
+                case "203": btnPardakht_Click(btnPardakht, null); break;
                 case "204": btnReportBank_Click(btnReportBank, null); break;
 
                 case "301": btnChkpPass_Click(btnChkpPass, null); break;
@@ -371,11 +371,13 @@ namespace ZalmeRia
                 case "303": btnTransCash_Click(btnTransCash, null); break;
                 case "304": btnReportChkp_Click(btnReportChkp, null); break;
 
-                case "401": btnChkdPass_Click(btnChkdPass, null); break;
-                case "402": btnChkdToBank_Click(btnChkdToBank, null); break;
-                case "403": btnChkdPassInBank_Click(btnChkdPassInBank, null); break;
-                case "404": btnChkdFirst_Click(btnChkdFirst, null); break;
-                case "405": btnReportChkd_Click(btnReportChkd, null); break;
+                case "401": toolStripButton10_Click(toolStripButton10, null); break;
+                case "402": btnChkdPass_Click(btnChkdPass, null); break;
+                case "403": btnChkdToBank_Click(btnChkdToBank, null); break;
+                case "404": btnChkdPassInBank_Click(btnChkdPassInBank, null); break;
+                case "405": btnVakhastChkd_Click(btnVakhastChkd, null); break;
+                case "409": btnChkdFirst_Click(btnChkdFirst, null); break;
+                case "410": btnReportChkd_Click(btnReportChkd, null); break;
             }
         }
 
