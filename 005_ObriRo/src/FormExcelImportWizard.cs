@@ -69,7 +69,7 @@ namespace ObriRo
             document = current == null ? null : Metadata.Document(current.Id);
             // A different table means a different field list. The loaded file, mappings and
             // validation built against the old one are discarded.
-            excel = null; maps.Clear(); validation = null;
+            excel = null; maps.Clear(); validation = null; mappingTable = null;
         }
 
         private void ShowStep()
@@ -95,7 +95,7 @@ namespace ObriRo
             // Returning to step 2 rebinds the raw file, because step 4 leaves gridData bound to
             // the validation preview.
             if (step == 2 && excel != null) { gridData.DataSource = excel; gridData.RetrieveStructure(); }
-            if (step == 3) BuildMappingGrid();
+            if (step == 3 && mappingTable == null) BuildMappingGrid();
             if (step == 4) ShowValidation();
             if (step == 5)
             {
@@ -187,7 +187,7 @@ namespace ObriRo
             try
             {
                 if (openExcel.ShowDialog() != DialogResult.OK) return;
-                excel = ExcelServices.Read(openExcel.FileName);
+                excel = ExcelServices.Read(openExcel.FileName); mappingTable = null;
                 txtFile.Text = openExcel.FileName; gridData.DataSource = excel; gridData.RetrieveStructure();
                 lblStatus.Text = excel.Rows.Count + " ردیف و " + excel.Columns.Count + " ستون خوانده شد";
             }
