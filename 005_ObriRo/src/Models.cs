@@ -109,7 +109,7 @@ namespace ObriRo {
         /// Any name ending in By or UserID is treated as a user column, even if it is not an audit
         /// name. IsAuditDate relies on this to exclude user columns from the date columns.
         /// </summary>
-        public static bool IsUser(string name) { return name.StartsWith("CreateBy", StringComparison.OrdinalIgnoreCase) || name.StartsWith("CreatedBy", StringComparison.OrdinalIgnoreCase) || name.StartsWith("UpdateBy", StringComparison.OrdinalIgnoreCase) || name.EndsWith("By", StringComparison.OrdinalIgnoreCase) || name.EndsWith("UserID", StringComparison.OrdinalIgnoreCase); }
+        public static bool IsUser(string name) { return name.StartsWith("CreateBy", StringComparison.OrdinalIgnoreCase) || name.StartsWith("CreatedBy", StringComparison.OrdinalIgnoreCase) || name.StartsWith("UpdateBy", StringComparison.OrdinalIgnoreCase) || name.StartsWith("ModifiedBy", StringComparison.OrdinalIgnoreCase) || name.EndsWith("By", StringComparison.OrdinalIgnoreCase) || name.EndsWith("UserID", StringComparison.OrdinalIgnoreCase); }
         public static bool IsAuditDate(string name) { return IsAudit(name) && !IsUser(name); }
         /// <summary>
         /// The provider must be assigned before any import fills audit columns. Guid.Empty is

@@ -54,6 +54,15 @@ public class ImportEngineTests
     }
 
     [Fact]
+    public void Audit_user_columns_get_the_current_user()
+    {
+        var user = Guid.NewGuid();
+        SystemFields.CurrentUserGuidProvider = () => user;
+        Assert.Equal(user, SystemFields.Value("ModifiedByName", "nvarchar"));
+        Assert.IsType<string>(SystemFields.Value("ModifiedDate", "nvarchar"));
+    }
+
+    [Fact]
     public void Document_validation_groups_lines_by_document_number()
     {
         var doc = new DocumentDefinition { GroupField = "DocNo" };
