@@ -19,13 +19,21 @@ namespace DORSANEX.AbcData
             cmd.CommandText = "SELECT        CalculateTashimCostDetail.GDoreMaliID, CalculateTashimCostDetail.GCalculateTashimDetailID, CalculateTashimCostDetail.GCalculateTashimID, CalculateTashimCostDetail.CheckBox, CalculateTashimCostDetail.OrderNo, \n                         CalculateTashimCostDetail.ResultDesc, CalculateTashimCostDetail.CreatedBy, CalculateTashimCostDetail.CreatedDate, CalculateTashimCostDetail.LastUpdatedBy, CalculateTashimCostDetail.LastUpdatedDate, \n                         CalculateTashimCost.CalculateTypeCode, CalculateTashimCost.CalculateTypeTitle" +
     "\nFROM            CalculateTashimCostDetail INNER JOIN\n                         CalculateTashimCost ON CalculateTashimCostDetail.GCalculateTashimID = CalculateTashimCost.GCalculateTashimID";
 
-            var MyReader = cmd.ExecuteReader();
             var mylist = new List<CalculateTashimDetailModel>();
-            while (MyReader.Read())
+            try
             {
-                mylist.Add(ConvertDataRowToObject(MyReader));
+                using (var MyReader = cmd.ExecuteReader())
+                {
+                    while (MyReader.Read())
+                    {
+                        mylist.Add(ConvertDataRowToObject(MyReader));
+                    }
+                }
             }
-            DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
+            finally
+            {
+                DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
+            }
 
             return mylist;
         }
@@ -40,13 +48,21 @@ namespace DORSANEX.AbcData
     "\nFROM            CalculateTashimCostDetail INNER JOIN\n                         CalculateTashimCost ON CalculateTashimCostDetail.GCalculateTashimID = CalculateTashimCost.GCalculateTashimID " +
     " WHERE GCalculateTashimDetailID = @GCalculateTashimDetailID";
             cmd.Parameters.AddWithValue("@GCalculateTashimDetailID", GCalculateTashimDetailID);
-            var MyReader = cmd.ExecuteReader();
             var mylist = new CalculateTashimDetailModel();
-            if (MyReader.Read())
+            try
             {
-                mylist = ConvertDataRowToObject(MyReader);
+                using (var MyReader = cmd.ExecuteReader())
+                {
+                    if (MyReader.Read())
+                    {
+                        mylist = ConvertDataRowToObject(MyReader);
+                    }
+                }
             }
-            DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
+            finally
+            {
+                DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
+            }
 
             return mylist;
         }
@@ -171,13 +187,21 @@ FROM            CalculateTashimCostDetail INNER JOIN
             // creator.
             cmd.Parameters.AddWithValue("@GDoreMaliID", GDoreMaliID);
             cmd.Parameters.AddWithValue("@CreatedBy", CreatedBy);
-            var MyReader = cmd.ExecuteReader();
             var mylist = new List<CalculateTashimDetailModel>();
-            while (MyReader.Read())
+            try
             {
-                mylist.Add(ConvertDataRowToObject(MyReader));
+                using (var MyReader = cmd.ExecuteReader())
+                {
+                    while (MyReader.Read())
+                    {
+                        mylist.Add(ConvertDataRowToObject(MyReader));
+                    }
+                }
             }
-            DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
+            finally
+            {
+                DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
+            }
 
             return mylist;
         }
@@ -427,8 +451,8 @@ WHERE r.GDoreMaliID = @GDoreMaliID
 
             System.Data.SqlClient.SqlTransaction transaction;
             // Without a caller transaction a local one is started here, so the four steps commit
-            // or roll back together; with a caller transaction that transaction is committed or
-            // rolled back here as well.
+            // or roll back together; with a caller transaction the caller commits or rolls it
+            // back.
             if (sqlTran == null)
             {
                 transaction = cmd.Connection.BeginTransaction();
@@ -451,13 +475,13 @@ WHERE r.GDoreMaliID = @GDoreMaliID
                 // The direct split reads ABCDoreMaliReport, so it has to run after the summary
                 // rebuild or it would pick up the previous run's totals.
                 RebuildDirectTashimReportByDoreMali(mmdl, cmd.Connection, transaction, DatabaseName);
-                transaction.Commit();
+                if (sqlTran == null) transaction.Commit();
             }
             catch
             {
                 // Any failure in one step rolls back all earlier steps, so a period is never left
                 // with deleted copies but no new ones.
-                transaction.Rollback();
+                if (sqlTran == null) transaction.Rollback();
                 throw;
             }
             finally
