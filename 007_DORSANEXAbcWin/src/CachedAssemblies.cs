@@ -55,13 +55,16 @@ namespace DORSANEX.AbcWin
         /// </summary>
         public static System.Reflection.Assembly GetAssembly(string name)
         {
-            if (CachedAssemblyList.ContainsKey(name))
-                return CachedAssemblyList[name];
-            else
+            lock (Fact)
             {
-                System.Reflection.Assembly asm = System.Reflection.Assembly.LoadFile(Application.StartupPath + "\\" + name);
-                CachedAssemblyList.Add(name, asm);
-                return asm;
+                if (CachedAssemblyList.ContainsKey(name))
+                    return CachedAssemblyList[name];
+                else
+                {
+                    System.Reflection.Assembly asm = System.Reflection.Assembly.LoadFile(Application.StartupPath + "\\" + name);
+                    CachedAssemblyList.Add(name, asm);
+                    return asm;
+                }
             }
         }
 
