@@ -42,6 +42,9 @@ public sealed class FormatAndMappingTests
             Assert.Equal(("222", "1234567890", "1", "2"), (retail.CommodityCode, retail.OriginPost, retail.RoleCode, retail.DestinationPost));
             Assert.Equal(("222", "251", ""), (ownership.CommodityCode, ownership.RoleCode, ownership.DestinationPost));
             Assert.Equal("999", other.CommodityCode);
+            var shown = Line(); var again = LocalMappings.Open(options); again.Apply(new[] { shown }, ExportKind.Retail); again.Save(new[] { shown });
+            var owned = Line(); LocalMappings.Open(options).Apply(new[] { owned }, ExportKind.Ownership);
+            Assert.Equal("251", owned.RoleCode);
         }
         finally
         {
