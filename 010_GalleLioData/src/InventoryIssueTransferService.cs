@@ -132,17 +132,17 @@ namespace GalleLio.Data
                         // selected issue carries a voucher.
                         if (sanads.Rows.Count > 0)
                         {
-                            EnsureTable(destination, "tblSanad");
-                            EnsureTable(destination, "tblSanadrad");
-                            destinationAccountDocumentColumn = FindFirstColumn(ReadTableColumns(destination, "tblSanad").Select(x => x.Name), "SanadMosalsal", "MosalsalNo");
+                            if (!TableExists(destination, tx, "tblSanad")) throw new InvalidOperationException("جدول dbo.tblSanad در دیتابیس پیدا نشد.");
+                            if (!TableExists(destination, tx, "tblSanadrad")) throw new InvalidOperationException("جدول dbo.tblSanadrad در دیتابیس پیدا نشد.");
+                            destinationAccountDocumentColumn = FindFirstColumn(ReadTableColumns(destination, tx, "tblSanad").Select(x => x.Name), "SanadMosalsal", "MosalsalNo");
                             if (string.IsNullOrWhiteSpace(destinationAccountDocumentColumn)) throw new InvalidOperationException("ستون SanadMosalsal/MosalsalNo در tblSanad مقصد پیدا نشد.");
                             sourceAccountDocumentColumn = FindFirstColumn(sanads.Columns.Cast<DataColumn>().Select(x => x.ColumnName), "SanadMosalsal", "MosalsalNo");
                             if (string.IsNullOrWhiteSpace(sourceAccountDocumentColumn)) throw new InvalidOperationException("ستون SanadMosalsal/MosalsalNo در tblSanad مبدأ پیدا نشد.");
                             nextAccountingDocument = GetNextOperationNumber(destination, tx, "tblSanad", "SanadNo", destinationFinancialYear);
                         }
 
-                        var stockColumns = ReadTableColumns(destination, "tblOrderStock");
-                        var itemColumns = ReadTableColumns(destination, "tblOrderStockItems");
+                        var stockColumns = ReadTableColumns(destination, tx, "tblOrderStock");
+                        var itemColumns = ReadTableColumns(destination, tx, "tblOrderStockItems");
                         // An optional table is required in the destination only when the source
                         // has rows for it. Otherwise the null column list makes InsertChildren a
                         // no-op.
@@ -150,8 +150,8 @@ namespace GalleLio.Data
                         var sanadKalaColumns = sanadKala.Rows.Count > 0 ? RequireOptionalTableColumns(destination, tx, "SanadKala") : null;
                         var serialColumns = serials.Rows.Count > 0 ? RequireOptionalTableColumns(destination, tx, "Serial") : null;
                         var kalaSerialColumns = kalaSerials.Rows.Count > 0 ? RequireOptionalTableColumns(destination, tx, "KalaSerial") : null;
-                        var accountingColumns = sanads.Rows.Count > 0 ? ReadTableColumns(destination, "tblSanad") : null;
-                        var accountingDetailColumns = accountingRows.Rows.Count > 0 ? ReadTableColumns(destination, "tblSanadrad") : null;
+                        var accountingColumns = sanads.Rows.Count > 0 ? ReadTableColumns(destination, tx, "tblSanad") : null;
+                        var accountingDetailColumns = accountingRows.Rows.Count > 0 ? ReadTableColumns(destination, tx, "tblSanadrad") : null;
                         // The override names passed here are columns the copy fills itself, so
                         // they count as supplied even if the source lacks them.
                         ValidateDestinationColumns("tblOrderStock", stockColumns, masters.Columns, destinationGlobalCompanyId, "OrderStockNo", "FinancialYear", "SentStatusCode");
@@ -354,7 +354,7 @@ namespace GalleLio.Data
             // Returns Guid.Empty when the code is 0 or less, the table is absent, no GUID column
             // is found, or no row matches, and the caller then leaves the source value in place.
             if (orderKindCode <= 0 || !TableExists(destination, transaction, "StockOrderKind")) return Guid.Empty;
-            var cols = ReadTableColumns(destination, "StockOrderKind");
+            var cols = ReadTableColumns(destination, transaction, "StockOrderKind");
             var valueCol = FindFirstColumn(cols.Select(x => x.Name), "GOrderKindCode", "GOrderKindID");
             if (string.IsNullOrWhiteSpace(valueCol)) return Guid.Empty;
             using (var c = destination.CreateCommand())
@@ -405,7 +405,7 @@ namespace GalleLio.Data
         {
             if (!TableExists(connection, transaction, table))
                 throw new InvalidOperationException("جدول dbo." + table + " برای وابستگی حواله در مبدأ داده دارد ولی در مقصد وجود ندارد.");
-            return ReadTableColumns(connection, table);
+            return ReadTableColumns(connection, transaction, table);
         }
 
         /// <summary>
@@ -744,11 +744,11 @@ WHERE o.FinancialYear=@FinancialYear AND o.OrderKindCode IS NOT NULL AND o.Order
             }
         }
 
-        private static List<TableColumn> ReadTableColumns(SqlConnection connection, string tableName)
+        private static List<TableColumn> ReadTableColumns(SqlConnection connection, SqlTransaction transaction, string tableName)
         {
             // Do not reference sys.columns.is_generated directly. SQL Server 2008 does not have that
             // sys.columns column.
-            string isGeneratedSql = SqlServerMetadataCompatibility.GetIsGeneratedSql(connection, null, "C");
+            string isGeneratedSql = SqlServerMetadataCompatibility.GetIsGeneratedSql(connection, transaction, "C");
             string sql = @"
 SELECT C.name AS ColumnName,T.name AS TypeName,C.is_nullable,C.is_identity,C.is_computed,
        CASE WHEN C.default_object_id=0 THEN 0 ELSE 1 END AS HasDefault,
@@ -758,6 +758,7 @@ WHERE C.object_id=OBJECT_ID(@TableName) ORDER BY C.column_id;";
             var columns = new List<TableColumn>();
             using (var command = new SqlCommand(sql, connection))
             {
+                command.Transaction = transaction;
                 command.Parameters.Add("@TableName", SqlDbType.NVarChar, 300).Value = "dbo." + tableName;
                 using (var r = command.ExecuteReader())
                     while (r.Read()) columns.Add(new TableColumn { Name = Convert.ToString(r["ColumnName"]), TypeName = Convert.ToString(r["TypeName"]), IsNullable = Convert.ToBoolean(r["is_nullable"]), IsIdentity = Convert.ToBoolean(r["is_identity"]), IsComputed = Convert.ToBoolean(r["is_computed"]), HasDefault = Convert.ToInt32(r["HasDefault"], CultureInfo.InvariantCulture) != 0, IsGenerated = Convert.ToInt32(r["IsGenerated"], CultureInfo.InvariantCulture) != 0 });
