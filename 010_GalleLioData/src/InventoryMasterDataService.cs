@@ -634,9 +634,11 @@ namespace GalleLio.Data
                 if (string.Equals(c.Name, "CompanyID", StringComparison.OrdinalIgnoreCase)) value = companyId;
                 else if (string.Equals(c.Name, "GCompanyID", StringComparison.OrdinalIgnoreCase) && globalCompanyId.HasValue) value = globalCompanyId.Value;
                 else value = sourceRow.Table.Columns.Contains(c.Name) ? sourceRow[c.Name] : DBNull.Value;
-                // AddWithValue infers the SQL type from the CLR value, so DBNull goes through with
-                // no explicit type.
-                cmd.Parameters.AddWithValue("@p" + i, value ?? DBNull.Value);
+                // AddWithValue infers the SQL type from the CLR value; a DBNull from a binary
+                // source column is typed as varbinary so it converts to binary or image columns.
+                var p = cmd.Parameters.AddWithValue("@p" + i, value ?? DBNull.Value);
+                if ((value == null || value == DBNull.Value) && sourceRow.Table.Columns.Contains(c.Name) && sourceRow.Table.Columns[c.Name].DataType == typeof(byte[]))
+                    p.SqlDbType = SqlDbType.VarBinary;
             }
         }
 
