@@ -253,6 +253,8 @@ namespace GalleLio.Data
                 // differ between databases by design and would otherwise mark every record as
                 // changed.
                 var ignored = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { GetIdentityColumn(kind), "CompanyID", "GCompanyID" };
+                // A branch's local SubDetailID is cleared on transfer, so it is left out as well.
+                if (string.Equals(tableName, "Branches", StringComparison.OrdinalIgnoreCase)) ignored.Add("SubDetailID");
                 var result = new List<SalesMasterItem>();
                 foreach (DataRow row in table.Rows)
                 {
