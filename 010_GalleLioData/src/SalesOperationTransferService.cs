@@ -121,7 +121,7 @@ namespace GalleLio.Data
                                 InsertGenericRow(destination, tx, cfg.FactorElementTable, e, BuildWriteColumns(writeElementColumns, factorElements.Columns, ov.Keys), destinationCompanyId, destinationGlobalCompanyId, ov);
                                 result.InsertedFactorElementRowCount++;
                             }
-                            foreach (DataRow de in RowsFor(detailElements, cfg.DetailElementMasterColumn, id))
+                            foreach (DataRow de in detailElements.Columns.Contains(cfg.DetailElementMasterColumn) ? RowsFor(detailElements, cfg.DetailElementMasterColumn, id) : RowsFor(details, cfg.MasterForeignKeyColumn, id).SelectMany(dr => RowsFor(detailElements, cfg.DetailElementDetailColumn, GetGuid(dr, cfg.DetailIdColumn))))
                             {
                                 var ov = BuildDetailElementOverrides(kind);
                                 InsertGenericRow(destination, tx, cfg.DetailElementTable, de, BuildWriteColumns(writeDetailElementColumns, detailElements.Columns, ov.Keys), destinationCompanyId, destinationGlobalCompanyId, ov);
