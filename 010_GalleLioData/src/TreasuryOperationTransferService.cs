@@ -170,7 +170,7 @@ namespace GalleLio.Data
                         // The reported number is the newly assigned one when an override was built
                         // for the number column. Otherwise the source number is reported. The
                         // column is looked up by the same rule BuildMasterOverrides uses.
-                        string no = GetConfig(kind) == null ? FindOperationNumberColumn(destination, item.MasterTable) : GetConfig(kind).NumberColumn;
+                        string no = GetConfig(kind) == null || string.IsNullOrWhiteSpace(GetConfig(kind).NumberColumn) ? FindOperationNumberColumn(destination, tx, item.MasterTable) : GetConfig(kind).NumberColumn;
                         result.NewOperationNumbers.Add(!string.IsNullOrWhiteSpace(no) && overrides.TryGetValue(no, out object tempNo) ? Convert.ToString(tempNo, CultureInfo.CurrentCulture) : item.OperationNo);
                         tx.Commit();
                     }
@@ -338,7 +338,7 @@ namespace GalleLio.Data
                         continue;
                     }
                     var row = TreasurySqlGraph.ReadSingle(c, null, master.Table, master.IdColumn, opId);
-                    string no = FindOperationNumberColumn(c, master.Table);
+                    string no = FindOperationNumberColumn(c, null, master.Table);
                     string date = FindOperationDateColumn(c, master.Table);
                     // Number and date fall back to the voucher's values when the master table has
                     // no matching column. DetailCount counts only rows linked by foreign keys.
@@ -414,7 +414,7 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
         {
             var result = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             var cfg = GetConfig(item.Kind);
-            string numberColumn = cfg != null && !string.IsNullOrWhiteSpace(cfg.NumberColumn) ? cfg.NumberColumn : FindOperationNumberColumn(destination, item.MasterTable);
+            string numberColumn = cfg != null && !string.IsNullOrWhiteSpace(cfg.NumberColumn) ? cfg.NumberColumn : FindOperationNumberColumn(destination, tx, item.MasterTable);
             if (!string.IsNullOrWhiteSpace(numberColumn) && TreasurySqlGraph.ColumnExists(destination, tx, item.MasterTable, numberColumn))
             {
                 var col = TreasurySqlGraph.ReadColumns(destination, tx, item.MasterTable).FirstOrDefault(x => string.Equals(x.Name, numberColumn, StringComparison.OrdinalIgnoreCase));
@@ -422,7 +422,7 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
                 // is left for the database to handle.
                 if (col != null && !col.IsIdentity && !col.IsComputed && !col.IsGenerated)
                 {
-                    string yearCol = cfg == null ? FindYearColumn(destination, item.MasterTable) : cfg.YearColumn;
+                    string yearCol = cfg == null || string.IsNullOrWhiteSpace(cfg.MasterTable) ? FindYearColumn(destination, tx, item.MasterTable) : cfg.YearColumn;
                     long next = GetNextNumeric(destination, tx, item.MasterTable, numberColumn, yearCol, destinationYear);
                     // The new number is padded to the width of the source number. For example,
                     // source "000045" with next 12 gives "000012".
@@ -431,7 +431,7 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
             }
             // The year column is resolved again on its own, so the year override is set even when
             // no number override could be built.
-            string yCol = cfg == null ? FindYearColumn(destination, item.MasterTable) : cfg.YearColumn;
+            string yCol = cfg == null || string.IsNullOrWhiteSpace(cfg.MasterTable) ? FindYearColumn(destination, tx, item.MasterTable) : cfg.YearColumn;
             if (!string.IsNullOrWhiteSpace(yCol) && TreasurySqlGraph.ColumnExists(destination, tx, item.MasterTable, yCol))
                 result[yCol] = destinationYear;
             return result;
@@ -711,7 +711,7 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
         private static string BuildYearWhere(SqlConnection c, string table, string configuredYearColumn, string dateColumn, int year, int operKind, bool filterByOperKind)
         {
             var parts = new List<string>();
-            string yCol = !string.IsNullOrWhiteSpace(configuredYearColumn) && TreasurySqlGraph.ColumnExists(c, null, table, configuredYearColumn) ? configuredYearColumn : FindYearColumn(c, table);
+            string yCol = !string.IsNullOrWhiteSpace(configuredYearColumn) && TreasurySqlGraph.ColumnExists(c, null, table, configuredYearColumn) ? configuredYearColumn : FindYearColumn(c, null, table);
             // A year column is preferred. The text date pattern is used only when no year column
             // exists, and with neither the filter is "1=1", which lists every year.
             if (!string.IsNullOrWhiteSpace(yCol)) parts.Add("[" + TreasurySqlGraph.Escape(yCol) + "]=@Year");
@@ -720,14 +720,14 @@ WHERE SCHEMA_NAME(T.schema_id)='dbo' AND TY.name='uniqueidentifier'
             return parts.Count == 0 ? "1=1" : string.Join(" AND ", parts);
         }
 
-        private static string FindYearColumn(SqlConnection c, string table)
+        private static string FindYearColumn(SqlConnection c, SqlTransaction tx, string table)
         {
-            return TreasurySqlGraph.FindFirstExistingColumn(c, null, table, "FinancialYear", "AccYear", "PYear");
+            return TreasurySqlGraph.FindFirstExistingColumn(c, tx, table, "FinancialYear", "AccYear", "PYear");
         }
 
-        private static string FindOperationNumberColumn(SqlConnection c, string table)
+        private static string FindOperationNumberColumn(SqlConnection c, SqlTransaction tx, string table)
         {
-            var cols = TreasurySqlGraph.ReadColumns(c, null, table);
+            var cols = TreasurySqlGraph.ReadColumns(c, tx, table);
             // This takes the first column, in the order ReadColumns returns, whose name ends in
             // "No" or "Number". That may not be the operation number in every table.
             return cols.Select(x => x.Name).FirstOrDefault(x => x.EndsWith("No", StringComparison.OrdinalIgnoreCase) || x.EndsWith("Number", StringComparison.OrdinalIgnoreCase)) ?? string.Empty;
