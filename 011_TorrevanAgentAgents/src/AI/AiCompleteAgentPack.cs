@@ -257,7 +257,7 @@ namespace Torrevan.Agent.Agents.AI
                 object value;
                 // External use is enabled by 1 or "true" in any case; a value Convert.ToInt32
                 // cannot read throws, and the catch keeps whatever was parsed before it.
-                if (dict.TryGetValue("AllowExternalProvider", out value)) result.AllowExternalProvider = Convert.ToInt32(value) == 1 || string.Equals(Convert.ToString(value), "true", StringComparison.OrdinalIgnoreCase);
+                if (dict.TryGetValue("AllowExternalProvider", out value)) result.AllowExternalProvider = string.Equals(Convert.ToString(value), "true", StringComparison.OrdinalIgnoreCase) || Convert.ToInt32(value) == 1;
                 if (dict.TryGetValue("Model", out value)) result.Model = Convert.ToString(value);
             }
             catch { }
