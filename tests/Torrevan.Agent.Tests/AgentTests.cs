@@ -41,7 +41,7 @@ namespace Torrevan.Agent.Tests
             var result = await new ChequeDueAgent(repo).ExecuteAsync(Context("{\"LeadDays\":999}"), CancellationToken.None);
 
             Assert.True(result.Success);
-            Assert.Equal(Persian(DateTime.Today), repo.From);
+            Assert.Equal(Persian(DateTime.Today.AddDays(-30)), repo.From);
             Assert.Equal(Persian(DateTime.Today.AddDays(365)), repo.To);
             Assert.Equal(2, result.Metrics.FindingsCount);
             var a = result.Findings[0];

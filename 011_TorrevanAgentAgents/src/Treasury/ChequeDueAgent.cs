@@ -72,9 +72,9 @@ namespace Torrevan.Agent.Agents.Treasury
             var result=new AgentResult{Success=true};
             var cfg=ChequeDueConfig.Parse(context==null?null:context.ConfigJson);
             var today=DateTime.Today;
-            // The query window is formatted as Persian date strings; a LeadDays value of 0 makes
-            // both ends today.
-            string from=ToPersianDate(today), to=ToPersianDate(today.AddDays(cfg.LeadDays));
+            // The query window is formatted as Persian date strings; it runs from OverdueLookbackDays
+            // back to LeadDays ahead of today.
+            string from=ToPersianDate(today.AddDays(-cfg.OverdueLookbackDays)), to=ToPersianDate(today.AddDays(cfg.LeadDays));
             var db=Stopwatch.StartNew();
             // The context is dereferenced here, so a null context fails at this line, even though
             // config parsing above tolerates null.
