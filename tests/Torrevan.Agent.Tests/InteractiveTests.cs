@@ -108,7 +108,7 @@ namespace Torrevan.Agent.Tests
             Assert.Equal(new[] { InteractiveQueryStatus.Success, InteractiveQueryStatus.CapabilityGap, InteractiveQueryStatus.Unrecognized }, all.Select(x => x.Status).ToArray());
             Assert.Equal(new[] { 4, 0, 0 }, all.Select(x => x.EvidenceCount));
             Assert.Equal(new[] { 0, 1, 1 }, all.Select(x => x.GapCount));
-            Assert.Equal("TREASURY.SUMMARY", all[1].MissingCapabilities);
+            Assert.Equal("Approved metric provider has not been implemented for TREASURY.SUMMARY.", all[1].MissingCapabilities);
             Assert.Equal("X.EXPECTED", all[2].IntentCode);
             Assert.Null(template.QuestionText);
             Assert.Single(await runner.RunAsync(template, 2, CancellationToken.None));

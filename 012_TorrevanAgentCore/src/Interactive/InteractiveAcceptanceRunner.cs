@@ -67,7 +67,7 @@ namespace Torrevan.Agent.Core.Interactive
                     Confidence = result.Route?.Confidence ?? 0,
                     EvidenceCount = result.Evidence?.Count ?? 0,
                     GapCount = result.Gaps?.Count ?? 0,
-                    MissingCapabilities = result.Gaps == null ? null : string.Join("; ", result.Gaps.Select(x => x.MetricCode).Distinct().ToArray()),
+                    MissingCapabilities = result.Gaps == null ? null : string.Join("; ", result.Gaps.Select(x => x.MissingCapability).Distinct().ToArray()),
                     DurationMs = result.DurationMs,
                     AnswerText = result.AnswerText,
                     Error = result.Error
