@@ -229,7 +229,8 @@ BEGIN
               AND ad.[AgentCode]=@AgentCode
               AND f.[FindingStatus]=1
               AND f.[Severity]>=@MinimumSeverity
-              AND (@OldEnabled=0 OR f.[Severity] < @OldMinimum);
+              AND (@OldEnabled=0 OR f.[Severity] < @OldMinimum)
+              AND d.[DeliveryStatus] IN(3,4);
 
             INSERT INTO [Agent].[NotificationDelivery]
             ([GNotificationDeliveryID],[GNotificationID],[GuCode],[GCompanyID],[FinancialYear],[DatabaseName],
@@ -284,8 +285,8 @@ WHERE [GuCode]=@GuCode
 
         /// <summary>
         /// Runs inside the caller's transaction. Re-assigning only sets IsEnabled=1 and keeps the
-        /// existing priority, severity and notes. It then requeues this user's deliveries (status
-        /// 1) and creates missing ones for every active finding (FindingStatus=1) of the agent,
+        /// existing priority, severity and notes. It then requeues this user's failed or cancelled
+        /// deliveries (status 1) and creates missing ones for every active finding (FindingStatus=1) of the agent,
         /// with no severity filter.
         /// </summary>
         private static void AssignAgentCore(SqlConnection cn, SqlTransaction tx, Guid guCode, string agentCode)
@@ -338,7 +339,8 @@ BEGIN
         INNER JOIN [Agent].[AgentDefinition] ad ON ad.[GAgentID]=f.[GAgentID]
         WHERE d.[GuCode]=@GuCode
           AND ad.[AgentCode]=@AgentCode
-          AND f.[FindingStatus]=1;
+          AND f.[FindingStatus]=1
+          AND d.[DeliveryStatus] IN(3,4);
 
         INSERT INTO [Agent].[NotificationDelivery]
         ([GNotificationDeliveryID],[GNotificationID],[GuCode],[GCompanyID],[FinancialYear],[DatabaseName],
