@@ -73,8 +73,8 @@ ORDER BY s.SanadDate DESC,s.SanadTime DESC;";
  SELECT DeletedBy UserId,DeletedDate Dte,COUNT(*) Cnt FROM dbo.tblSanad WITH(NOLOCK)
  WHERE DeletedBy IS NOT NULL AND DeletedDate>=@FromDate GROUP BY DeletedBy,DeletedDate
  UNION ALL
- SELECT CONVERT(uniqueidentifier,DeletedBy),DeletedDate,COUNT(*) FROM dbo.tblCustomer WITH(NOLOCK)
- WHERE DeletedBy IS NOT NULL AND DeletedDate>=@FromDate GROUP BY DeletedBy,DeletedDate
+ SELECT TRY_CONVERT(uniqueidentifier,DeletedBy),DeletedDate,COUNT(*) FROM dbo.tblCustomer WITH(NOLOCK)
+ WHERE NULLIF(DeletedBy,N'') IS NOT NULL AND DeletedDate>=@FromDate GROUP BY DeletedBy,DeletedDate
 )
 SELECT TOP(@MaxRows) CAST(NULL AS uniqueidentifier),CONVERT(nvarchar(50),UserId),CONVERT(nvarchar(50),UserId),Dte,N'حذف گروهی',
  CONVERT(nvarchar(36),UserId),N'AUDIT',Cnt,0,Cnt,0,Cnt,0,N'',N'حذف گروهی مشکوک',N'تعداد حذف در روز',N''
