@@ -41,13 +41,13 @@ ORDER BY c.CustNo;";
         /// </summary>
         private const string SqlCustomerDuplicate = @"
 ;WITH D AS(
- SELECT ISNULL(NULLIF(LTRIM(RTRIM(NationalID)),N''),NULLIF(LTRIM(RTRIM(Mobile)),N''),LOWER(LTRIM(RTRIM(CustName)))) DupKey,COUNT(*) Cnt
+ SELECT COALESCE(NULLIF(LTRIM(RTRIM(NationalID)),N''),NULLIF(LTRIM(RTRIM(Mobile)),N''),LOWER(LTRIM(RTRIM(CustName)))) DupKey,COUNT(*) Cnt
  FROM dbo.tblCustomer WITH(NOLOCK) WHERE DeletedBy IS NULL
- GROUP BY ISNULL(NULLIF(LTRIM(RTRIM(NationalID)),N''),NULLIF(LTRIM(RTRIM(Mobile)),N''),LOWER(LTRIM(RTRIM(CustName)))) HAVING COUNT(*)>1
+ GROUP BY COALESCE(NULLIF(LTRIM(RTRIM(NationalID)),N''),NULLIF(LTRIM(RTRIM(Mobile)),N''),LOWER(LTRIM(RTRIM(CustName)))) HAVING COUNT(*)>1
 )
 SELECT TOP(@MaxRows) c.GCustomerID,CONVERT(nvarchar(50),c.CustomerID),c.CustNo,c.CreatedDate,c.CustName,c.CustNo,N'CUSTOMER',
  0,0,0,0,d.Cnt,0,ISNULL(c.Status,N''),N'مشتری تکراری',N'کلید تطبیق: '+d.DupKey,N''
-FROM dbo.tblCustomer c WITH(NOLOCK) INNER JOIN D d ON d.DupKey=ISNULL(NULLIF(LTRIM(RTRIM(c.NationalID)),N''),NULLIF(LTRIM(RTRIM(c.Mobile)),N''),LOWER(LTRIM(RTRIM(c.CustName))))
+FROM dbo.tblCustomer c WITH(NOLOCK) INNER JOIN D d ON d.DupKey=COALESCE(NULLIF(LTRIM(RTRIM(c.NationalID)),N''),NULLIF(LTRIM(RTRIM(c.Mobile)),N''),LOWER(LTRIM(RTRIM(c.CustName))))
 WHERE c.DeletedBy IS NULL ORDER BY d.Cnt DESC,c.CustNo;";
 
         // Suppliers -----------------------------------------------------
@@ -77,14 +77,14 @@ ORDER BY d.Cnt DESC,p.PersonID;";
         // Products ------------------------------------------------------
         private const string SqlProductDuplicate = @"
 ;WITH D AS(
- SELECT ISNULL(NULLIF(LTRIM(RTRIM(barCode)),N''),NULLIF(LTRIM(RTRIM(YektaIdentity)),N''),LOWER(LTRIM(RTRIM(KalaName)))) K,COUNT(*) Cnt
+ SELECT COALESCE(NULLIF(LTRIM(RTRIM(barCode)),N''),NULLIF(LTRIM(RTRIM(YektaIdentity)),N''),LOWER(LTRIM(RTRIM(KalaName)))) K,COUNT(*) Cnt
  FROM dbo.tblKala WITH(NOLOCK) WHERE ISNULL(Active,1)=1
- GROUP BY ISNULL(NULLIF(LTRIM(RTRIM(barCode)),N''),NULLIF(LTRIM(RTRIM(YektaIdentity)),N''),LOWER(LTRIM(RTRIM(KalaName)))) HAVING COUNT(*)>1
+ GROUP BY COALESCE(NULLIF(LTRIM(RTRIM(barCode)),N''),NULLIF(LTRIM(RTRIM(YektaIdentity)),N''),LOWER(LTRIM(RTRIM(KalaName)))) HAVING COUNT(*)>1
 )
 SELECT TOP(@MaxRows) k.GKalaID,CONVERT(nvarchar(50),k.KalaID),k.KalaNo,N'',k.KalaName,k.KalaNo,N'PRODUCT',
  ISNULL(k.SelPrice,0),ISNULL(k.BuyPrice,0),ISNULL(k.SelPrice,0)-ISNULL(k.BuyPrice,0),0,d.Cnt,0,ISNULL(k.KalaStatus,N''),
  N'کالای تکراری',N'بارکد: '+ISNULL(k.barCode,N''),N'شناسه یکتا: '+ISNULL(k.YektaIdentity,N'')
-FROM dbo.tblKala k WITH(NOLOCK) INNER JOIN D d ON d.K=ISNULL(NULLIF(LTRIM(RTRIM(k.barCode)),N''),NULLIF(LTRIM(RTRIM(k.YektaIdentity)),N''),LOWER(LTRIM(RTRIM(k.KalaName))))
+FROM dbo.tblKala k WITH(NOLOCK) INNER JOIN D d ON d.K=COALESCE(NULLIF(LTRIM(RTRIM(k.barCode)),N''),NULLIF(LTRIM(RTRIM(k.YektaIdentity)),N''),LOWER(LTRIM(RTRIM(k.KalaName))))
 WHERE ISNULL(k.Active,1)=1 ORDER BY d.Cnt DESC,k.KalaNo;";
 
         // Orphans -------------------------------------------------------
