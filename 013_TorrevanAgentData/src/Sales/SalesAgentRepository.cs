@@ -283,7 +283,7 @@ SELECT TOP (@MaxRows)
  ISNULL(x.TotalAmount,0),0,0,0,0,0,1,0,
  CONVERT(nvarchar(20),ISNULL(sf.SaleFactorStatusCode,0)),ISNULL(sf.SaleFactorDesc,N''),
  N'تاریخ اصلی: '+sf.SaleFactorDate,
- CASE WHEN sf.DeletedBy IS NOT NULL THEN N'حذف شده' ELSE N'ابطال شده' END
+ CASE WHEN ISNULL(sf.DeletedBy,'00000000-0000-0000-0000-000000000000')<>'00000000-0000-0000-0000-000000000000' THEN N'حذف شده' ELSE N'ابطال شده' END
 FROM dbo.SaleFactorMaster sf WITH (NOLOCK)
 LEFT JOIN dbo.tblCustomer c WITH (NOLOCK) ON c.GCustomerID=sf.GCustomerID
 OUTER APPLY
@@ -295,7 +295,7 @@ OUTER APPLY
  WHERE d.GSaleFactorMasterID=sf.GSaleFactorMasterID
 ) x
 WHERE sf.AccYear=@FinancialYear
- AND (sf.DeletedBy IS NOT NULL OR ISNULL(sf.EbtalDate,'')<>'')
+ AND (ISNULL(sf.DeletedBy,'00000000-0000-0000-0000-000000000000')<>'00000000-0000-0000-0000-000000000000' OR ISNULL(sf.EbtalDate,'')<>'')
  AND COALESCE(NULLIF(sf.EbtalDate,''),sf.DeletedDate,sf.SaleFactorDate)>=@FromDate
 ORDER BY COALESCE(NULLIF(sf.EbtalDate,''),sf.DeletedDate,sf.SaleFactorDate) DESC
 OPTION (MAXDOP 1);";
