@@ -245,6 +245,9 @@ namespace Torrevan.Agent.Win.Forms
             }
             catch (Exception ex)
             {
+                // A failed load also ends any pending run wait so the dialog is not repeated on
+                // every tick.
+                runNowRefreshTimer.Stop();
                 ShowError(ex);
             }
         }
