@@ -93,7 +93,7 @@ namespace Torrevan.Agent.Win.Forms
             grdQuestions.SelectionChanged += (s, e) => ShowSelectedAnswer();
             // Double-clicking a row runs that question directly, just like the "selected question"
             // button.
-            grdQuestions.DoubleClick += async (s, e) => await RunSelectedAcceptanceAsync();
+            grdQuestions.DoubleClick += async (s, e) => { if (btnRunSelected.Enabled) await RunSelectedAcceptanceAsync(); };
 
             txtAnswer = new TextBox { Dock = DockStyle.Bottom, Height = 170, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, RightToLeft = RightToLeft.Yes };
 
@@ -103,8 +103,8 @@ namespace Torrevan.Agent.Win.Forms
 
             Load += (s, e) => { LoadContexts(); LoadAcceptanceCatalog(); };
             // Closing the form cancels the run in progress so the awaited query does not go on
-            // after the window is gone. The continuation can still reach the finally block and
-            // touch disposed controls.
+            // after the window is gone. The continuation can still reach the finally block, which
+            // then leaves the disposed controls alone.
             FormClosed += (s, e) => { if (_cts != null) _cts.Cancel(); };
         }
 
@@ -242,7 +242,8 @@ namespace Torrevan.Agent.Win.Forms
                 InteractiveAcceptanceResult result = (await _runtime.AcceptanceRunner.RunAsync(template, row.QuestionNo, _cts.Token)).FirstOrDefault();
                 if (result != null) UpdateRow(row, result);
                 RefreshGridBinding();
-                ShowSelectedAnswer();
+                txtQuestion.Text = row.QuestionText;
+                txtAnswer.Text = (row.AnswerText ?? string.Empty) + (string.IsNullOrWhiteSpace(row.Error) ? string.Empty : Environment.NewLine + Environment.NewLine + "Error: " + row.Error);
                 SetStatus("تست سؤال شماره " + row.QuestionNo.ToString() + " انجام شد.");
             }
             catch (Exception ex)
@@ -374,6 +375,7 @@ namespace Torrevan.Agent.Win.Forms
         /// </summary>
         private void SetBusy(bool busy, string status)
         {
+            if (IsDisposed) return;
             btnRunQuestion.Enabled = !busy;
             btnRunSelected.Enabled = !busy;
             btnRunAll.Enabled = !busy;
@@ -411,6 +413,7 @@ namespace Torrevan.Agent.Win.Forms
         {
             // The full exception text, including the stack trace, goes to the dialog. Only the
             // message goes to the status bar.
+            if (IsDisposed || ex is OperationCanceledException) return;
             MessageBox.Show(ex.ToString(), "خطا", MessageBoxButtons.OK, MessageBoxIcon.Error);
             SetStatus(ex.Message);
         }
