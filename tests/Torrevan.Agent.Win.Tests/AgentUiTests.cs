@@ -116,6 +116,7 @@ namespace Torrevan.Agent.Win.Tests
 
                 Assert.Equal("در اطلاعات قابل دسترس برای این سؤال، نتیجه‌ای پیدا نشد.",
                     form.BuildCustomerAnswer(new InteractiveQueryResult { Status = InteractiveQueryStatus.CapabilityGap }));
+                Assert.Equal("پاسخ سرویس", form.BuildCustomerAnswer(new InteractiveQueryResult { Status = InteractiveQueryStatus.Success, AnswerText = "پاسخ سرویس" }));
             }
         }
 

@@ -194,14 +194,15 @@ public sealed class frmTorrevanAiAssistant : frmAgentBase
         }
         catch (Exception ex)
         {
-            // Any exception, including cancellation on close, is shown as a message rather than
-            // propagated to the event handler.
+            // Any exception is shown as a message rather than propagated to the event handler,
+            // unless the form has already been closed and disposed.
+            if (IsDisposed) return;
             AppendAssistantMessage("در پردازش سؤال خطایی رخ داد: " + ex.Message);
             SetStatus("خطا در پردازش سؤال");
         }
         finally
         {
-            SetBusy(false);
+            if (!IsDisposed) SetBusy(false);
         }
     }
 
@@ -262,7 +263,7 @@ public sealed class frmTorrevanAiAssistant : frmAgentBase
         // The service's own answer text is used only when no evidence produced output and there
         // are no gaps.
         if (sb.Length == 0 && !string.IsNullOrWhiteSpace(result.AnswerText)
-            && (result.Gaps != null && result.Gaps.Count == 0))
+            && (result.Gaps == null || result.Gaps.Count == 0))
             sb.Append(result.AnswerText.Trim());
 
         if (result.Gaps != null && result.Gaps.Count > 0)
