@@ -81,7 +81,9 @@ namespace Torrevan.Agent.Win.Forms
         {
             try
             {
-                _allItems = _repository.GetAvailableAgents(_guCode, string.Empty).ToList();
+                var items = _repository.GetAvailableAgents(_guCode, string.Empty).ToList();
+                foreach (var item in _allItems) item.Selected = false;
+                _allItems = items;
                 // A reload throws away earlier ticks, because the codes could refer to agents that
                 // are no longer available.
                 _selectedCodes.Clear();
