@@ -1052,11 +1052,12 @@ namespace Inventory.Business
                                         }
                                     }
 
-                                    // Filo, OperKindCode and OperKind here are the values left
-                                    // from the last operation priced in the first phase, not
-                                    // values read from dr. Incoming consignment lines only debit
+                                    // The direction comes from this price row and the kind codes
+                                    // are read from dr. Incoming consignment lines only debit
                                     // the store, with no opposite line.
-                                    if ((Filo < 10 && OperKindCode == 1) || OperKind == 82)//ورودی کالای امانی
+                                    int rowKind = int.Parse(dr["OperKind"].ToString());
+                                    int rowKindCode = int.Parse(dr["OperKindCode"].ToString());
+                                    if ((isVP && rowKindCode == 1) || rowKind == 82)//ورودی کالای امانی
                                     {
                                         if (isVP && Price > 0)
                                         {
@@ -1080,7 +1081,7 @@ namespace Inventory.Business
                                     }
 
 
-                                    else if ((Filo == 10 && OperKindCode == 1) || OperKind == 85)//خروجی کالای امانی
+                                    else if ((!isVP && rowKindCode == 1) || rowKind == 85)//خروجی کالای امانی
                                     {
                                         if (!isVP && Price > 0)
                                         {
