@@ -772,18 +772,12 @@ namespace Inventory.Business
                 #region مشخص نمودن دایره موجودی هر انبار مستقل از دسته بندی و ایجاد یک حواله مجازی پیش نویس برای هر دایره موجودی جدید
 
                 List<TransferModel> ListTransfer = new List<TransferModel>();
-                // Guid.Empty is the starting value. An item whose GInvId is itself empty therefore
-                // never opens a transfer, and its items are dropped.
-                Guid GInvTemp = new Guid();
-                GInvTemp = Guid.Empty;
-                // A new transfer starts only when the warehouse differs from the previous item's,
-                // so grouping depends on item order. Items ordered A, B, A give two transfers for
-                // warehouse A, and the fill loop below then copies every A item into both.
+                // A new transfer starts only for a warehouse that has no transfer in the list yet,
+                // so grouping does not depend on item order. An item with no warehouse opens none.
                 foreach (TransferRequestItemsModel Tri in TransferRequest.LstTransferRequestItem)
                 {
-                    if (GInvTemp != Tri.GInvId)
+                    if (Tri.GInvId != Guid.Empty && !ListTransfer.Exists(t => t.GFromInvID == Tri.GInvId))
                     {
-                        GInvTemp = Tri.GInvId;
                         TransferModel tm = new TransferModel();
                         tm.AtfNo = TransferRequest.TransferRequestNo;
                         tm.CenterProjectId1 = TransferRequest.CenterProjectId1;
