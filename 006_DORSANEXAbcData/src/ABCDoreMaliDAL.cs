@@ -23,6 +23,7 @@ namespace DORSANEX.AbcData
             {
                 mylist.Add(ConvertDataRowToObject(MyReader));
             }
+            MyReader.Close();
             DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
 
             return mylist;
@@ -42,6 +43,7 @@ namespace DORSANEX.AbcData
             {
                 mylist = ConvertDataRowToObject(MyReader);
             }
+            MyReader.Close();
             DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
 
             return mylist;
@@ -60,6 +62,7 @@ namespace DORSANEX.AbcData
             {
                 mylist = ConvertDataRowToObject(MyReader);
             }
+            MyReader.Close();
             DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
 
             return mylist;

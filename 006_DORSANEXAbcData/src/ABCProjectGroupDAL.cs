@@ -25,6 +25,7 @@ namespace DORSANEX.AbcData
             {
                 mylist.Add(ConvertDataRowToObject(MyReader));
             }
+            MyReader.Close();
             DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
 
             return mylist;
@@ -44,6 +45,7 @@ namespace DORSANEX.AbcData
             {
                 mylist = ConvertDataRowToObject(MyReader);
             }
+            MyReader.Close();
             DorsanexConnectionManager.CloseConnection(cmd.Connection, sqlTran);
 
             return mylist;
