@@ -569,7 +569,9 @@ namespace GalleLio.Data
                         var sourceColumn = FindColumn(sourceRow.Table.Columns, column.Name);
                         value = sourceColumn == null ? DBNull.Value : sourceRow[sourceColumn];
                     }
-                    command.Parameters.AddWithValue(parameterName, value ?? DBNull.Value);
+                    var parameter = command.Parameters.AddWithValue(parameterName, value ?? DBNull.Value);
+                    // An untyped NULL goes as nvarchar, which does not convert to a binary or image column.
+                    if (parameter.Value == DBNull.Value && new[] { "binary", "varbinary", "image" }.Contains(column.TypeName, StringComparer.OrdinalIgnoreCase)) parameter.SqlDbType = SqlDbType.VarBinary;
                 }
                 command.CommandText = "INSERT INTO dbo.[" + EscapeIdentifier(table) + "] (" + string.Join(",", names) + ") VALUES (" + string.Join(",", parameters) + ")";
                 command.CommandTimeout = 120;
@@ -599,7 +601,9 @@ namespace GalleLio.Data
                         var sourceColumn = FindColumn(sourceRow.Table.Columns, column.Name);
                         value = sourceColumn == null ? DBNull.Value : sourceRow[sourceColumn];
                     }
-                    command.Parameters.AddWithValue(parameterName, value ?? DBNull.Value);
+                    var parameter = command.Parameters.AddWithValue(parameterName, value ?? DBNull.Value);
+                    // An untyped NULL goes as nvarchar, which does not convert to a binary or image column.
+                    if (parameter.Value == DBNull.Value && new[] { "binary", "varbinary", "image" }.Contains(column.TypeName, StringComparer.OrdinalIgnoreCase)) parameter.SqlDbType = SqlDbType.VarBinary;
                 }
                 // With no columns left to set, nothing is run.
                 if (assignments.Count == 0) return;
