@@ -697,9 +697,7 @@ ORDER BY C.column_id;";
                 else value = sourceRow.Table.Columns.Contains(column.Name) ? sourceRow[column.Name] : DBNull.Value;
                 // Parameter names @p0..@pN must follow the column order used to build the SQL text
                 // in InsertRow and UpdateRow.
-                var parameter = command.Parameters.AddWithValue("@p" + i.ToString(), value == null ? DBNull.Value : value);
-                // An untyped NULL goes as nvarchar, which does not convert to a binary or image column.
-                if (parameter.Value == DBNull.Value && new[] { "binary", "varbinary", "image" }.Contains(column.TypeName, StringComparer.OrdinalIgnoreCase)) parameter.SqlDbType = SqlDbType.VarBinary;
+                SqlServerMetadataCompatibility.TypeNullForColumn(command.Parameters.AddWithValue("@p" + i.ToString(), value == null ? DBNull.Value : value), column.TypeName);
             }
         }
 

@@ -1118,9 +1118,7 @@ ORDER BY SubDetailCode;";
                 else
                     value = GetDataRowValue(sourceRow, column.Name);
 
-                var parameter = command.Parameters.AddWithValue("@p" + i, value == null ? (object)DBNull.Value : value);
-                // An untyped NULL goes as nvarchar, which does not convert to a binary or image column.
-                if (parameter.Value == DBNull.Value && new[] { "binary", "varbinary", "image" }.Contains(column.TypeName, StringComparer.OrdinalIgnoreCase)) parameter.SqlDbType = SqlDbType.VarBinary;
+                SqlServerMetadataCompatibility.TypeNullForColumn(command.Parameters.AddWithValue("@p" + i, value == null ? (object)DBNull.Value : value), column.TypeName);
             }
         }
 

@@ -569,9 +569,7 @@ namespace GalleLio.Data
                         var sourceColumn = FindColumn(sourceRow.Table.Columns, column.Name);
                         value = sourceColumn == null ? DBNull.Value : sourceRow[sourceColumn];
                     }
-                    var parameter = command.Parameters.AddWithValue(parameterName, value ?? DBNull.Value);
-                    // An untyped NULL goes as nvarchar, which does not convert to a binary or image column.
-                    if (parameter.Value == DBNull.Value && new[] { "binary", "varbinary", "image" }.Contains(column.TypeName, StringComparer.OrdinalIgnoreCase)) parameter.SqlDbType = SqlDbType.VarBinary;
+                    SqlServerMetadataCompatibility.TypeNullForColumn(command.Parameters.AddWithValue(parameterName, value ?? DBNull.Value), column.TypeName);
                 }
                 command.CommandText = "INSERT INTO dbo.[" + EscapeIdentifier(table) + "] (" + string.Join(",", names) + ") VALUES (" + string.Join(",", parameters) + ")";
                 command.CommandTimeout = 120;
@@ -601,9 +599,7 @@ namespace GalleLio.Data
                         var sourceColumn = FindColumn(sourceRow.Table.Columns, column.Name);
                         value = sourceColumn == null ? DBNull.Value : sourceRow[sourceColumn];
                     }
-                    var parameter = command.Parameters.AddWithValue(parameterName, value ?? DBNull.Value);
-                    // An untyped NULL goes as nvarchar, which does not convert to a binary or image column.
-                    if (parameter.Value == DBNull.Value && new[] { "binary", "varbinary", "image" }.Contains(column.TypeName, StringComparer.OrdinalIgnoreCase)) parameter.SqlDbType = SqlDbType.VarBinary;
+                    SqlServerMetadataCompatibility.TypeNullForColumn(command.Parameters.AddWithValue(parameterName, value ?? DBNull.Value), column.TypeName);
                 }
                 // With no columns left to set, nothing is run.
                 if (assignments.Count == 0) return;

@@ -166,6 +166,16 @@ namespace GalleLio.Data
 
     internal static class SqlServerMetadataCompatibility
     {
+        /// <summary>
+        /// A NULL added with AddWithValue goes as nvarchar, which SQL Server does not convert to a
+        /// binary, varbinary or image column, so for such a column the parameter is typed varbinary.
+        /// </summary>
+        public static void TypeNullForColumn(SqlParameter parameter, string columnTypeName)
+        {
+            if (parameter.Value == DBNull.Value && (string.Equals(columnTypeName, "binary", StringComparison.OrdinalIgnoreCase) || string.Equals(columnTypeName, "varbinary", StringComparison.OrdinalIgnoreCase) || string.Equals(columnTypeName, "image", StringComparison.OrdinalIgnoreCase)))
+                parameter.SqlDbType = SqlDbType.VarBinary;
+        }
+
         // generated_always_type exists only on SQL Server 2016 and later.
         public static string GetIsGeneratedSql(SqlConnection connection, SqlTransaction transaction, string columnAlias)
         {
