@@ -132,8 +132,8 @@ namespace GalleLio.Data
                         // selected issue carries a voucher.
                         if (sanads.Rows.Count > 0)
                         {
-                            if (!TableExists(destination, tx, "tblSanad")) throw new InvalidOperationException("جدول dbo.tblSanad در دیتابیس پیدا نشد.");
-                            if (!TableExists(destination, tx, "tblSanadrad")) throw new InvalidOperationException("جدول dbo.tblSanadrad در دیتابیس پیدا نشد.");
+                            EnsureTable(destination, "tblSanad", tx);
+                            EnsureTable(destination, "tblSanadrad", tx);
                             destinationAccountDocumentColumn = FindFirstColumn(ReadTableColumns(destination, tx, "tblSanad").Select(x => x.Name), "SanadMosalsal", "MosalsalNo");
                             if (string.IsNullOrWhiteSpace(destinationAccountDocumentColumn)) throw new InvalidOperationException("ستون SanadMosalsal/MosalsalNo در tblSanad مقصد پیدا نشد.");
                             sourceAccountDocumentColumn = FindFirstColumn(sanads.Columns.Cast<DataColumn>().Select(x => x.ColumnName), "SanadMosalsal", "MosalsalNo");
@@ -784,7 +784,7 @@ WHERE C.object_id=OBJECT_ID(@TableName) ORDER BY C.column_id;";
             // The name is checked in the dbo schema and as a user table only.
             using (var c = connection.CreateCommand()) { c.Transaction = transaction; c.CommandText = "SELECT CASE WHEN OBJECT_ID(@t,'U') IS NULL THEN 0 ELSE 1 END"; c.Parameters.Add("@t", SqlDbType.NVarChar, 300).Value = "dbo." + table; return Convert.ToInt32(c.ExecuteScalar(), CultureInfo.InvariantCulture) == 1; }
         }
-        private static void EnsureTable(SqlConnection connection, string table) { if (!TableExists(connection, null, table)) throw new InvalidOperationException("جدول dbo." + table + " در دیتابیس پیدا نشد."); }
+        private static void EnsureTable(SqlConnection connection, string table, SqlTransaction transaction = null) { if (!TableExists(connection, transaction, table)) throw new InvalidOperationException("جدول dbo." + table + " در دیتابیس پیدا نشد."); }
         private static DataColumn FindColumn(DataColumnCollection columns, string name) { foreach (DataColumn c in columns) if (string.Equals(c.ColumnName, name, StringComparison.OrdinalIgnoreCase)) return c; return null; }
         private static string FindFirstColumn(IEnumerable<string> columns, params string[] candidates) { foreach (var item in candidates) foreach (var c in columns) if (string.Equals(c, item, StringComparison.OrdinalIgnoreCase)) return c; return null; }
         private static SqlDbType MapSqlType(string typeName) { switch ((typeName ?? String.Empty).ToLowerInvariant()) { case "uniqueidentifier": return SqlDbType.UniqueIdentifier; case "bigint": return SqlDbType.BigInt; case "int": return SqlDbType.Int; case "smallint": return SqlDbType.SmallInt; case "tinyint": return SqlDbType.TinyInt; case "bit": return SqlDbType.Bit; case "decimal": case "numeric": return SqlDbType.Decimal; case "money": return SqlDbType.Money; case "smallmoney": return SqlDbType.SmallMoney; case "float": return SqlDbType.Float; case "real": return SqlDbType.Real; case "date": return SqlDbType.Date; case "datetime": return SqlDbType.DateTime; case "datetime2": return SqlDbType.DateTime2; case "smalldatetime": return SqlDbType.SmallDateTime; case "time": return SqlDbType.Time; case "binary": return SqlDbType.Binary; case "varbinary": return SqlDbType.VarBinary; case "char": return SqlDbType.Char; case "varchar": return SqlDbType.VarChar; case "nchar": return SqlDbType.NChar; case "text": return SqlDbType.Text; case "ntext": return SqlDbType.NText; case "xml": return SqlDbType.Xml; default: return SqlDbType.NVarChar; } }
