@@ -242,8 +242,7 @@ namespace Torrevan.Agent.Win.Forms
                 InteractiveAcceptanceResult result = (await _runtime.AcceptanceRunner.RunAsync(template, row.QuestionNo, _cts.Token)).FirstOrDefault();
                 if (result != null) UpdateRow(row, result);
                 RefreshGridBinding();
-                txtQuestion.Text = row.QuestionText;
-                txtAnswer.Text = (row.AnswerText ?? string.Empty) + (string.IsNullOrWhiteSpace(row.Error) ? string.Empty : Environment.NewLine + Environment.NewLine + "Error: " + row.Error);
+                ShowAnswer(row);
                 SetStatus("تست سؤال شماره " + row.QuestionNo.ToString() + " انجام شد.");
             }
             catch (Exception ex)
@@ -345,7 +344,11 @@ namespace Torrevan.Agent.Win.Forms
         private void ShowSelectedAnswer()
         {
             InteractiveAcceptanceResult row = GetSelectedRow();
-            if (row == null) return;
+            if (row != null) ShowAnswer(row);
+        }
+
+        private void ShowAnswer(InteractiveAcceptanceResult row)
+        {
             txtQuestion.Text = row.QuestionText;
             // A non-blank error is appended under the answer after a blank line, so a partial
             // answer and its failure are shown together.
