@@ -1052,12 +1052,11 @@ namespace Inventory.Business
                                         }
                                     }
 
-                                    // The direction comes from this price row and the kind codes
-                                    // are read from dr. Incoming consignment lines only debit
+                                    // The direction comes from this price row and the kind code
+                                    // is read from dr. Incoming consignment lines only debit
                                     // the store, with no opposite line.
-                                    int rowKind = int.Parse(dr["OperKind"].ToString());
                                     int rowKindCode = int.Parse(dr["OperKindCode"].ToString());
-                                    if ((isVP && rowKindCode == 1) || rowKind == 82)//ورودی کالای امانی
+                                    if (isVP && rowKindCode == 1)//ورودی کالای امانی
                                     {
                                         if (isVP && Price > 0)
                                         {
@@ -1081,7 +1080,7 @@ namespace Inventory.Business
                                     }
 
 
-                                    else if ((!isVP && rowKindCode == 1) || rowKind == 85)//خروجی کالای امانی
+                                    else if (!isVP && rowKindCode == 1)//خروجی کالای امانی
                                     {
                                         if (!isVP && Price > 0)
                                         {
