@@ -85,6 +85,26 @@ namespace Torrevan.Agent.Tests
         }
 
         [Fact]
+        public async Task CashAgents_AnEmptyCashBoxIsLowAndOnlyBalancesBelowACentNegativeAreNegative()
+        {
+            var repo = new FakeTreasury();
+            var registry = new AgentRegistry();
+            TreasuryCompleteAgentPack.Register(registry, repo);
+            repo.Cash = new[] { -50m, -0.01m, -0.005m, 0m, 500m, 100000000m }
+                .Select(a => new TreasuryAlertItem { EntityId = a.ToString(CultureInfo.InvariantCulture), Amount = a }).ToArray();
+
+            AgentRegistration low, negative;
+            Assert.True(registry.TryGet("TREASURY.CASH.LOW", out low));
+            Assert.True(registry.TryGet("TREASURY.CASH.NEGATIVE", out negative));
+            var lows = (await low.Agent.ExecuteAsync(Context(), CancellationToken.None)).Findings;
+            var negatives = (await negative.Agent.ExecuteAsync(Context(), CancellationToken.None)).Findings;
+
+            Assert.Equal(new[] { "-0.01", "-0.005", "0", "500" }, lows.Select(f => f.EntityId));
+            Assert.All(lows, f => Assert.Equal("CASH_LOW", f.FindingType));
+            Assert.Equal(new[] { "-50" }, negatives.Select(f => f.EntityId));
+        }
+
+        [Fact]
         public void Registry_RefusesDuplicateCodesInAnyCase()
         {
             var registry = new AgentRegistry();

@@ -61,6 +61,7 @@ namespace Torrevan.Agent.Tests
     {
         public TreasurySnapshot Snapshot = new TreasurySnapshot();
         public IReadOnlyList<TreasuryAlertItem> Payables = new TreasuryAlertItem[0];
+        public IReadOnlyList<TreasuryAlertItem> Cash = new TreasuryAlertItem[0];
         private static readonly TreasuryAlertItem[] None = new TreasuryAlertItem[0];
         public IReadOnlyList<TreasuryAlertItem> GetChequeOverdue(string d, string f, string t, decimal m, int r) { return None; }
         public IReadOnlyList<TreasuryAlertItem> GetChequeStatusAnomalies(string d, int r) { return None; }
@@ -73,7 +74,7 @@ namespace Torrevan.Agent.Tests
         public IReadOnlyList<TreasuryAlertItem> GetPayableOverdue(string d, string f, string t, decimal m, int r) { return None; }
         public IReadOnlyList<TreasuryAlertItem> GetReceivableDue(string d, string f, string t, decimal m, int r) { return None; }
         public IReadOnlyList<TreasuryAlertItem> GetReceivableOverdue(string d, string f, string t, decimal m, int r) { return None; }
-        public IReadOnlyList<TreasuryAlertItem> GetCashBalances(string d, int r) { return None; }
+        public IReadOnlyList<TreasuryAlertItem> GetCashBalances(string d, int r) { return Cash; }
         public IReadOnlyList<TreasuryAlertItem> GetBankBalances(string d, int r) { return None; }
         public IReadOnlyList<TreasuryAlertItem> GetBankReconciliationIssues(string d, int r) { return None; }
         public IReadOnlyList<TreasuryAlertItem> GetUnmatchedBankTransactions(string d, int r) { return None; }

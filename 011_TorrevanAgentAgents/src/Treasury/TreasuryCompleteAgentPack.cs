@@ -97,12 +97,12 @@ namespace Torrevan.Agent.Agents.Treasury
                 // overdue, which keeps them out of RECEIVABLE.DUE's overlap.
                 case "TREASURY.RECEIVABLE.OVERDUE": AddRows(findings, _repository.GetReceivableOverdue(context.DatabaseName, TreasuryAgentSupport.ToPersianDate(DateTime.Today.AddDays(-cfg.LookbackDays)), TreasuryAgentSupport.ToPersianDate(DateTime.Today.AddDays(-1)), cfg.MinimumAmount, cfg.MaxRows), "RECEIVABLE_OVERDUE", FindingSeverity.Critical, "RECEIVABLE_CHEQUE", "دریافت مورد انتظار معوق شده است", "RECOVER", cancellationToken, ref rowsRead); break;
                 case "TREASURY.CASH.BALANCE": BuildBalanceSummary(findings, _repository.GetCashBalances(context.DatabaseName, cfg.MaxRows), false, ref rowsRead); break;
-                // Both bounds are exclusive: any amount below -0.01 qualifies, so -0.01 and
-                // balances of exactly zero are not reported.
+                // Any amount below -0.01 qualifies, so -0.01 and balances of exactly zero are not
+                // reported here; CASH.LOW takes them.
                 case "TREASURY.CASH.NEGATIVE": AddBalances(findings, _repository.GetCashBalances(context.DatabaseName, cfg.MaxRows), decimal.MinValue, -0.01m, "CASH_NEGATIVE", FindingSeverity.Critical, "موجودی صندوق منفی است", "CASHNEG", cancellationToken, ref rowsRead); break;
-                // Strictly between 0 and Threshold; zero and negative balances are excluded here
-                // and left to CASH.NEGATIVE.
-                case "TREASURY.CASH.LOW": AddBalances(findings, _repository.GetCashBalances(context.DatabaseName, cfg.MaxRows), 0m, cfg.Threshold, "CASH_LOW", FindingSeverity.Warning, "موجودی صندوق کمتر از حد تعیین‌شده است", "CASHLOW", cancellationToken, ref rowsRead); break;
+                // From -0.01 up to, not including, Threshold; balances below -0.01 are left to
+                // CASH.NEGATIVE.
+                case "TREASURY.CASH.LOW": AddBalances(findings, _repository.GetCashBalances(context.DatabaseName, cfg.MaxRows), -0.01m, cfg.Threshold, "CASH_LOW", FindingSeverity.Warning, "موجودی صندوق کمتر از حد تعیین‌شده است", "CASHLOW", cancellationToken, ref rowsRead); break;
                 case "TREASURY.BANK.BALANCE": BuildBalanceSummary(findings, _repository.GetBankBalances(context.DatabaseName, cfg.MaxRows), true, ref rowsRead); break;
                 // Unlike CASH.LOW there is no lower bound, so negative bank balances also count as
                 // a shortage.
@@ -145,13 +145,13 @@ namespace Torrevan.Agent.Agents.Treasury
             if (rows == null) return;
             foreach (var row in rows) { token.ThrowIfCancellationRequested(); target.Add(TreasuryAgentSupport.ToFinding(row, type, severity, entityType, title, fingerprintPrefix)); }
         }
-        private static void AddBalances(List<AgentFinding> target, IReadOnlyList<TreasuryAlertItem> rows, decimal lowerExclusive, decimal upperExclusive, string type, FindingSeverity severity, string title, string prefix, CancellationToken token, ref int rowsRead)
+        private static void AddBalances(List<AgentFinding> target, IReadOnlyList<TreasuryAlertItem> rows, decimal lowerInclusive, decimal upperExclusive, string type, FindingSeverity severity, string title, string prefix, CancellationToken token, ref int rowsRead)
         {
             rowsRead += rows == null ? 0 : rows.Count;
             if (rows == null) return;
-            // Rows outside the open interval (lowerExclusive, upperExclusive) are skipped but
-            // still counted as read.
-            foreach (var row in rows) { token.ThrowIfCancellationRequested(); if (row.Amount <= lowerExclusive || row.Amount >= upperExclusive) continue; target.Add(TreasuryAgentSupport.ToFinding(row, type, severity, "TREASURY_BALANCE", title, prefix)); }
+            // Rows outside [lowerInclusive, upperExclusive) are skipped but still counted as
+            // read.
+            foreach (var row in rows) { token.ThrowIfCancellationRequested(); if (row.Amount < lowerInclusive || row.Amount >= upperExclusive) continue; target.Add(TreasuryAgentSupport.ToFinding(row, type, severity, "TREASURY_BALANCE", title, prefix)); }
         }
         /// <summary>
         /// Always adds exactly one Info finding, even for null or empty input, where the total and
