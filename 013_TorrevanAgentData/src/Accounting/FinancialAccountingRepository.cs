@@ -104,9 +104,9 @@ SELECT TOP (@MaxRows)
  0,0,0,N'',N'',ISNULL(s.SanadDesc,N''),ISNULL(s.Status,N''),
  N'سال مالی رکورد: '+CONVERT(nvarchar(10),ISNULL(s.FinancialYear,0)),N'',1,0
 FROM dbo.tblSanad s WITH (NOLOCK)
-WHERE ISNULL(s.Status,'')<>'9' AND
+WHERE ISNULL(s.Status,'')<>'9' AND ISNULL(s.FinancialYear,@FinancialYear)=@FinancialYear AND
 (
- ISNULL(s.FinancialYear,0)<>@FinancialYear
+ s.FinancialYear IS NULL
  OR LEN(ISNULL(s.SanadDate,''))<>10
  OR SUBSTRING(ISNULL(s.SanadDate,''),5,1)<>'/'
  OR SUBSTRING(ISNULL(s.SanadDate,''),8,1)<>'/'

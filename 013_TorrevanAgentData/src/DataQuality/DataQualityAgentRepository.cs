@@ -129,16 +129,16 @@ WHERE s.FinancialYear=@FinancialYear AND (r.GAccID IS NULL OR c.GAccID IS NULL)
 ORDER BY s.SanadDate DESC,s.SanadNo;";
 
         /// <summary>
-        /// A document is flagged if its stored year differs from the requested year or if the first
-        /// four characters of SanadDate parse to a different year. A date whose prefix is not
-        /// numeric makes TRY_CONVERT return NULL, so the second test alone does not flag it.
+        /// A document of the requested year, or of none, is flagged if it has no stored year or if
+        /// the first four characters of SanadDate parse to a different year. A date whose prefix is
+        /// not numeric makes TRY_CONVERT return NULL, so the second test alone does not flag it.
         /// </summary>
         private const string SqlInvalidFiscal = @"
 SELECT TOP(@MaxRows) s.GSanadID,CONVERT(nvarchar(50),s.SanadID),s.SanadNo,s.SanadDate,N'سند با دوره مالی نامعتبر',N'',N'ACCOUNTING',
  0,0,0,0,1,0,N'',ISNULL(s.SanadDesc,N''),
  N'FinancialYear='+CONVERT(nvarchar(10),ISNULL(s.FinancialYear,0)),N''
 FROM dbo.tblSanad s WITH(NOLOCK)
-WHERE ISNULL(s.FinancialYear,0)<>@FinancialYear OR TRY_CONVERT(int,LEFT(ISNULL(s.SanadDate,N''),4))<>@FinancialYear
+WHERE ISNULL(s.FinancialYear,@FinancialYear)=@FinancialYear AND (s.FinancialYear IS NULL OR TRY_CONVERT(int,LEFT(ISNULL(s.SanadDate,N''),4))<>@FinancialYear)
 ORDER BY s.SanadDate DESC;";
 
         /// <summary>
