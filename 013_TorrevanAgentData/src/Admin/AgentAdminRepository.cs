@@ -96,7 +96,12 @@ FROM [Agent].[AgentDefinition] d
 JOIN [Agent].[AgentCategory] c ON c.[CategoryCode]=d.[CategoryCode]
 LEFT JOIN [Agent].[AgentInstance] i ON i.[GAgentID]=d.[GAgentID]
     AND i.[DatabaseName]=@DatabaseName AND i.[FinancialYear]=@FinancialYear
-LEFT JOIN RemoteState r ON r.[GAgentID]=d.[GAgentID] OR r.[GAgentID] IS NULL
+OUTER APPLY
+(
+    SELECT MAX(rs.[IsForceDisabled]) AS IsForceDisabled, MIN(rs.[RemoteEnabled]) AS RemoteEnabled
+    FROM RemoteState rs
+    WHERE rs.[GAgentID]=d.[GAgentID] OR rs.[GAgentID] IS NULL
+) r
 OUTER APPLY
 (
     SELECT TOP (1) e.[ExecutionStatus], e.[DurationMs], e.[FindingsCount], e.[ErrorMessage]
