@@ -56,7 +56,7 @@ ORDER BY f.[Severity] DESC,f.[LastSeenDate] DESC;", cn))
                 // null is sent as empty, which also disables the filter.
                 var category = requirement.Definition.ProviderArgument;
                 if (string.Equals(category, "ALL", StringComparison.OrdinalIgnoreCase)) category = string.Empty;
-                if (string.IsNullOrWhiteSpace(category)) category = requirement.Definition.CategoryCode;
+                else if (string.IsNullOrWhiteSpace(category)) category = requirement.Definition.CategoryCode;
                 cmd.Parameters.Add("@CategoryCode", SqlDbType.VarChar, 50).Value = category ?? string.Empty;
 
                 cn.Open();
