@@ -46,8 +46,8 @@ OUTER APPLY
         SUM(ISNULL(di.TransferAmount,0)) TransferAmount,
         COUNT(DISTINCT d.GEstimatePlanningDetailID) LineCount
  FROM dbo.IndEstimatePlanningDetail d WITH (NOLOCK)
- LEFT JOIN dbo.IndEstimatePlanningDetailInv di WITH (NOLOCK)
-   ON di.GEstimatePlanningDetailId=d.GEstimatePlanningDetailID
+ OUTER APPLY (SELECT SUM(ISNULL(inv.TransferAmount,0)) TransferAmount FROM dbo.IndEstimatePlanningDetailInv inv WITH (NOLOCK)
+   WHERE inv.GEstimatePlanningDetailId=d.GEstimatePlanningDetailID) di
  WHERE d.GEstimatePlanningID=ep.GEstimatePlanningID
 ) x
 WHERE ep.EstimatePlanningDate<=@StaleDate AND ISNULL(ep.EpStatusCode,0)<>2
@@ -253,7 +253,7 @@ LEFT JOIN dbo.tblKala k WITH (NOLOCK) ON k.GKalaID=p.GProductId
 WHERE p.FinancialYear=@FinancialYear AND dbo.DateMDToSHD(p.ProductionDate)>=@FromDate
  AND ISNULL(p.Amount,0)<>0
  AND ABS(ISNULL(p.RealAmount,0)-p.Amount)*100.0/ABS(p.Amount)>=@QuantityVariancePercent
-ORDER BY 15 DESC
+ORDER BY 16 DESC
 OPTION (MAXDOP 1);";
 
         private const string CostCte = @"
@@ -384,7 +384,7 @@ LEFT JOIN dbo.tblKala k WITH (NOLOCK) ON k.GKalaID=p.GProductId
 WHERE p.FinancialYear=@FinancialYear AND dbo.DateMDToSHD(p.ProductionDate)>=@FromDate
  AND ISNULL(ws.StandardAmount,0)>0
  AND ISNULL(ws.Amount,0)*100.0/ws.StandardAmount>=@BottleneckPercent
-ORDER BY 15 DESC
+ORDER BY 16 DESC
 OPTION (MAXDOP 1);";
 
         private const string SqlEfficiency = @"
@@ -403,7 +403,7 @@ LEFT JOIN dbo.tblKala k WITH (NOLOCK) ON k.GKalaID=p.GProductId
 WHERE p.FinancialYear=@FinancialYear AND dbo.DateMDToSHD(p.ProductionDate)>=@FromDate
  AND ISNULL(p.Amount,0)>0
  AND ISNULL(p.RealAmount,0)*100.0/p.Amount<@EfficiencyPercent
-ORDER BY 15
+ORDER BY 16
 OPTION (MAXDOP 1);";
 
         /// <summary>
@@ -434,7 +434,7 @@ LEFT JOIN dbo.tblKala k WITH (NOLOCK) ON k.GKalaID=p.GProductId
 WHERE p.FinancialYear=@FinancialYear AND dbo.DateMDToSHD(p.ProductionDate)>=@FromDate
  AND ISNULL(p.RealAmount,0)+ISNULL(w.WasteQty,0)>0
  AND ISNULL(p.RealAmount,0)*100.0/(ISNULL(p.RealAmount,0)+ISNULL(w.WasteQty,0))<@YieldPercent
-ORDER BY 15
+ORDER BY 16
 OPTION (MAXDOP 1);";
 
         private readonly SqlConnectionFactory _rootFactory;
